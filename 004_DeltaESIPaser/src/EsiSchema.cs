@@ -1,0 +1,18 @@
+using System.Xml.Schema;
+
+namespace Delta.ESIPaser
+{
+    /// <summary>
+    /// Pairs a schema set with its version string; both are fixed at construction.
+    /// </summary>
+    internal class EsiSchema
+    {
+        public EsiSchema(string version, XmlSchemaSet xmlSchemaSet)
+        {
+            Version = version;
+            XmlSchemaSet = xmlSchemaSet;
+        }
+        public string Version { get; }
+        public XmlSchemaSet XmlSchemaSet { get; }
+    }
+}

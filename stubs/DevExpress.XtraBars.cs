@@ -147,42 +147,6 @@ namespace DevExpress.XtraBars.Docking2010.Views.Tabbed {
   public class DocumentGroupCollection : System.Collections.CollectionBase { public int Add(DocumentGroup g) { return 0; } }
   public class DocumentCollection : System.Collections.Generic.List<BaseDocument> { }
 }
-namespace DevExpress.XtraSplashScreen {
-  public class SplashScreenManager : Component {
-    public SplashScreenManager() { }
-    public SplashScreenManager(Form parentForm, Type splashFormType, bool useFadeIn, bool useFadeOut) { }
-    public int ClosingDelay { get; set; }
-    public bool IsSplashFormVisible { get; }
-    public void ShowWaitForm() { } public void CloseWaitForm() { } public void SetWaitFormDescription(string description) { } public static void CloseForm(bool throwExceptionIfAlreadyClosed) { }
-  }
-}
-namespace DevExpress.XtraTab {
-  using System.Collections.Generic;
-  public class XtraTabControl : Control, ISupportInitialize { public void BeginInit() { } public void EndInit() { } public XtraTabPageCollection TabPages { get; } public void BeginUpdate() { } public void EndUpdate() { } }
-  public class XtraTabPage : Panel { public bool PageVisible { get; set; } }
-  public class XtraTabPageCollection : System.Collections.CollectionBase, IEnumerable<XtraTabPage> { public new IEnumerator<XtraTabPage> GetEnumerator() { return null; } public void Add(XtraTabPage page) { } }
-}
-namespace DevExpress.XtraWizard {
-  public class WizardControl : Control, ISupportInitialize {
-    public void BeginInit() { } public void EndInit() { }
-    public WizardAppearanceCollection Appearance { get; }
-    public WizardPageCollection Pages { get; }
-    public BaseWizardPage SelectedPage { get; set; }
-    public event WizardCommandButtonClickEventHandler NextClick, PrevClick;
-    public event CancelEventHandler CancelClick, FinishClick;
-    public event WizardPageChangedEventHandler SelectedPageChanged;
-  }
-  public class WizardAppearanceCollection { public AppearanceObject Page { get; } public AppearanceObject PageTitle { get; } public AppearanceObject ExteriorPage { get; } }
-  public class WizardPageCollection : System.Collections.CollectionBase { public void AddRange(BaseWizardPage[] pages) { } }
-  public class BaseWizardPage : Panel { public bool AllowBack { get; set; } public bool AllowCancel { get; set; } public bool AllowFinish { get; set; } public bool AllowNext { get; set; } }
-  public class WizardPage : BaseWizardPage { }
-  public class WelcomeWizardPage : BaseWizardPage { }
-  public class CompletionWizardPage : BaseWizardPage { }
-  public class WizardCommandButtonClickEventArgs : EventArgs { public BaseWizardPage Page { get; } public bool Handled { get; set; } }
-  public delegate void WizardCommandButtonClickEventHandler(object sender, WizardCommandButtonClickEventArgs e);
-  public class WizardPageChangedEventArgs : EventArgs { public BaseWizardPage Page { get; } }
-  public delegate void WizardPageChangedEventHandler(object sender, WizardPageChangedEventArgs e);
-}
 namespace DevExpress.XtraRichEdit { }
 namespace DevExpress.XtraPrinting { }
 namespace DevExpress.Office { }

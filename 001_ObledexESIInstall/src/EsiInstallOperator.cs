@@ -7,11 +7,11 @@ using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
-using Obledex.ESIPaser;
-using Obledex.ESIPaser.EsiCache;
+using Delta.ESIPaser;
+using Delta.ESIPaser.EsiCache;
 using Resource.Resx;
 
-namespace Obledex.ESIInstall
+namespace Delta.ESIInstall
 {
     /// <summary>
     /// Installs devices and modules from one parsed ESI into ini files, the ESI cache and the
@@ -20,7 +20,17 @@ namespace Obledex.ESIInstall
     /// </summary>
     public static class EsiInstallOperator
     {
-        private static string ECAT_PROGRAM_DATA = @"C:\ProgramData\Obledex Industrial Automation\Communication\ECAT Builder";
+        /// <summary>
+        /// The vendor folder under the common application data folder.
+        /// </summary>
+        public const string VENDOR_FOLDER = "Northwind Systems";
+
+        /// <summary>
+        /// The ECAT data root (C:\ProgramData\Northwind Systems\Communication\ECAT Builder on
+        /// Windows), where ini files, ESI files and ESICache.xml live; callers may point it elsewhere.
+        /// </summary>
+        public static string ECAT_PROGRAM_DATA =
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\" + VENDOR_FOLDER + @"\Communication\ECAT Builder";
 
         /// <summary>
         /// 安裝 ESI 設備。

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using Delta.TenX.IO;
 using System.Xml.XPath;
 using System.IO;
 using Delta.ESIPaser.EsiCache;
 using Delta.General;
 using Delta.IO;
+using File = System.IO.File;
 using IniParser;
 using IniParser.Model;
 
@@ -1241,6 +1241,10 @@ namespace Delta.ESIPaser
             XPathNavigator dictionaryFileNode = profileNode.SelectSingleNode("DictionaryFile");
             XPathNavigator dictionaryNode = profileNode.SelectSingleNode("Dictionary");
 
+            XPathNavigator diagFileNode = profileNode.SelectSingleNode("DiagFile");
+            if (diagFileNode != null)
+                profile.DiagFile = diagFileNode.Value;
+
             var result = true;
             if (dictionaryNode != null)
                 result = this.ParseDictionary(profile, dictionaryNode);
@@ -1616,6 +1620,8 @@ namespace Delta.ESIPaser
                     // reach Object_<n> numbering.
                     if (obj.OverwrittenByModule == 1)
                         continue;
+                    obj.DependOnSlot = Utility.ParseBoolean(node.GetAttribute("DependOnSlot", "")) == 1;
+                    obj.DependOnSlotGroup = Utility.ParseBoolean(node.GetAttribute("DependOnSlotGroup", "")) == 1;
 
                     node = curObject.SelectSingleNode("Name");
                     if (node == null)
@@ -1796,6 +1802,8 @@ namespace Delta.ESIPaser
                     if (node == null)
                         return false;
                     pdo.Index = (uint) Utility.ParseHexDecValue(node.Value);
+                    pdo.DependOnSlot = Utility.ParseBoolean(node.GetAttribute("DependOnSlot", "")) == 1;
+                    pdo.DependOnSlotGroup = Utility.ParseBoolean(node.GetAttribute("DependOnSlotGroup", "")) == 1;
 
                     node = curPdoNode.SelectSingleNode("Name");
                     if (node == null)

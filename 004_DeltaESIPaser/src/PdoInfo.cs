@@ -64,5 +64,15 @@ namespace Delta.ESIPaser
         /// 該PDO是否被修改
         /// </summary>
         public uint OverwrittenByModule { get; set; }
+
+        /// <summary>
+        /// Index依Slot位移
+        /// </summary>
+        public bool DependOnSlot { get; set; }
+
+        /// <summary>
+        /// Index依SlotGroup位移
+        /// </summary>
+        public bool DependOnSlotGroup { get; set; }
     }
 }

@@ -11,6 +11,8 @@ namespace Delta.ESIPaser
     {
         public string DictionaryFile { get; set; }
 
+        public string DiagFile { get; set; }
+
         /// <summary>
         /// These two are public fields. The constructor gives empty lists, but they can be
         /// reassigned to null.

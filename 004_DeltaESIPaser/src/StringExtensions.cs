@@ -4,6 +4,7 @@ namespace Delta.ESIPaser
     using System.Drawing;
     using System.IO;
     using System.Linq;
+    using Delta.General;
 
     /// <summary>
     /// 數據處理工具類

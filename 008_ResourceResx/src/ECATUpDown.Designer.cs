@@ -125,9 +125,9 @@ namespace Resource.Resx {
         /// <summary>
         ///   Looks up a localized string similar to Can no access the devices. terminate downloading.
         /// </summary>
-        public static string DovwnloadErr {
+        public static string DownloadErr {
             get {
-                return ResourceManager.GetString("DovwnloadErr", resourceCulture);
+                return ResourceManager.GetString("DownloadErr", resourceCulture);
             }
         }
         

@@ -12,7 +12,7 @@ namespace Resource.Resx {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class Exception {
+    internal class Exception {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

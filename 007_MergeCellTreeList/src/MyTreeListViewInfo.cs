@@ -1,7 +1,6 @@
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraTreeList;
-using DevExpress.XtraTreeList.Drawing;
 using DevExpress.XtraTreeList.ViewInfo;
 using System.Drawing;
 

@@ -1,13 +1,10 @@
 using DevExpress.XtraEditors;
+using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
-using Delta.Common;
 using Delta.ESIPaser;
-using Delta.General.GUIBase;
 using Delta.IO;
-using Delta.Resx;
 using EIPBuilder.NetworkNode;
 using EIPBuilder.Utility;
-using INIFileParser;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -371,8 +368,8 @@ namespace ECATBuilder
 
             // Only objects whose PDO mapping flag matches the direction are listed. 0x1A00 takes
             // transmit objects and 0x1600 takes receive objects.
-            if ((this.PdoType == PdoType.Pdo_0x1A00 && pdoMappingString.Contains("T"))   // 如果是Pdo_0x1A00且FlagPdo為T(Tranmit)，或是Pdo_0x1600且FlagPdo為R(Receive)才會顯示。
-                || (this.PdoType == PdoType.Pdo_0x1600 && pdoMappingString.Contains("R")))
+            if ((this.PdoType == PdoType.TxPdo && pdoMappingString.Contains("T"))   // 如果是Pdo_0x1A00且FlagPdo為T(Tranmit)，或是Pdo_0x1600且FlagPdo為R(Receive)才會顯示。
+                || (this.PdoType == PdoType.RxPdo && pdoMappingString.Contains("R")))
             {
                 node = treeListCoEObjDic.AppendNode(new object[] { "0x" + idx.ToString("X"), name, type, bitSize }, null);
             }
@@ -401,8 +398,8 @@ namespace ECATBuilder
                     var subItemInfo = subItemInfos[i];
                     pdoMappingString = subItemInfo.SubItemInfo.FlagsPdoMapping.GetFlagPdoMappingString();
 
-                    if ((this.PdoType == PdoType.Pdo_0x1A00 && pdoMappingString.Contains("T"))   // 如果是Pdo_0x1A00且FlagPdo為T(Tranmit)，或是Pdo_0x1600且FlagPdo為R(Receive)才會顯示。
-                       || (this.PdoType == PdoType.Pdo_0x1600 && pdoMappingString.Contains("R")))
+                    if ((this.PdoType == PdoType.TxPdo && pdoMappingString.Contains("T"))   // 如果是Pdo_0x1A00且FlagPdo為T(Tranmit)，或是Pdo_0x1600且FlagPdo為R(Receive)才會顯示。
+                       || (this.PdoType == PdoType.RxPdo && pdoMappingString.Contains("R")))
                     {
 
                         // The first cell holds SubIdx, not an index. PrintEntryInfo reads it as

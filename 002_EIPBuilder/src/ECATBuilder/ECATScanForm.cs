@@ -374,8 +374,8 @@ namespace ECATBuilder
                     {
                         if (!string.IsNullOrWhiteSpace(treeList_Scan.Nodes[i].GetValue(SCAN_COL_SLAVE_ADDRESS).ToString()))
                         {
-                            int nodeId = treeList_Scan.Nodes[i].Id;
-                            var nodeInfo = treeNodeInfoList.FirstOrDefault(x => x.NodeId == nodeId);
+                            int scanNodeId = treeList_Scan.Nodes[i].Id;
+                            var nodeInfo = treeNodeInfoList.FirstOrDefault(x => x.NodeId == scanNodeId);
 
                             if (nodeInfo != null)
                             {

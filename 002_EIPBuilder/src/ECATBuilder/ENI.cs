@@ -204,7 +204,7 @@ namespace ECATBuilder
                 if (nodeIter.Current != null)
                 {
                     VariableTypeInfo info = new VariableTypeInfo();
-                    info.Type = str == "Inputs" ? Delta.ESIPaser.PdoType.Input : Delta.ESIPaser.PdoType.Output;
+                    info.Type = str == "Inputs" ? Delta.ESIPaser.PdoType.TxPdo : Delta.ESIPaser.PdoType.RxPdo;
 
                     XPathNavigator node = nodeIter.Current;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Delta.PLC.Hal.ESiController;
 using Delta;
 using Delta.PLC.Common;
 using DevExpress.XtraSplashScreen;
@@ -11,7 +10,6 @@ using Microsoft.Win32;
 using EIPBuilder.Utility;
 using EIPBuilder.NetworkNode;
 using Infralution.Localization;
-using EIPBuilder.DataProcess;
 
 namespace ECATBuilder
 {

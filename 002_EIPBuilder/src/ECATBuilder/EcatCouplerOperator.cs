@@ -5,6 +5,7 @@ using EIPBuilder.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ModuleType = EIPBuilder.NetworkNode.ModuleType;
 
 namespace ECATBuilder
 {
@@ -51,8 +52,8 @@ namespace ECATBuilder
             if (isCpu)
             {
                 string cpuPhysics = currentModuleEcat.Device.Physics.Trim();
-                checkSatisfied = EcatUtility.CheckPhysicsMatch(cpuPhysics, addPhysics, PortType.A);
-                List<Port> cpuAvailablePortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.A, cpuPhysics);
+                checkSatisfied = EcatUtility.CheckPhysicsMatch(cpuPhysics, addPhysics, PortType.EBUS);
+                List<Port> cpuAvailablePortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.EBUS, cpuPhysics);
                 if (currentOutputPort == Port.DEFAULT)
                 {
                     if (cpuAvailablePortList.Count == 0) { return EcatCouplerOperator.ERROR_CODE_MODULE_ADD_FAIL; }
@@ -65,7 +66,7 @@ namespace ECATBuilder
             }
             else
             {
-                List<Port> availablePortList = GetAvailableSlaveOutputPortList(node.Id, currentModuleId, PortType.A, isRight);
+                List<Port> availablePortList = GetAvailableSlaveOutputPortList(node.Id, currentModuleId, PortType.EBUS, isRight);
                 checkSatisfied = availablePortList.Count > 0; //不能接受用PortA接上Slave
                 if (currentOutputPort == Port.DEFAULT)
                 {
@@ -126,7 +127,7 @@ namespace ECATBuilder
         {
             NodeInfo node = ecatOperator.GetNode(currentNodeId);
             if (node == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
-            var moduleInfoList = ecatOperator.GetAllModuleInfoList(enablePos: true);
+            var moduleInfoList = ecatOperator.GetAllModuleInfoList(isIncludeCPU: true);
             if (moduleInfoList.Count == 0) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             var currentModules = ecatOperator.GetModuleInfo(currentNodeId, currentModuleId, isRight);
             if (currentModules == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
@@ -135,9 +136,9 @@ namespace ECATBuilder
             if (currentModuleEcat.Device.Physics == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             if (currentModuleEcat.PreviousInfo == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             //檢查前一個節點可用的output ports
-            List<Port> currentAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.A, currentModuleEcat.Device.Physics);
+            List<Port> currentAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.EBUS, currentModuleEcat.Device.Physics);
             if (currentAvailablePorts == null || currentAvailablePorts.Count == 0) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
-            var unavaliableSlaveOutputPortList = GetUnavailableSlaveOutputPortList(currentNodeId, currentModuleId, PortType.A, isRight);
+            var unavaliableSlaveOutputPortList = GetUnavailableSlaveOutputPortList(currentNodeId, currentModuleId, PortType.EBUS, isRight);
             if (unavaliableSlaveOutputPortList.Count <= 0) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             //cpu add 只能插入在前一個節點已經存在的線段上
             var previewsConnectedModule = GetConnectedModuleEcatList(moduleInfoList, currentNodeId, currentModuleId, currentOutputPort);
@@ -146,10 +147,10 @@ namespace ECATBuilder
             //取前一個節點的下一個模組
             ModuleECAT next = previewsConnectedModule[0].ModuleBase as ModuleECAT;
             if (next == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
-            bool checkInsertFormNextA = EcatUtility.CheckPhysicsMatch(insertPhysics, next.Device.Physics, PortType.A); //屬同一個序列
-            bool checkInsertFormNextX = EcatUtility.CheckPhysicsMatch(insertPhysics, next.Device.Physics, PortType.X); //A結束物理特性
+            bool checkInsertFormNextA = EcatUtility.CheckPhysicsMatch(insertPhysics, next.Device.Physics, PortType.EBUS); //屬同一個序列
+            bool checkInsertFormNextX = EcatUtility.CheckPhysicsMatch(insertPhysics, next.Device.Physics, PortType.MII); //A結束物理特性
             if (checkInsertFormNextA == false && checkInsertFormNextX == false) { return ERROR_CODE_MODULE_INSERT_FAIL; }
-            var insertModuleAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.A, insertPhysics);
+            var insertModuleAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.EBUS, insertPhysics);
             if (checkInsertFormNextA && insertModuleAvailablePorts.Count == 0) { return ERROR_CODE_MODULE_INSERT_FAIL; } //屬同一個序列，但沒有自由接口
             var addedModules = ecatOperator.AddThenGetModule(currentNodeId, isRight, 0);
             if (addedModules == null) { return ERROR_CODE_MODULE_INSERT_FAIL; }
@@ -180,7 +181,7 @@ namespace ECATBuilder
                 };
                 next.PreviousInfo = nextPrevInfo;
             }
-            ecatOperator.SetModuleName(node.Id, addedModules.Id, currentModuleName, enablePos: true);
+            ecatOperator.SetModuleName(node.Id, addedModules.Id, currentModuleName, isRight: true);
             if (!ecatOperator.SetModuleBaseInfo(node.Id, isRight, addedModules.Id)) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             //SetModuleBaseInfo為config檔名稱
             ecatOperator.SetModuleDescFilePath(currentNodeId, isRight, addedModules.Id, descFilePath);
@@ -228,19 +229,19 @@ namespace ECATBuilder
             var frontModuleUups = GetUnavailableSlaveOutputPortList(
                 currectPreviousInfo.NodeId,
                 currectPreviousInfo.ModuleId,
-                PortType.A,
+                PortType.EBUS,
                 currectPreviousInfo.IsRightModule);
             if (frontModuleUups == null) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             if (frontModuleUups.Exists(x => x == currectPreviousInfo.Port) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
-            if (EcatUtility.CheckPhysicsMatch(frontModuleEcat.Device.Physics, insertPhysics, PortType.A) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
-            if (EcatUtility.CheckPhysicsMatch(insertPhysics, currentModuleEcat.Device.Physics, PortType.A) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
+            if (EcatUtility.CheckPhysicsMatch(frontModuleEcat.Device.Physics, insertPhysics, PortType.EBUS) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
+            if (EcatUtility.CheckPhysicsMatch(insertPhysics, currentModuleEcat.Device.Physics, PortType.EBUS) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             var addedModules = ecatOperator.AddThenGetModule(currentNodeId, isRight, 0);
             if (addedModules == null) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             var addedModuleInfo = addedModules.ModuleBase as ModuleECAT;
             if (addedModuleInfo == null) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             addedModuleInfo.SetDeviceInfo(new DeviceInfo() { Physics = insertPhysics });
             addedModuleInfo.PreviousInfo = currectPreviousInfo;
-            List<Port> insertModuleAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.A, insertPhysics);
+            List<Port> insertModuleAvailablePorts = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.EBUS, insertPhysics);
             if (insertModuleAvailablePorts.Count == 0) { return ERROR_CODE_MODULE_INSERT_FAIL; }
             var currentModulePrveInfo = new EcatPreviousNodeInfo()
             {
@@ -250,7 +251,7 @@ namespace ECATBuilder
                 Port = insertModuleAvailablePorts[0]
             };
             currentModuleEcat.PreviousInfo = currentModulePrveInfo;
-            ecatOperator.SetModuleName(node.Id, addedModules.Id, currentModuleName, enablePos: true);
+            ecatOperator.SetModuleName(node.Id, addedModules.Id, currentModuleName, isRight: true);
             if (ecatOperator.SetModuleBaseInfo(node.Id, isRight, addedModules.Id) == false) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             ecatOperator.InsertBeforeModuleNotify(node.Id, addedModules.Id, currentModuleId);
             return addedModules.Id;
@@ -299,8 +300,8 @@ namespace ECATBuilder
             if (frontModuleEcat == null) { return false; }
             // 前一個節點可以接到插入節點，且插入節點可以接到後一個節點
             bool insertOk = EcatUtility.CheckPhysicsMatch(
-                frontModuleEcat, addedModuleInfo, PortType.A);
-            bool exitOk = EcatUtility.CheckPhysicsMatch(addedModuleInfo, currentModuleEcat, PortType.A);
+                frontModuleEcat, addedModuleInfo, PortType.EBUS);
+            bool exitOk = EcatUtility.CheckPhysicsMatch(addedModuleInfo, currentModuleEcat, PortType.EBUS);
             if (insertOk == false)
             {
                 // 插入節點不能接到前一個節點，刪除插入的節點
@@ -346,9 +347,9 @@ namespace ECATBuilder
         /// </summary>
         /// <param name="nodeId">The node identifier.</param>
         /// <returns>List&lt;Port&gt;.</returns>
-        private List<Delta.ESIPaser.Port> GetPreviousMiiPortListWhenReomve(int nodeId)
+        private List<Port> GetPreviousMiiPortListWhenReomve(int nodeId)
         {
-            List<Delta.ESIPaser.Port> ret = new List<Port>();
+            List<Port> ret = new List<Port>();
             int prevNodeId = GetPreviousNodeId(nodeId);
             if (prevNodeId == 0)
             {
@@ -356,7 +357,7 @@ namespace ECATBuilder
             }
             else
             {
-                var tmpPortList = GetAvailableSlaveOutputPortList(prevNodeId, -1, PortType.X);
+                var tmpPortList = GetAvailableSlaveOutputPortList(prevNodeId, -1, PortType.MII);
                 ret.AddRange(tmpPortList);
                 Port port;
                 if (GetPortFromPreviousNode(nodeId, out port) && ret.Exists(x => x == port) == false)
@@ -392,7 +393,7 @@ namespace ECATBuilder
                 }
                 else if (nextCpuList.Count > 1)
                 {
-                    var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.X, currectPreviousInfo.IsRightModule);
+                    var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.MII, currectPreviousInfo.IsRightModule);
                     availableSlaveList.Add(currectPreviousInfo.Port); //cpu remove 1xN 會有多個接口可以插同一串
                     availableSlaveList.Sort();
                     nextCpuList.Sort((NodeInfo x, NodeInfo y) => (x.CpuModule.ModuleBase as ModuleECAT).StationAddress.Value.CompareTo((y.CpuModule.ModuleBase as ModuleECAT).StationAddress.Value));
@@ -438,7 +439,7 @@ namespace ECATBuilder
                 if (currentNewPrevModuleInfo == null) { return false; }
                 var currentNewPrevModule = currentNewPrevModuleInfo.ModuleBase as ModuleECAT;
                 if (currentNewPrevModule == null) { return false; }
-                if (EcatUtility.CheckPhysicsMatch(currentNewPrevModule.Device.Physics, nextModulePhysics, PortType.A))
+                if (EcatUtility.CheckPhysicsMatch(currentNewPrevModule.Device.Physics, nextModulePhysics, PortType.EBUS))
                 {
                     nextModule.PreviousInfo = currectPreviousInfo;
                 }
@@ -451,7 +452,7 @@ namespace ECATBuilder
             }
             else if (nextModuleInfoList.Count > 1)
             {
-                var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.A, currectPreviousInfo.IsRightModule);
+                var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.EBUS, currectPreviousInfo.IsRightModule);
                 availableSlaveList.Add(currectPreviousInfo.Port); //cpu remove 1xN 會有多個接口可以插同一串
                 availableSlaveList.Sort();
                 nextModuleInfoList.Sort((ModuleInfo x, ModuleInfo y) => (x.ModuleBase as ModuleECAT).StationAddress.Value.CompareTo((y.ModuleBase as ModuleECAT).StationAddress.Value));
@@ -733,7 +734,7 @@ namespace ECATBuilder
 
             var nextModule = connectedList[0].ModuleBase as ModuleECAT;
             if (nextModule == null) { return null; }
-            if (EcatUtility.CheckPhysicsExists(nextModule.Device.Physics, true, PortType.X))
+            if (EcatUtility.CheckPhysicsExists(nextModule.Device.Physics, true, PortType.MII))
             {
                 int tempNodeId = -1;
                 int tempModuleId = -1;
@@ -963,7 +964,7 @@ namespace ECATBuilder
             var currentCpuEcat = currentCpu.ModuleBase as ModuleECAT;
             if (currentCpuEcat.PreviousInfo == null) { return false; }
             var prevPreviousInfo = currentCpuEcat.PreviousInfo;
-            var unconnectingPorts = GetUnavailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.X, prevPreviousInfo.IsRightModule);
+            var unconnectingPorts = GetUnavailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.MII, prevPreviousInfo.IsRightModule);
             foreach (var tmpPort in unconnectingPorts)
             {
                 var tempModule = GetModuleInfoFromOutputPort(prevPreviousInfo.NodeId, -1, tmpPort);
@@ -981,8 +982,8 @@ namespace ECATBuilder
             var currentCpu = ecatOperator.GetCpuModule(nodeId).ModuleBase as ModuleECAT;
             if (currentCpu.PreviousInfo == null) { return false; }
             var prevPreviousInfo = currentCpu.PreviousInfo;
-            var availablePorts = GetAvailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.X, prevPreviousInfo.IsRightModule);
-            var unconnectingPorts = GetUnavailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.X, prevPreviousInfo.IsRightModule);
+            var availablePorts = GetAvailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.MII, prevPreviousInfo.IsRightModule);
+            var unconnectingPorts = GetUnavailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.MII, prevPreviousInfo.IsRightModule);
             foreach (var tmpPort in unconnectingPorts)
             {
                 GetModuleInfoFromOutputPort(prevPreviousInfo.NodeId, -1, tmpPort);
@@ -1075,7 +1076,7 @@ namespace ECATBuilder
             var currectPreviousInfo = currentModule.PreviousInfo;
             var nextModuleInfoList = EcatUtility.GetConnectedModuleInfoList(nodeId, moduleId);
             if (!nextModuleInfoList.Any()) { return connecttedSlaves; }
-            var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.A, currectPreviousInfo.IsRightModule);
+            var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.EBUS, currectPreviousInfo.IsRightModule);
             availableSlaveList.Add(currectPreviousInfo.Port); //cpu remove 1xN 會有多個接口可以插同一串
             availableSlaveList.Sort();
             nextModuleInfoList.Sort((ModuleInfo x, ModuleInfo y) => (x.ModuleBase as ModuleECAT).StationAddress.Value.CompareTo((y.ModuleBase as ModuleECAT).StationAddress.Value));
@@ -1127,7 +1128,7 @@ namespace ECATBuilder
             var currectPreviousInfo = currentModule.PreviousInfo;
             var nextModuleInfoList = EcatUtility.GetConnectedModuleInfoList(nodeId, moduleId);
             if (!nextModuleInfoList.Any()) { return ret; }
-            var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.A, currectPreviousInfo.IsRightModule);
+            var availableSlaveList = this.GetAvailableSlaveOutputPortList(currectPreviousInfo.NodeId, currectPreviousInfo.ModuleId, PortType.EBUS, currectPreviousInfo.IsRightModule);
             availableSlaveList.Add(currectPreviousInfo.Port); //cpu remove 1xN 會有多個接口可以插同一串
             availableSlaveList.Sort();
             nextModuleInfoList.Sort((ModuleInfo x, ModuleInfo y) => (x.ModuleBase as ModuleECAT).StationAddress.Value.CompareTo((y.ModuleBase as ModuleECAT).StationAddress.Value));

@@ -130,10 +130,10 @@ namespace ECATBuilder
 
             // Rxpdo entries are labelled IN and listed first, Txpdo entries follow as OUT, each
             // sorted by station address.
-            var inlist = ioMappingList.Where(x => x.Type == PdoType.Rxpdo).OrderBy(y => y.StationAddress).ToList();
+            var inlist = ioMappingList.Where(x => x.Type == PdoType.RxPdo).OrderBy(y => y.StationAddress).ToList();
             CreateMasterIOMappingTreeList(inlist);
 
-            var outlist = ioMappingList.Where(x => x.Type == PdoType.Txpdo).OrderBy(y => y.StationAddress).ToList();
+            var outlist = ioMappingList.Where(x => x.Type == PdoType.TxPdo).OrderBy(y => y.StationAddress).ToList();
             CreateMasterIOMappingTreeList(outlist);
         }
 
@@ -157,7 +157,7 @@ namespace ECATBuilder
             {
                 string name = info.DeviceName + "[" + info.StationAddress + "]." + info.Name;
                 string dataType = info.DataType;
-                string channel = (info.Type == PdoType.Rxpdo) ? "IN" : "OUT";
+                string channel = (info.Type == PdoType.RxPdo) ? "IN" : "OUT";
 
                 // Zero-bit entries are skipped without advancing the offset; export filters the
                 // same entries out.
@@ -248,8 +248,8 @@ namespace ECATBuilder
                         worksheet.Cells["D1"].Value = Resource.Resx.MasterConfigForm.COMMENT;
 
 
-                        var inList = TagForIsp.IoMappingDic.Where(x => x.Value.Type == PdoType.Rxpdo && x.Value.BitLen > 0).OrderBy(y => y.Value.StationAddress);
-                        var outList = TagForIsp.IoMappingDic.Where(x => x.Value.Type == PdoType.Txpdo && x.Value.BitLen > 0).OrderBy(y => y.Value.StationAddress);
+                        var inList = TagForIsp.IoMappingDic.Where(x => x.Value.Type == PdoType.RxPdo && x.Value.BitLen > 0).OrderBy(y => y.Value.StationAddress);
+                        var outList = TagForIsp.IoMappingDic.Where(x => x.Value.Type == PdoType.TxPdo && x.Value.BitLen > 0).OrderBy(y => y.Value.StationAddress);
 
                         int row = 2;
                         foreach (KeyValuePair<string, IOMappingInfo> pair in inList)

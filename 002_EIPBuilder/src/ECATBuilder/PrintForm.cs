@@ -7,13 +7,11 @@ using System.Windows.Forms;
 using System.IO;
 using System.Diagnostics;
 using EIPBuilder.Utility;
-using EIPBuilder.Ethernet;
 using EIPBuilder.EIP;
 using EIPBuilder;
 using Delta.ESIPaser;
 using EIPBuilder.ECAT;
 using EIPBuilder.NetworkNode;
-using EIPBuilder.NetworkNode.Cpu;
 
 namespace ECATBuilder
 {
@@ -223,8 +221,8 @@ namespace ECATBuilder
                         string strIOMapping = string.Empty;
                         // Inputs (TX_PDO) are listed before outputs, and each call starts its own
                         // offsets at 0.
-                        strIOMapping = GetSlaveIOMapping(PdoType.TX_PDO, ini, strNodeId);
-                        strIOMapping += GetSlaveIOMapping(PdoType.RX_PDO, ini, strNodeId);
+                        strIOMapping = GetSlaveIOMapping(PdoType.TxPdo, ini, strNodeId);
+                        strIOMapping += GetSlaveIOMapping(PdoType.RxPdo, ini, strNodeId);
                         DocumentHelper.InsertValue("{@value_7}", strIOMapping);
 
                         BaseOperator baseOperator2 = ProjectInfo.GetOperator();
@@ -341,15 +339,15 @@ namespace ECATBuilder
             List<IOMappingInfo> LstAllIoMapping = new List<IOMappingInfo>();
             //取出idsp中所有的ECAT类型主站下的IO映射
             LstAllIoMapping = TagForIsp.IoMappingDic.Values.ToList();
-            List<IOMappingInfo> LstMasterInput = LstAllIoMapping.Where(x => x.Type == PdoType.TX_PDO).ToList();
-            List<IOMappingInfo> LstMasterOutput = LstAllIoMapping.Where(x => x.Type == PdoType.RX_PDO).ToList();
+            List<IOMappingInfo> LstMasterInput = LstAllIoMapping.Where(x => x.Type == PdoType.TxPdo).ToList();
+            List<IOMappingInfo> LstMasterOutput = LstAllIoMapping.Where(x => x.Type == PdoType.RxPdo).ToList();
             string strinput = string.Empty;
             int offset = 0;
             foreach (var item in LstMasterInput)
             {
                 string strHardware = item.DeviceName + "[" + item.StationAddress.ToString() + "]" + "." + item.Name;
                 string strDataType = item.DataType;
-                string strDirection = item.Type == PdoType.TX_PDO ? "IN" : "OUT";
+                string strDirection = item.Type == PdoType.TxPdo ? "IN" : "OUT";
                 // The size is whole bytes, BitLen / 8 in integer division. Entries of 16 and 32
                 // bits get offsets 0 and 2, and the next entry starts at 6.
                 int valueOffset = item.BitLen / 8;
@@ -370,7 +368,7 @@ namespace ECATBuilder
             {
                 string strHardware = item.DeviceName + "[" + item.StationAddress.ToString() + "]" + "." + item.Name;
                 string strDataType = item.DataType;
-                string strDirection = item.Type == PdoType.TX_PDO ? "IN" : "OUT";
+                string strDirection = item.Type == PdoType.TxPdo ? "IN" : "OUT";
                 int valueOffset = item.BitLen / 8;
                 string strSymbol = item.Symbol;
                 string strComment = item.Comment;
@@ -394,7 +392,7 @@ namespace ECATBuilder
         private string GetSlaveIOMapping(PdoType type, Delta.IO.Ini ini, string strNodeId)
         {
             string strResult = string.Empty;
-            string strPdoSections = type == PdoType.TX_PDO ? "TxPdoSections" : "RxPdoSections";
+            string strPdoSections = type == PdoType.TxPdo ? "TxPdoSections" : "RxPdoSections";
             string m_strPdoSections = ini.ReadString("Device", strPdoSections, "", 1024);
             // An empty section list splits into one empty name. Its Sm lookup returns the "-1"
             // default, so it is skipped by the check below.
@@ -427,7 +425,7 @@ namespace ECATBuilder
                         //Grid Hardware
                         string strHardware = strDeviceType + "[" + strNodeId + "]" + "." + m_strPdoName + "." + strL2Name;
                         //比较是输入还是输出
-                        string strDirection = type == PdoType.TX_PDO ? "IN" + ": " : "OUT" + ": ";
+                        string strDirection = type == PdoType.TxPdo ? "IN" + ": " : "OUT" + ": ";
                         //绑定变量 symbol
                         string key = strNodeId.ToString() + '.' + pdoIndex.ToString() + '.' + m_entryIndex.ToString() + '.' + m_entrySubIndex.ToString();
                         string strSymbol = TagForIsp.IoMappingDic[key].Symbol;

@@ -93,8 +93,8 @@ namespace ECATBuilder
             }
             else if (tabControl.SelectedTab == tabPage_PdoMapping)
             {
-                CreatePdoTreeList(PdoType.Tx);
-                CreatePdoTreeList(PdoType.Rx);
+                CreatePdoTreeList(PdoType.TxPdo);
+                CreatePdoTreeList(PdoType.RxPdo);
 
                 GetFocusNode();
                 ShowButton();
@@ -102,8 +102,8 @@ namespace ECATBuilder
             else if (tabControl.SelectedTab == tabPage_IOMapping)
             {
                 IOMapping_TreeList.Nodes.Clear();
-                CreateIOMappingTreeList(PdoType.Tx);
-                CreateIOMappingTreeList(PdoType.Rx);
+                CreateIOMappingTreeList(PdoType.TxPdo);
+                CreateIOMappingTreeList(PdoType.RxPdo);
             }
             else if (tabControl.SelectedTab == tabPage_InitCmd)
             {
@@ -342,13 +342,13 @@ namespace ECATBuilder
                 ShowButton();
 
                 string pdoType = "TxPdo";
-                PdoType pdoDirect = PdoType.Tx;
+                PdoType pdoDirect = PdoType.TxPdo;
 
                 // Any tree other than the input tree is taken as the output (Rx) tree.
                 if (this.CurrFocusTreelist.Name != cellMergeTreeList_Input.Name)
                 {
                     pdoType = "RxPdo";
-                    pdoDirect = PdoType.Rx;
+                    pdoDirect = PdoType.RxPdo;
                 }
 
                 string mappingSelected = CurrFocusTreeListNode.GetValue(PDO_MAPPING_COL_SECTION_NAME).ToString();
@@ -496,12 +496,12 @@ namespace ECATBuilder
             // nothing.
             if (tabControl.SelectedTab == tabPage_General)
             {
-                this.ProjectInfo.GetOperator().SetModuleBaseInfo(NodeId, IsRight, ModuleId, (uint)numUpDown_NodeId.Value);
+                ProjectInfo.GetOperator().SetModuleBaseInfo(NodeId, IsRight, ModuleId, (uint)numUpDown_NodeId.Value);
             }
             else if (tabControl.SelectedTab == tabPage_PdoMapping)
             {
-                SavePdoMappingToIni(PdoType.Tx);
-                SavePdoMappingToIni(PdoType.Rx);
+                SavePdoMappingToIni(PdoType.TxPdo);
+                SavePdoMappingToIni(PdoType.RxPdo);
             }
         }
 
@@ -619,10 +619,10 @@ namespace ECATBuilder
                 // skips sections marked this way.
                 this.DeviceIni.WriteString(mappingName, "Symbol", "Remove");
                 this.DeviceIni.SaveToFile();
-                PdoType pdoDirecttion = PdoType.Tx;
+                PdoType pdoDirecttion = PdoType.TxPdo;
                 if (this.CurrFocusTreelist.Name == cellMergeTreeList_Output.Name)
                 {
-                    pdoDirecttion = PdoType.Rx;
+                    pdoDirecttion = PdoType.RxPdo;
                 }
                 int idx = DeviceIni.ReadInteger(mappingName, "Index", -1);
                 TagForIsp.RemoveIOMappingDic(ModuleEcat.StationAddress.Value, pdoDirecttion, idx, -1, -1);
@@ -643,7 +643,7 @@ namespace ECATBuilder
                 return;
 
             string currMappingName = RootOfCurrFocusTreeListNode.GetValue(PDO_MAPPING_COL_SECTION_NAME).ToString();
-            var pdoType = this.CurrFocusTreelist.Name == cellMergeTreeList_Input.Name ? PdoType.Tx : PdoType.Rx;
+            var pdoType = this.CurrFocusTreelist.Name == cellMergeTreeList_Input.Name ? PdoType.TxPdo : PdoType.RxPdo;
 
             PdoSettingForm frm = new PdoSettingForm(PdoSettingMode.Edit, pdoType);
             int index = DeviceIni.ReadInteger(currMappingName, "Index", -1);
@@ -659,8 +659,8 @@ namespace ECATBuilder
         #region PDO Config
         private void CreatePdoTreeList(PdoType type)
         {
-            CellMergeTreeList tl = (type == PdoType.Tx) ? cellMergeTreeList_Input : cellMergeTreeList_Output;
-            string pdoName = (type == PdoType.Tx) ? "TxPdoSections" : "RxPdoSections";
+            CellMergeTreeList tl = (type == PdoType.TxPdo) ? cellMergeTreeList_Input : cellMergeTreeList_Output;
+            string pdoName = (type == PdoType.TxPdo) ? "TxPdoSections" : "RxPdoSections";
             // The tree is cleared first, so a device with no sections of this kind shows an empty
             // tree.
             tl.Nodes.Clear();
@@ -716,10 +716,10 @@ namespace ECATBuilder
 
         private void SavePdoMappingToIni(PdoType type)
         {
-            CellMergeTreeList cmtl = (type == PdoType.Tx) ? cellMergeTreeList_Input : cellMergeTreeList_Output;
+            CellMergeTreeList cmtl = (type == PdoType.TxPdo) ? cellMergeTreeList_Input : cellMergeTreeList_Output;
             // The Sm written depends on the tree: Tx mappings get SM_INPUT and Rx mappings get
             // SM_OUTPUT.
-            string pdoSm = (type == PdoType.Tx) ? SM_INPUT : SM_OUTPUT;
+            string pdoSm = (type == PdoType.TxPdo) ? SM_INPUT : SM_OUTPUT;
 
             foreach (TreeListNode node in cmtl.Nodes)
             {

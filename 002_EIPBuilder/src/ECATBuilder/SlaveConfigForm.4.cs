@@ -1,6 +1,5 @@
 using System;
 using Delta.ESIPaser;
-using Delta.Utility;
 using System.Resources;
 using System.Globalization;
 using System.Collections.Generic;

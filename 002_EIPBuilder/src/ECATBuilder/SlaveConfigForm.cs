@@ -10,13 +10,9 @@ using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList;
 using Delta.ESIPaser;
-using ECATBuilder.DAL;
 using Delta.IO;
 using System.Xml.XPath;
 using ECATBuilder.Communication;
-using ECATBuilder.SDO;
-using ECATBuilder.Utility;
-using ECATBuilder.Symbol;
 using DevExpress.Data.Access;
 using EIPBuilder;
 using ECATBuilder;
@@ -590,7 +586,7 @@ namespace ECATBuilder
         {
             // The key name picks the direction. Its value is a comma-separated list of PDO section
             // names.
-            string pdoType = type == PdoType.TxPDO ? "TxPdoSections" : "RxPdoSections";
+            string pdoType = type == PdoType.TxPdo ? "TxPdoSections" : "RxPdoSections";
 
             string[] pdoSections = DeviceIni.ReadString("Device", pdoType, "", 1024).Split(',');
 
@@ -633,7 +629,7 @@ namespace ECATBuilder
                                             // The name shown is type[station].pdo.entry. It is for
                                             // display only.
                                             string deviceName = typeStr + "[" + ModuleEcat.StationAddress + "]." + pdoName + "." + symbolName;
-                                            string position = type == PdoType.TxPDO ? "IN:" : "OUT:";
+                                            string position = type == PdoType.TxPdo ? "IN:" : "OUT:";
                                             // The key joins station, PDO index, entry index and
                                             // subindex with dots. It addresses the symbol map and
                                             // is kept in a hidden column for later edits.

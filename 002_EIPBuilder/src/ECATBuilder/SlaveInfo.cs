@@ -1,6 +1,5 @@
 namespace ECATBuilder
 {
-    using EIPBuilder.EDS;
 
 
     using Delta.ESIPaser;
@@ -8,7 +7,6 @@ namespace ECATBuilder
     using EIPBuilder.NetworkNode;
     using EIPBuilder.Utility;
     using ECATBuilder.Communication;
-    using EIPScanner.Comm;
     using Resource;
 
     /// <summary>

@@ -2,7 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System;
 
-namespace EIPBuilder
+namespace EIPBuilder.Utility
 {
     static class Compression
     {

@@ -383,8 +383,8 @@ namespace EIPBuilder
         configSlave.Description.RevisionNo = (uint)iniFile.ReadInteger("Device", "RevisionNo", 0);
         // Tx PDOs are applied before Rx, then init commands, operation mode, modular slots and
         // startup settings, all against the same slave entry.
-        SetPdoConfig(iniFile, configSlave, Delta.ESIPaser.PdoType.Tx);
-        SetPdoConfig(iniFile, configSlave, Delta.ESIPaser.PdoType.Rx);
+        SetPdoConfig(iniFile, configSlave, Delta.ESIPaser.PdoType.TxPdo);
+        SetPdoConfig(iniFile, configSlave, Delta.ESIPaser.PdoType.RxPdo);
         SetInitCmdsConfig(iniFile, configSlave);
         SetOpMode(iniFile, configSlave);
         SetMdp(configSlave, moduleEcat);
@@ -442,7 +442,7 @@ namespace EIPBuilder
       // no selection the slave gets no DC settings.
       configSlave.Dc = new ECATBuilder.ConfigGenerator.Slave.SlaveDc();
       string[] descArray = desc.Split(',');
-      int indexOf = descArray.FindIndex(x => x.Equals(selectDesc));
+      int indexOf = Array.FindIndex(descArray, x => x.Equals(selectDesc));
       string[] nameArray = names.Split(',');
       string operationMode = nameArray[indexOf];
       configSlave.Dc.OperationMode = operationMode;
@@ -495,7 +495,7 @@ namespace EIPBuilder
     {
       // The device section lists the PDO sections as a comma-separated list, e.g. "Pdo1,Pdo2";
       // each named section carries Index, Symbol, Sm, Mandatory and its entry sections.
-      string pdoSectionsKey = (pdoType == Delta.ESIPaser.PdoType.Tx) ? "TxPdoSections" : "RxPdoSections";
+      string pdoSectionsKey = (pdoType == Delta.ESIPaser.PdoType.TxPdo) ? "TxPdoSections" : "RxPdoSections";
       string pdoSections = esiIni.ReadString("Device", pdoSectionsKey, "", 1024);
       if (string.IsNullOrWhiteSpace(pdoSections))
       {
@@ -516,7 +516,7 @@ namespace EIPBuilder
         {
           if (pdoStatus.Contains("Edit"))
           {
-            string pdoType_Str = (pdoType == Delta.ESIPaser.PdoType.Tx) ? "Tx" : "Rx";
+            string pdoType_Str = (pdoType == Delta.ESIPaser.PdoType.TxPdo) ? "Tx" : "Rx";
             string pdoName = esiIni.ReadString(pdoSection, "Name", "");
             configSlave.EditPdo(pdoIndex, pdoType_Str, pdoName);
           }

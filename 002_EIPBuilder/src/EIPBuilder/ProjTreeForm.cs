@@ -502,8 +502,8 @@ namespace EIPBuilder
 
                 // Modules with no E-bus port on either side have no coupler diagram, so only the
                 // network diagram is shown and any visible coupler diagram is closed.
-                bool hadEbusOutoutPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: false, portType: PortType.E_BUS);
-                bool hadEbusInputPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: true, portType: PortType.E_BUS);
+                bool hadEbusOutoutPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: false, portType: PortType.EBUS);
+                bool hadEbusInputPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: true, portType: PortType.EBUS);
                 EcatCouplerForm ecatCouplerForm = null;
                 if (!hadEbusInputPort && !hadEbusOutoutPort)
                 {
@@ -1326,8 +1326,8 @@ namespace EIPBuilder
                 return;
             }
 
-            bool hadEbusOutoutPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: false, portType: PortType.E_BUS);
-            bool hadEbusInputPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: true, portType: PortType.E_BUS);
+            bool hadEbusOutoutPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: false, portType: PortType.EBUS);
+            bool hadEbusInputPort = EcatUtility.CheckPhysicsExists(ecatModule.Device.Physics, isMii: true, portType: PortType.EBUS);
             // Double click opens a coupler diagram only for modules with an E-bus port on either
             // side.
             if (!hadEbusInputPort && !hadEbusOutoutPort)
@@ -1596,12 +1596,12 @@ namespace EIPBuilder
                                                         .StartupChecking
                                                         .DeepClone<StartupChecking>();
 
-                TagForIsp.AddIOMappingDic(PdoType.INPUT,
+                TagForIsp.AddIOMappingDic(PdoType.TxPdo,
                                           iniPath,
                                           targetModuleEcat.StationAddress.Value);
                 // The old keys are copied out before any Remove call, because a dictionary cannot
                 // be changed while a query over it is still being enumerated.
-                TagForIsp.AddIOMappingDic(PdoType.OUTPUT,
+                TagForIsp.AddIOMappingDic(PdoType.RxPdo,
                                           iniPath,
                                           targetModuleEcat.StationAddress.Value);
 

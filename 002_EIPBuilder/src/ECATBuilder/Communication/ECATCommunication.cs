@@ -3,7 +3,6 @@ using DevExpress.XtraEditors;
 using Delta.Communication.Protocol;
 using Delta.ESIInstall;
 using Delta.ESIPaser;
-using Delta.ESIPaser.DataType;
 using Delta.ESIPaser.EsiCache;
 using Delta.PLC.Common.Logger;
 using EIPBuilder;

@@ -30,10 +30,6 @@ namespace EIPBuilder.EIP
 {
     public partial class MainForm : XtraForm, IMainForm_Subject
     {
-        #region 用来查找windows
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder strText, int maxCount);
-        #endregion
         /// <summary>
         /// Call download form
         /// </summary>

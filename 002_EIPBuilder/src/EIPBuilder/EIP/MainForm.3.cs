@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Delta.Libraries.UI;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Resource.Resx;
 using EIPBuilder.Language;
 using ECATBuilder;
-using ParamSetting;
 using ECATBuilder.EIP;
 using DevExpress.XtraEditors;
 

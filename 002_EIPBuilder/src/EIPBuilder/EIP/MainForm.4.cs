@@ -17,17 +17,11 @@ using DevExpress.XtraTab;
 using EIPBuilder.Forms;
 using EIPBuilder.NetworkNode;
 using EIPBuilder.Utility;
-using ECATBuilder.NetworkNode;
 using ECATBuilder;
 using ECATBuilder.Communication;
-using EIPBuilder.Common;
 using Delta.ESIPaser;
-using Delta.ESIPaser.Beans;
 using Delta.IO;
-using Delta.Log;
-using Delta.Log.FileService;
 using DevExpress.XtraSplashScreen;
-using ECATBuilder.Forms;
 using Resource.Resx;
 
 
@@ -577,8 +571,8 @@ namespace EIPBuilder.EIP
             node.CpuModule.Name = (node.CpuModule.ModuleBase as ModuleECAT).StationAddress.ToString();
 
             // Both the TX and RX PDO mappings are registered under the same station address.
-            TagForIsp.AddIOMappingDic(PdoType.TXPDO, CpuIni, stationAdd);
-            TagForIsp.AddIOMappingDic(PdoType.RXPDO, CpuIni, stationAdd);
+            TagForIsp.AddIOMappingDic(PdoType.TxPdo, CpuIni, stationAdd);
+            TagForIsp.AddIOMappingDic(PdoType.RxPdo, CpuIni, stationAdd);
             string ecatDbPath = ProjectInfo.GetEcatDbPath(CpuIni);
             (node.CpuModule.ModuleBase as ModuleECAT).InitialSlotInfo(CpuIni, EcatUtility.GetEsiPath(node.CpuModule));
             //==        
@@ -643,8 +637,8 @@ namespace EIPBuilder.EIP
             uint stationAdd = (node.CpuModule.ModuleBase as ModuleECAT).StationAddress.Value;
             node.CpuModule.Name = (node.CpuModule.ModuleBase as ModuleECAT).StationAddress.ToString();
 
-            TagForIsp.AddIOMappingDic(PdoType.TXPDO, CpuIni,stationAdd); 
-            TagForIsp.AddIOMappingDic(PdoType.RXPDO, CpuIni, stationAdd);            
+            TagForIsp.AddIOMappingDic(PdoType.TxPdo, CpuIni,stationAdd); 
+            TagForIsp.AddIOMappingDic(PdoType.RxPdo, CpuIni, stationAdd);            
             string ecatDbPath = ProjectInfo.GetEcatDbPath(CpuIni);
             (node.CpuModule.ModuleBase as ModuleECAT).InitialSlotInfo(CpuIni, EcatUtility.GetEsiPath(node.CpuModule));
             //==
@@ -696,8 +690,8 @@ namespace EIPBuilder.EIP
             uint stationAdd = (node.CpuModule.ModuleBase as ModuleECAT).StationAddress.Value;
             node.CpuModule.Name = (node.CpuModule.ModuleBase as ModuleECAT).StationAddress.ToString();
 
-            TagForIsp.AddIOMappingDic(PdoType.TXPDO, CpuIni, stationAdd);
-            TagForIsp.AddIOMappingDic(PdoType.RXPDO, CpuIni, stationAdd);
+            TagForIsp.AddIOMappingDic(PdoType.TxPdo, CpuIni, stationAdd);
+            TagForIsp.AddIOMappingDic(PdoType.RxPdo, CpuIni, stationAdd);
             string ecatDbPath = ProjectInfo.GetEcatDbPath(CpuIni);
             (node.CpuModule.ModuleBase as ModuleECAT).InitialSlotInfo(CpuIni, EcatUtility.GetEsiPath(node.CpuModule));
             //==

@@ -7,41 +7,22 @@ namespace EIPBuilder.EIP
     using System.Drawing;
 
     using EIPBuilder;
-    using EIPBuilder.Controls;
-    using EIPBuilder.Helpers;
-    using EIPBuilder.Utilities;
 
-    using Delta.Communication;
     using System.Windows.Forms;
     using Delta.ESIPaser;
-    using Delta.ESIPaser.UI;
-    using LibXportView;
-    using Delta.EDSPaser;
-    using Delta.Communication.Win32;
-    using EIPBuilder.Diagnostic;
     using DevExpress.XtraEditors;
-    using EIPBuilder.TreeList;
     using DevExpress.XtraBars;
     using DevExpress.XtraBars.Docking;
     using DevExpress.XtraBars.Docking2010.Views.Tabbed;
     using DevExpress.XtraBars.Docking2010.Views;
     using EIPBuilder.EIP;
-    using Delta.UtilityHelper;
     using System.Security.Principal;
-    using Delta.UtilityHelper.Logger;
     using System.Drawing.Printing;
-    using EIPBuilder.Helpers.Revision;
-    using Delta.UtilityHelper.BuilderJson;
-    using Delta.UtilityHelper.DataBase;
 
     using DevExpress.XtraSplashScreen;
-    using Delta.UtilityHelper.MailConnector;
-    using EIPBuilder.EIP.Helper;
-    using EIPBuilder.Dialogs;
     using Delta.ESIInstall;
 
     using EIPBuilder.Forms;
-    using EIPBuilder.Extensions;
     #endregion
 
     public partial class MainForm : DevExpress.XtraEditors.XtraForm, IMainForm_Subject

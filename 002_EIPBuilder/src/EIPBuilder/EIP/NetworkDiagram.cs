@@ -547,7 +547,7 @@ namespace EIPBuilder.EIP
                                     throw new Exception();
                                 }
 
-                                if ( ECATBuilder.EcatUtility.CheckPhysicsExists(coupler.Device.Physics,false, Delta.ESIPaser.PortType.EBus) )
+                                if ( ECATBuilder.EcatUtility.CheckPhysicsExists(coupler.Device.Physics,false, Delta.ESIPaser.PortType.EBUS) )
                                 {
                                     ECATBuilder.EcatCouplerForm couplerForm = this.mainForm.OpenCouplerDiagram(coupler, true);
                                     couplerForm.EcatCouplerDiagram.HighlightSelectedNode(ModuleInfo.CPU_MOUDLE_ID);

@@ -150,6 +150,59 @@ namespace EIPBuilder.NetworkNode
         }
 
         /// <summary>
+        /// 以描述文件增加一個Node，位於網路列表最後
+        /// </summary>
+        /// <param name="descFilePath">CPU模組描述文件路徑</param>
+        /// <param name="parameters">交給SetModuleBaseInfo的參數</param>
+        /// <returns>回傳剛新增的Node的Id，失敗為-1</returns>
+        public virtual int AddNode(string descFilePath, object parameters = null)
+        {
+            int nodeId = AddNode();
+            if (nodeId == -1)
+                return -1;
+            SetCpuModuleDescFilePath(nodeId, descFilePath);
+            if (!SetModuleBaseInfo(nodeId, true, ModuleInfo.CPU_MOUDLE_ID, parameters))
+                return -1;
+            return nodeId;
+        }
+
+        /// <summary>
+        /// 在指定Node之後增加一個從站Node；此網路沒有從站鏈，新Node位於網路列表最後
+        /// </summary>
+        /// <returns>回傳剛新增的Node的Id，前級Node不存在時為-1</returns>
+        public virtual int AddSlaveNode(string descFilePath, int beforeNodeId = 0, int beforeModuleId = -1, ECATBuilder.Port beforePort = ECATBuilder.Port.DEFAULT, object parameters = null)
+        {
+            if (!Nodes.Exists(n => n.Id == beforeNodeId))
+                return -1;
+            return AddNode(descFilePath, parameters);
+        }
+
+        /// <summary>
+        /// 在指定Node之後插入一個從站Node，新Node在網路列表中緊接於前級Node之後
+        /// </summary>
+        /// <returns>回傳剛插入的Node的Id，前級Node不存在時為-1</returns>
+        public virtual int InsertSlaveNode(string descFilePath, int beforeNodeId, int beforeModuleId, ECATBuilder.Port beforePort, object parameters = null)
+        {
+            if (!Nodes.Exists(n => n.Id == beforeNodeId))
+                return -1;
+            int nodeId = AddNode(descFilePath, parameters);
+            if (nodeId == -1)
+                return -1;
+            MoveNode(nodeId, Nodes.FindIndex(n => n.Id == beforeNodeId) + 1);
+            return nodeId;
+        }
+
+        /// <summary>
+        /// 在插入Node後觸發事件，如同AddNodeEnd
+        /// </summary>
+        /// <param name="targetNodeId">前級Node的Id</param>
+        /// <param name="addedNodeId">插入後的nodeId</param>
+        public virtual void InsertSlaveNodeEnd(int targetNodeId, int addedNodeId)
+        {
+            AddNodeEnd(addedNodeId);
+        }
+
+        /// <summary>
         /// 自現有網路列表中刪除指定的節點
         /// </summary>
         /// <param name="nodeId">欲刪除Node的Id</param>

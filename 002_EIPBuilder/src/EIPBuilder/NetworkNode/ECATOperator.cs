@@ -6,7 +6,6 @@ using Delta.ESIPaser;
 using ECATBuilder;
 using ECATBuilder.EventClass;
 using EIPBuilder.Utility;
-using EIPBuilder.Service;
 using Ini = Delta.IO.Ini;
 
 namespace EIPBuilder.NetworkNode
@@ -129,7 +128,7 @@ namespace EIPBuilder.NetworkNode
                     }
 
                     //默认选择和设备相同的上一级的空余端口
-                    var preDefPortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.ETHERNET, preModuleIECAT.Device.Physics);
+                    var preDefPortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.MII, preModuleIECAT.Device.Physics);
                     // A previous station whose physics offers no Ethernet output port cannot feed
                     // a slave.
                     if(preDefPortList.Count == 0)
@@ -149,7 +148,7 @@ namespace EIPBuilder.NetworkNode
                         // Free ports are counted on a fresh ECATOperator rather than on this
                         // instance.
                         EcatCouplerOperator ecatOperator = new EcatCouplerOperator(new ECATOperator());
-                        var portList = ecatOperator.GetAvailableSlaveOutputPortList(previousNodeId, previousNode.CpuModule.Id, PortType.ETHERNET, true);
+                        var portList = ecatOperator.GetAvailableSlaveOutputPortList(previousNodeId, previousNode.CpuModule.Id, PortType.MII, true);
                         if(portList.Count == 0)
                         {
                             throw new Exception();
@@ -217,7 +216,7 @@ namespace EIPBuilder.NetworkNode
             //节点允许挂载从站
             EcatCouplerOperator ecatCouplerOperator = new EcatCouplerOperator(this);
             // If no output port is free, nothing is added and the node list stays unchanged.
-            var portList = ecatCouplerOperator.GetAvailableSlaveOutputPortList(beforeNodeId, beforeModuleId, PortType.ETHERNET, true);
+            var portList = ecatCouplerOperator.GetAvailableSlaveOutputPortList(beforeNodeId, beforeModuleId, PortType.MII, true);
             if(portList.Count == 0)
             {
                 return -1;
@@ -352,7 +351,7 @@ namespace EIPBuilder.NetworkNode
             // Only devices whose input port type is Ethernet can be inserted. The physics string
             // is read from the source description file, before any copy of it is made.
             var inputPortType = ECATBuilder.EcatUtility.GetInputPortType(physics);
-            if (inputPortType != PortType.ETHERNET)
+            if (inputPortType != PortType.MII)
             {
                 return -1;
             }
@@ -364,7 +363,7 @@ namespace EIPBuilder.NetworkNode
             {
                 // Inserting needs a port that is already in use, because there must be a
                 // downstream station to re-link.
-                var portList = ecatCouplerOperator.GetUnavailableSlaveOutputPortList(beforeNodeId, beforeModuleId, PortType.ETHERNET, true);
+                var portList = ecatCouplerOperator.GetUnavailableSlaveOutputPortList(beforeNodeId, beforeModuleId, PortType.MII, true);
                 if(portList.Count == 0)
                 {
                     return -1;
@@ -428,7 +427,7 @@ namespace EIPBuilder.NetworkNode
 
                 ESIDbToStruct(ProjectInfo.GetEcatDbPath(copyIniPath), copyIniPath, moduleECAT);
 
-                var freeOutPutPortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.ETHERNET, physics);
+                var freeOutPutPortList = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.MII, physics);
 
                 #region Add Slave Module
 

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using ECATBuilder;
-using EIPBuilder.Service;
 using EIPBuilder.Utility;
 
 namespace EIPBuilder.NetworkNode

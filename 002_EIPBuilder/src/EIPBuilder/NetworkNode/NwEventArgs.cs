@@ -36,7 +36,7 @@ namespace EIPBuilder.NetworkNode
         /// obj is the item acted on; newValue and oldValue hold the change and may be unused by
         /// some events.
         /// </summary>
-        public NwEventArgs(Event eventType, int nodeId, object obj, object newValue, object oldValue)
+        public NwEventArgs(Event eventType, int nodeId, object obj = null, object newValue = null, object oldValue = null)
         {
             EventType = eventType;
             NodeId = nodeId;

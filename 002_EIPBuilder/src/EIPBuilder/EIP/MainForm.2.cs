@@ -20,6 +20,7 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraSplashScreen;
 using Microsoft.Win32;
 using ECATBuilder;
+using EIPBuilder.EIP.About;
 using EIPBuilder.Layout;
 using EIPBuilder.MessageWindow;
 using EIPBuilder.NetworkNode;

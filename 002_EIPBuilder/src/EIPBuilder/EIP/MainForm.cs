@@ -17,6 +17,7 @@ using System.Windows.Forms;
 using System.IO;
 using DevExpress.XtraTreeList;
 using EIPBuilder.EIP;
+using EIPBuilder.Forms;
 using EIPBuilder.MessageWindow;
 using EIPBuilder.NetworkNode;
 using Resource.Resx;

@@ -362,6 +362,7 @@ namespace FileManager
 
         private void wizardControl_FinishClick(object sender, CancelEventArgs e)
         {
+            FileOperator.OnWizardComplete();
             Close();
         }
 

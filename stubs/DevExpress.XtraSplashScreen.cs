@@ -1,15 +1,45 @@
 // Stand-in for DevExpress.XtraSplashScreen, which is not to be had here: the types and members the code calls, on System.Windows.Forms.
+// The wait form is an instance of the form type handed in, shown modeless and top-most on the calling thread.
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using DevExpress.Utils;
 namespace DevExpress.XtraSplashScreen {
   public class SplashScreenManager : Component {
+    static SplashScreenManager lastShown;
+    readonly Type formType;
+    Form form;
     public SplashScreenManager() { }
-    public SplashScreenManager(Form parentForm, Type splashFormType, bool useFadeIn, bool useFadeOut) { }
+    public SplashScreenManager(Form parentForm, Type splashFormType, bool useFadeIn, bool useFadeOut) { formType = splashFormType; }
     public int ClosingDelay { get; set; }
-    public bool IsSplashFormVisible { get; }
-    public void ShowWaitForm() { } public void CloseWaitForm() { } public void SetWaitFormDescription(string description) { } public static void CloseForm(bool throwExceptionIfAlreadyClosed) { }
+    public bool IsSplashFormVisible { get { return form != null && !form.IsDisposed; } }
+    /// <summary>Shows a new wait form of the type handed in; nothing when there is no type or one is already shown.</summary>
+    public void ShowWaitForm() {
+      if (formType == null || IsSplashFormVisible) return;
+      form = (Form)Activator.CreateInstance(formType);
+      form.ShowInTaskbar = false;
+      form.TopMost = true;
+      form.StartPosition = FormStartPosition.CenterScreen;
+      form.Show();
+      form.Update();
+      lastShown = this;
+    }
+    public void CloseWaitForm() {
+      Form f = form;
+      form = null;
+      if (f != null && !f.IsDisposed) OnFormThread(f, f.Close);
+    }
+    /// <summary>Passes the text to the wait form's SetDescription(string), where it has one.</summary>
+    public void SetWaitFormDescription(string description) {
+      Form f = form;
+      var setDescription = f == null ? null : f.GetType().GetMethod("SetDescription", new[] { typeof(string) });
+      if (setDescription != null) OnFormThread(f, () => { setDescription.Invoke(f, new object[] { description }); f.Update(); });
+    }
+    /// <summary>Closes the wait form last shown by any manager.</summary>
+    public static void CloseForm(bool throwExceptionIfAlreadyClosed) {
+      if (lastShown != null && lastShown.IsSplashFormVisible) lastShown.CloseWaitForm();
+      else if (throwExceptionIfAlreadyClosed) throw new InvalidOperationException("The splash form is already closed.");
+    }
+    static void OnFormThread(Form f, Action action) { if (f.InvokeRequired) f.Invoke(action); else action(); }
+    protected override void Dispose(bool disposing) { if (disposing) CloseWaitForm(); base.Dispose(disposing); }
   }
 }

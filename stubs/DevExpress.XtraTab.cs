@@ -1,12 +1,36 @@
 // Stand-in for DevExpress.XtraTab, which is not to be had here: the types and members the code calls, on System.Windows.Forms.
+// TabPages holds every page; the tab control shows those whose PageVisible is true, in that order.
 using System;
-using System.Drawing;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
-using DevExpress.Utils;
 namespace DevExpress.XtraTab {
-  using System.Collections.Generic;
-  public class XtraTabControl : Control, ISupportInitialize { public void BeginInit() { } public void EndInit() { } public XtraTabPageCollection TabPages { get; } public void BeginUpdate() { } public void EndUpdate() { } }
-  public class XtraTabPage : Panel { public bool PageVisible { get; set; } }
-  public class XtraTabPageCollection : System.Collections.CollectionBase, IEnumerable<XtraTabPage> { public new IEnumerator<XtraTabPage> GetEnumerator() { return null; } public void Add(XtraTabPage page) { } }
+  public class XtraTabControl : TabControl, ISupportInitialize {
+    public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
+    void ISupportInitialize.BeginInit() { } void ISupportInitialize.EndInit() { }
+    public new XtraTabPageCollection TabPages { get; }
+    public void BeginUpdate() { SuspendLayout(); } public void EndUpdate() { ResumeLayout(); }
+    internal void ShowPages() {
+      int shown = 0;
+      foreach (XtraTabPage page in TabPages) {
+        if (!page.PageVisible) { base.TabPages.Remove(page); continue; }
+        if (base.TabPages.IndexOf(page) != shown) { base.TabPages.Remove(page); base.TabPages.Insert(shown, page); }
+        shown++;
+      }
+    }
+  }
+  public class XtraTabPage : TabPage {
+    bool pageVisible = true;
+    internal XtraTabControl Owner;
+    public bool PageVisible { get { return pageVisible; } set { pageVisible = value; if (Owner != null) Owner.ShowPages(); } }
+  }
+  public class XtraTabPageCollection : IEnumerable<XtraTabPage> {
+    readonly XtraTabControl owner;
+    readonly List<XtraTabPage> pages = new List<XtraTabPage>();
+    internal XtraTabPageCollection(XtraTabControl owner) { this.owner = owner; }
+    public void Add(XtraTabPage page) { pages.Add(page); page.Owner = owner; owner.ShowPages(); }
+    public void Clear() { foreach (XtraTabPage page in pages) page.Owner = null; pages.Clear(); ((TabControl)owner).TabPages.Clear(); }
+    public IEnumerator<XtraTabPage> GetEnumerator() { return pages.GetEnumerator(); }
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
+  }
 }

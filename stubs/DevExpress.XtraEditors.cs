@@ -70,12 +70,14 @@ namespace DevExpress.XtraEditors {
   public class BaseEdit : Control {
     readonly RepositoryItem properties;
     object editValue;
+    bool showing;
     protected BaseEdit(RepositoryItem properties) { this.properties = properties; }
     public RepositoryItem Properties { get { return properties; } }
     /// <summary>The value as last set from code; the user's edits change EditValue only.</summary>
     public object OldEditValue { get; private set; }
-    public object EditValue { get { return editValue; } set { OldEditValue = editValue = value; ShowValue(value); } }
-    internal void ChangeValue(object value) { editValue = value; }
+    public object EditValue { get { return editValue; } set { OldEditValue = editValue = value; showing = true; try { ShowValue(value); } finally { showing = false; } } }
+    /// <summary>The shown value changed (by the user): EditValue follows, unless it is being shown from code.</summary>
+    internal void ChangeValue(object value) { if (!showing) editValue = value; }
     protected virtual void ShowValue(object value) { }
     /// <summary>Shows the current Properties; called once the window exists and whenever Properties change.</summary>
     protected virtual void ApplyProperties() { }

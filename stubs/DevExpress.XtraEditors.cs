@@ -113,8 +113,8 @@ namespace DevExpress.XtraEditors {
     protected virtual bool ShowsButtons { get { return true; } }
     protected override void ApplyProperties() {
       base.ApplyProperties();
-      Editor.Visible = Properties.TextEditStyle != TextEditStyles.HideTextEditor;
       if (!ShowsButtons) return;
+      Editor.Visible = Properties.TextEditStyle != TextEditStyles.HideTextEditor;
       for (int i = Controls.Count - 1; i >= 0; i--) if (Controls[i] != Editor) Controls[i].Dispose();
       foreach (EditorButton button in Properties.Buttons) {
         if (!button.Visible) continue;

@@ -24,7 +24,7 @@ namespace DevExpress.Utils {
         TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix);
     }
     // GraphicsCache belongs to the TreeList stand-in, which hands it to custom-draw handlers; its Graphics is what is drawn on.
-    static Graphics GraphicsOf(GraphicsCache cache) { return (Graphics)cache.GetType().GetProperty("Graphics").GetValue(cache); }
+    static Graphics GraphicsOf(GraphicsCache cache) { return cache.Graphics; }
   }
   public class SerializableAppearanceObject : AppearanceObject { }
   public enum DefaultBoolean { True, False }

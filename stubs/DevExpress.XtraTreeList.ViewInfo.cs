@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Drawing;
@@ -195,7 +194,6 @@ namespace DevExpress.XtraTreeList {
       object value = node.GetValue(column);
       Edit.Text = value == null ? "" : value.ToString();
       Edit.EditValue = value;
-      DxEvents.SetAutoProperty(Edit, "OldEditValue", value);
       Edit.Bounds = bounds;
       tree.Controls.Add(Edit);
       Control inner = Edit.Controls[0];
@@ -209,15 +207,11 @@ namespace DevExpress.XtraTreeList {
     internal static object CheckValue(RepositoryItemCheckEdit item, bool on) { return on ? item.ValueChecked ?? true : item.ValueUnchecked ?? false; }
     /// <summary>The item's QueryCheckStateByValue decides when it handles the value; else the value is checked when it equals ValueChecked.</summary>
     internal static CheckState QueryCheckState(RepositoryItemCheckEdit item, object value) {
-      var e = new QueryCheckStateByValueEventArgs();
-      DxEvents.SetAutoProperty(e, "Value", value);
-      DxEvents.Raise(item, "QueryCheckStateByValue", item, e);
-      if (e.Handled) return e.CheckState;
-      return Equals(value, item.ValueChecked ?? true) ? CheckState.Checked : CheckState.Unchecked;
+      return item.CheckStateOf(value);
     }
     sealed class TextHost : BaseEdit {
       readonly Control inner;
-      public TextHost(RepositoryItem item) {
+      public TextHost(RepositoryItem item) : base(item) {
         var combo = item as RepositoryItemComboBox;
         if (combo != null) { var box = new ComboBox(); foreach (object o in combo.Items) box.Items.Add(o); inner = box; }
         else inner = new TextBox { BorderStyle = BorderStyle.None };
@@ -225,32 +219,6 @@ namespace DevExpress.XtraTreeList {
         Controls.Add(inner);
       }
       public override string Text { get { return inner.Text; } set { inner.Text = value; } }
-    }
-  }
-  /// <summary>
-  /// The editor stand-in's repository items keep their events and event-argument values to themselves; until it
-  /// offers ways to raise and fill them, the tree does so through their compiler-made fields.
-  /// </summary>
-  static class DxEvents {
-    const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-    internal static void Raise(object owner, string name, object sender, EventArgs e) {
-      for (Type t = owner.GetType(); t != null; t = t.BaseType) {
-        FieldInfo f = t.GetField(name, Flags);
-        if (f == null) continue;
-        var handler = f.GetValue(owner) as Delegate;
-        if (handler == null) return;
-        try { handler.DynamicInvoke(sender, e); }
-        catch (TargetInvocationException ex) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(ex.InnerException).Throw(); }
-        return;
-      }
-    }
-    internal static void SetAutoProperty(object target, string name, object value) {
-      for (Type t = target.GetType(); t != null; t = t.BaseType) {
-        MethodInfo set = t.GetProperty(name, Flags)?.GetSetMethod(true);
-        if (set != null) { set.Invoke(target, new[] { value }); return; }
-        FieldInfo f = t.GetField("<" + name + ">k__BackingField", Flags);
-        if (f != null) { f.SetValue(target, value); return; }
-      }
     }
   }
 }

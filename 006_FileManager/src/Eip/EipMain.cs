@@ -428,7 +428,7 @@ namespace FileManager.Eip
                             {
                                 File.Delete(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png");
                             }
-                            eipItem.NWimage.Save(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png");
+                            eipItem.NWimage.Save((Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png").Replace('\\', Path.DirectorySeparatorChar));
 
                             // The icon comes from the base64 IconContents in the EDS. Without one,
                             // an icon is generated from the network image.
@@ -439,11 +439,11 @@ namespace FileManager.Eip
                                     File.Delete(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdIcon\\" + eipItem.EdsFileName + ".ico");
                                 }
                                 MemoryStream stream = new MemoryStream(Convert.FromBase64String(icon));
-                                Image.FromStream(stream).Save(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdIcon\\" + eipItem.EdsFileName + ".ico");
+                                Image.FromStream(stream).Save((Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdIcon\\" + eipItem.EdsFileName + ".ico").Replace('\\', Path.DirectorySeparatorChar));
                             }
                             else//EDS has no icon file, use net icon image
                             {
-                                eipItem.CreateIconImage().Save(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdIcon\\" + eipItem.EdsFileName + ".ico");
+                                eipItem.CreateIconImage().Save((Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdIcon\\" + eipItem.EdsFileName + ".ico").Replace('\\', Path.DirectorySeparatorChar));
                             }
                         }
                     }
@@ -846,7 +846,7 @@ namespace FileManager.Eip
                         File.Delete(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png");
                     }
 
-                    eipItem.NWimage.Save(Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png");
+                    eipItem.NWimage.Save((Utility.DescrFilePath["EIP"] + "\\EIP_EDS\\Image\\ProdNetIcon\\" + eipItem.EdsFileName + ".png").Replace('\\', Path.DirectorySeparatorChar));
                 }
             }
         }

@@ -17,6 +17,7 @@ namespace DevExpress.XtraBars.Docking {
     readonly Dictionary<DockingStyle, Splitter> splitters = new Dictionary<DockingStyle, Splitter>();
     readonly Dictionary<DockingStyle, TabControl> tabs = new Dictionary<DockingStyle, TabControl>();
     readonly Dictionary<DockingStyle, List<DockPanel>> shown = sides.ToDictionary(s => s, s => new List<DockPanel>());
+    readonly Dictionary<DockingStyle, DockPanel> front = new Dictionary<DockingStyle, DockPanel>();
     ContainerControl form; internal int Stamp;
     public DockManager() { } public DockManager(IContainer c) { c?.Add(this); }
     public void BeginInit() { } public void EndInit() { }
@@ -72,7 +73,11 @@ namespace DevExpress.XtraBars.Docking {
         }
         zones[s].Visible = splitters[s].Visible = now[s].Count > 0;
       }
-      foreach (var s in sides.Where(s => now[s].Count > 1)) tabs[s].SelectedTab = (TabPage)now[s].OrderBy(p => p.Stamp).Last().Parent;
+      // The tab shown is the panel shown last; the user's own choice of tab stays until then.
+      foreach (var s in sides.Where(s => now[s].Count > 1)) {
+        var last = now[s].OrderBy(p => p.Stamp).Last(); DockPanel was;
+        if (changed.Contains(s) || !front.TryGetValue(s, out was) || was != last) tabs[s].SelectedTab = (TabPage)(front[s] = last).Parent;
+      }
     }
 
     internal IEnumerable<XElement> SaveLayout() {
@@ -103,8 +108,8 @@ namespace DevExpress.XtraBars.Docking {
     public new DockingStyle Dock { get { return dock; } set { dock = value; manager.Relayout(); } }
     public bool DockedAsTabbedDocument { get; set; } public DockPanelOptions Options { get; } = new DockPanelOptions();
     public void DockAsTab(DockPanel panel) { dock = panel.Dock; Show(); }
-    public DockVisibility Visibility { get { return visibility; } set { visibility = value; if (value != DockVisibility.Hidden) Stamp = ++manager.Stamp; manager.Relayout(); } }
-    public new void Show() { Visibility = visibility == DockVisibility.Hidden ? DockVisibility.Visible : visibility; }
+    public DockVisibility Visibility { get { return visibility; } set { if (visibility == DockVisibility.Hidden && value != DockVisibility.Hidden) Stamp = ++manager.Stamp; visibility = value; manager.Relayout(); } }
+    public new void Show() { Stamp = ++manager.Stamp; Visibility = visibility == DockVisibility.Hidden ? DockVisibility.Visible : visibility; }
     public void Close() { if (visibility == DockVisibility.Hidden) return; Visibility = DockVisibility.Hidden; manager.OnClosed(this); }
     // The size of a docked panel is the size of its side's zone.
     public new int Width { get { return manager.Zone(dock)?.Width ?? base.Width; } set { var z = manager.Zone(dock); if (z != null && dock != DockingStyle.Bottom) z.Width = value; else base.Width = value; } }

@@ -68,10 +68,10 @@ namespace DevExpress.XtraBars {
     public void SaveLayoutToXml(string xmlFile) {
       var x = new XElement("Layout", Bars.Cast<Bar>().Select(b => new XElement("Bar", new XAttribute("Name", b.BarName ?? ""), new XAttribute("Visible", b.Visible))));
       if (DockManager != null) x.Add(DockManager.SaveLayout());
-      x.Save(xmlFile);
+      using (var f = System.IO.File.Create(xmlFile)) x.Save(f);
     }
     public void RestoreFromXml(string xmlFile) {
-      var x = XElement.Load(xmlFile);
+      XElement x; using (var f = System.IO.File.OpenRead(xmlFile)) x = XElement.Load(f);
       var bars = Bars.Cast<Bar>().ToList();
       int i = 0;
       foreach (var e in x.Elements("Bar")) { if (i < bars.Count) bars[i].Visible = (bool)e.Attribute("Visible"); i++; }

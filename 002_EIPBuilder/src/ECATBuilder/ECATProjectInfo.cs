@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Delta.IO;
+using File = System.IO.File;
 
 namespace ECATBuilder
 {

@@ -16,7 +16,7 @@ using System.Linq;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraEditors.Repository;
 using Delta.PLC.Common.Logger;
-using Resource;
+using Resx = Resource.Resx;
 
 namespace ECATBuilder
 {

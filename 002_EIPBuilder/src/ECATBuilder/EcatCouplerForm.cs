@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using Delta;
 using Delta.PLC.Common;
 using DevExpress.XtraSplashScreen;
-using Resource;
+using Resx = Resource.Resx;
 using Microsoft.Win32;
 using EIPBuilder.Utility;
 using EIPBuilder.NetworkNode;

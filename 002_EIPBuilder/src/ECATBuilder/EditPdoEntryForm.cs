@@ -8,6 +8,7 @@ namespace ECATBuilder
     using EIPBuilder.Utility;
     using DevExpress.Utils;
     using System.IO;
+    using File = System.IO.File;
 
     #region EditPdoEntryForm
     public partial class EditPdoEntryForm : DevExpress.XtraEditors.XtraForm

@@ -13,7 +13,6 @@ using DevExpress.XtraTreeList;
 using DevExpress.XtraTreeList.Nodes;
 using ECATBuilder.Communication;
 using DevExpress.XtraEditors.Repository;
-using DevExpress.XtraEditors.DXErrorProvider;
 using ECATBuilder.Properties;
 using Delta.PLC.Common.Logger;
 using System.Diagnostics;

@@ -21,6 +21,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Serialization;
+using File = System.IO.File;
 
 /// <summary>
 /// EtherCAT Slave Document Management

@@ -1,6 +1,5 @@
 namespace EIPBuilder
 {
-  using DevExpress.Data.Extensions;
   using DevExpress.XtraSplashScreen;
   using DevExpress.XtraTab;
   using ECATBuilder;

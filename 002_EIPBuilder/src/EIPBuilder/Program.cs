@@ -68,9 +68,9 @@ namespace EIPBuilder
             var properties = tempPath.Split('\'');
             // first: language and station type, second: ISP path
             EIPBuilder.Utility.ProjectInfo.IspProjectPath = properties[1];
-            EIPBuilder.Utility.ProjectInfo.EcatProjectPath = @"C:\ProgramData\Northwind Systems\Communication\ECAT Builder";
+            EIPBuilder.Utility.ProjectInfo.EcatProjectPath = Delta.ESIInstall.EsiInstallOperator.ECAT_PROGRAM_DATA;
 
-            var ecatPath = ProjectInfo.EcatProjectPath.Replace(@"Northwind Systems\Communication\ECAT Builder", "");
+            var ecatPath = ProjectInfo.EcatProjectPath.Replace(Delta.ESIInstall.EsiInstallOperator.VENDOR_FOLDER + @"\Communication\ECAT Builder", "");
             var communicationName = @"Communication\ECAT Builder";
             var ecatName = "ECAT Builder";
             if (!Directory.Exists(ecatPath))

@@ -14,6 +14,7 @@ using Delta.ESIPaser;
 using ECATBuilder.ECAT.Extension;
 using Resource.Resx;
 using Delta.General.IO;
+using Slots = ECATBuilder.Slots;
 
 namespace EIPBuilder
 {

@@ -5,7 +5,7 @@ namespace ECATBuilder.EIP
 {
     internal class EnviromentSetting
     {
-        private static readonly string ENVIRONMENT_FILE = @"C:\ProgramData\Northwind Controls\Communication\ECAT Builder\EnvironmentSettingInfo.dat";
+        private static readonly string ENVIRONMENT_FILE = Delta.ESIInstall.EsiInstallOperator.ECAT_PROGRAM_DATA + @"\EnvironmentSettingInfo.dat";
 
         private static EnviromentSetting _instance = null;
         /// <summary>

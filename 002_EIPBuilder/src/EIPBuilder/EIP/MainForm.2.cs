@@ -831,8 +831,7 @@ namespace EIPBuilder.EIP
                 Menu_Layout.ItemLinks.RemoveAt(Menu_Layout.ItemLinks.Count - 2);
             }
 
-            string strFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            strFolderPath += @"\Example Vendor\EIPBuilder\Layout";
+            string strFolderPath = ProjectInfo.LAYOUT_PATH;
             if (Directory.Exists(strFolderPath))
             {
                 // Only top-level files with the .lau extension are listed, and each menu caption

@@ -80,10 +80,9 @@ namespace EIPBuilder.EIP
         {
             try
             {
-                string path = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 // The layout file is named after the clicked menu item's caption, under the
                 // per-user application data folder, with the .lau extension.
-                path += "\\Example Vendor\\EIPBuilder\\Layout\\" + e.Item.Caption + ".lau";
+                string path = Utility.ProjectInfo.LAYOUT_PATH + "\\" + e.Item.Caption + ".lau";
                 LoadLayout(path);
 
             }

@@ -9,7 +9,6 @@ using DevExpress.Skins;
 using DevExpress.UserSkins;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Docking;
-using DevExpress.XtraBars.Docking2010.Base;
 using DevExpress.XtraBars.Docking2010.Views;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -23,6 +22,7 @@ using Delta.ESIPaser;
 using Delta.IO;
 using DevExpress.XtraSplashScreen;
 using Resource.Resx;
+using File = System.IO.File;
 
 
 

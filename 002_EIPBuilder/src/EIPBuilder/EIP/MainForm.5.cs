@@ -1,10 +1,6 @@
-using DevExpress.Docs;
-using DevExpress.Office.Utils;
 using DevExpress.Utils;
 using DevExpress.XtraBars;
 using DevExpress.XtraEditors;
-using DevExpress.XtraPrinting;
-using DevExpress.XtraRichEdit;
 using Delta.ESIPaser;
 using Delta.ESIPaser.EsiCache;
 using ECATBuilder;

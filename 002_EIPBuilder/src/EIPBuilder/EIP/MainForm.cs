@@ -29,7 +29,6 @@ using Delta.ESIPaser.EsiCache;
 using Delta.ESIInstall;
 using DevExpress.XtraBars.Docking2010.Views;
 using static ECATBuilder.EcatUtility;
-using DevExpress.Office;
 
 namespace EIPBuilder.EIP
 {

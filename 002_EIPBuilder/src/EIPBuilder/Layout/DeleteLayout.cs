@@ -20,8 +20,7 @@ namespace EIPBuilder.Layout
         {
             listBox.Items.Clear();
 
-            string UserAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            UserAppDataPath = UserAppDataPath + "\\Contoso Control Systems" + "\\EIPBuilder" + "\\Layout";
+            string UserAppDataPath = EIPBuilder.Utility.ProjectInfo.LAYOUT_PATH;
 
             if (System.IO.Directory.Exists(UserAppDataPath))
             {
@@ -58,8 +57,7 @@ namespace EIPBuilder.Layout
 
             string LayoutStr = listBox.SelectedItem.ToString();
 
-            string UserAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            UserAppDataPath = UserAppDataPath + "\\Contoso Control Systems" + "\\EIPBuilder" + "\\Layout" + "\\" + LayoutStr + ".lau";
+            string UserAppDataPath = EIPBuilder.Utility.ProjectInfo.LAYOUT_PATH + "\\" + LayoutStr + ".lau";
 
             // The list entry is removed only when its file was found. Otherwise the list is left
             // as it was.

@@ -23,19 +23,11 @@ namespace EIPBuilder.Layout
 
         private void button_OK_Click(object sender, EventArgs e)
         {
-            string UserAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            UserAppDataPath = UserAppDataPath + "\\Contoso Control Systems" + "\\EIPBuilder";
+            string UserAppDataPath = EIPBuilder.Utility.ProjectInfo.LAYOUT_PATH;
 
             // The layout folder is created before the name is checked, so it exists even when the
             // name is rejected.
             if(!System.IO.Directory.Exists(UserAppDataPath))
-            {
-                System.IO.Directory.CreateDirectory(UserAppDataPath);
-            }
-
-            UserAppDataPath = UserAppDataPath + "\\Layout";
-
-            if (!System.IO.Directory.Exists(UserAppDataPath))
             {
                 System.IO.Directory.CreateDirectory(UserAppDataPath);
             }
@@ -66,8 +58,7 @@ namespace EIPBuilder.Layout
         {
             comboBox1.Properties.Items.Clear();
 
-            string UserAppDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            UserAppDataPath = UserAppDataPath + "\\Contoso Control Systems" + "\\EIPBuilder" + "\\Layout";
+            string UserAppDataPath = EIPBuilder.Utility.ProjectInfo.LAYOUT_PATH;
 
             if (System.IO.Directory.Exists(UserAppDataPath))
             {

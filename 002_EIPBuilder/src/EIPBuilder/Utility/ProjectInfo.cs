@@ -8,7 +8,12 @@ namespace EIPBuilder.Utility
         public static readonly string ECAT_ENI_EXT = ".ecateni";
         public static readonly string ECAT_IOMAPPING = "IOMapping.ini";
         public static readonly string ECAT_VERSION = "VersionInfo";
-        public static readonly string ECAT_MODULE_DB_PATH = @"C:\ProgramData\Northwind Controls\Communication\ECAT Builder\ENIBuilder\ESIIni\ModuleType.db";
+        public static readonly string ECAT_MODULE_DB_PATH = Delta.ESIInstall.EsiInstallOperator.ECAT_PROGRAM_DATA + @"\ENIBuilder\ESIIni\ModuleType.db";
+        /// <summary>
+        /// Saved panel layouts (*.lau), per user, under the same vendor folder as the ECAT data.
+        /// </summary>
+        public static readonly string LAYOUT_PATH = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData)
+            + "\\" + Delta.ESIInstall.EsiInstallOperator.VENDOR_FOLDER + @"\EIPBuilder\Layout";
 
         public static bool IsOpenFromHw { get; set; }
         public static bool IsOperated { get; set; }

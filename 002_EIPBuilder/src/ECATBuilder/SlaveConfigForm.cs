@@ -26,7 +26,7 @@ namespace ECATBuilder
         TreeListNode InitCmdNode;
         List<CoeInitCmdInfo> CoeInitCmdList = new List<CoeInitCmdInfo>();
         long total;
-        ECATCommunication ECATComm = new ECATCommunication();
+        ECATCommunication ECATComm;
         EIPBuilder.NWForm NwForm = null;
         EcatCouplerForm ecatCouplerForm = null;
         bool IsRight = false;

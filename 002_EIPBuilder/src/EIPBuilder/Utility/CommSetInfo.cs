@@ -409,6 +409,9 @@ namespace EIPBuilder.Utility
 
         public static int GetCommgrPort()
         {
+            // The port COMMGR reports to the main form (message 1225) wins over the default.
+            if (EIP.MainForm.m_commgrPort != 0)
+                return EIP.MainForm.m_commgrPort;
             return (CommgrPort);
         }
 

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Delta.Libraries.UI;
 using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Resource.Resx;
 using EIPBuilder.Language;
 using ECATBuilder;
-using ParamSetting;
 using ECATBuilder.EIP;
 using DevExpress.XtraEditors;
 
@@ -82,10 +80,9 @@ namespace EIPBuilder.EIP
         {
             try
             {
-                string path = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 // The layout file is named after the clicked menu item's caption, under the
                 // per-user application data folder, with the .lau extension.
-                path += "\\Example Vendor\\EIPBuilder\\Layout\\" + e.Item.Caption + ".lau";
+                string path = Utility.ProjectInfo.LAYOUT_PATH + "\\" + e.Item.Caption + ".lau";
                 LoadLayout(path);
 
             }

@@ -21,17 +21,14 @@ using EIPBuilder.MessageWindow;
 using EIPBuilder.NetworkNode;
 using Resource.Resx;
 using EIPBuilder.Utility;
-using EIPGenerator.BuildParam;
 using Delta.General.IO;
 using ECATBuilder;
-using ECATBuilder.OperateWnd_Coupler;
 using System.Drawing.Imaging;
 using Delta.PLC.Common.Logger;
 using Delta.ESIPaser.EsiCache;
 using Delta.ESIInstall;
 using DevExpress.XtraBars.Docking2010.Views;
 using static ECATBuilder.EcatUtility;
-using DevExpress.Office;
 
 namespace EIPBuilder.EIP
 {

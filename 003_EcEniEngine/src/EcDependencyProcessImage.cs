@@ -1839,12 +1839,12 @@ namespace EcEniEngine
 
 			if(type == EcPdoType.EInput)
 			{
-				// Aliases are written in normal order for inputs and reversed for outputs.
-				EcDependencyVariableAlias.GenerateXml(writer, Configuration, reverse: false);
+				// Input aliases with the inputs, output aliases with the outputs.
+				EcDependencyVariableAlias.GenerateXml(writer, Configuration, isOutput: false);
 			}
 			else if(type == EcPdoType.EOutput)
 			{
-				EcDependencyVariableAlias.GenerateXml(writer, Configuration, reverse: true);
+				EcDependencyVariableAlias.GenerateXml(writer, Configuration, isOutput: true);
 			}
 
 			writer.WriteEndElement();

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using EcEniSlaveVariables;
-using EcEniSlaveXml.XmlData;
+using static EcEniEngine.EcEniSlaveVariables;
+using static EcEniEngine.EcEniSlaveXml.XmlData;
 using System;
 using System.Text.RegularExpressions;
 #if MasterSide

@@ -36,6 +36,15 @@ namespace EcEniEngine
         /// 
         /// </summary>
         public bool DependOnSlotGroup { get; set; }
+
+        /// <summary>
+        /// Which of the two dependencies above an entry follows
+        /// </summary>
+        public enum EDependOnSlot
+        {
+            Slot,
+            Group
+        }
         /// <summary>
         /// Indicates if the object is overwritten by a Module object
         /// </summary>

@@ -14,7 +14,9 @@ namespace EcEniEngine
         {
             ENoSafetyDevice = 0,
             ESafetyMaster,
-            ESafetySlave
+            ESafetySlave,
+            EImportedSafetyDevice,
+            EImportedNonSafetyDevice
         }
 
         /// <summary>

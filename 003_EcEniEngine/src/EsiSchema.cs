@@ -1,6 +1,6 @@
 using System.Xml.Schema;
 
-namespace Delta.ESIPaser
+namespace EcEniEngine
 {
     /// <summary>
     /// Pairs a schema set with its version string; both are fixed at construction.

@@ -1,10 +1,10 @@
-using System.Xml.Schema;
+using System;
 using System.Collections.Generic;
 
-namespace Delta.ESIPaser
+namespace EcEniEngine
 {
     /// <summary>
-    /// Collects schema validation errors in arrival order, with line and position, until Clear.
+    /// Collects read and schema validation errors in arrival order, with line and position, until Clear.
     /// </summary>
     internal class EcSchemaErrorHandler
     {
@@ -12,16 +12,16 @@ namespace Delta.ESIPaser
         {
             public int Line { get; set; }
             public int Pos { get; set; }
-            public XmlSchemaValidationException Exception { get; set; }
+            public Exception Exception { get; set; }
         }
         private readonly List<Entry> _entries = new List<Entry>();
 
-        public void Add(int line, int pos, XmlSchemaValidationException e)
+        public void Add(int line, int pos, Exception e)
         {
             _entries.Add(new Entry { Line = line, Pos = pos, Exception = e });
         }
 
-        public void Get(out int line, out int pos, out XmlSchemaValidationException e)
+        public void Get(out int line, out int pos, out Exception e)
         {
             // Reports only the earliest recorded error; later entries are kept but never returned
             // here. Throws ArgumentOutOfRangeException when nothing was added, so check or add

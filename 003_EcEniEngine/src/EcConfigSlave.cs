@@ -5,5 +5,6 @@ namespace EcEniEngine
     /// </summary>
     public class EcConfigSlave
     {
+        internal EcConfigSlaveId Id { get; private set; } = new EcConfigSlaveId();
     }
 }

@@ -13,23 +13,13 @@ namespace EcEniEngine
     /// Owns one device configuration: the engine, the device description manager, the root device
     /// and the cache of device descriptions. Dispose releases the cache before the device.
     /// </summary>
-    public class EcEniFile : IDisposable
+    public partial class EcEniFile : IDisposable
     {
         // ..........................................................
         private readonly IErrorHandler _errorHandler;
 
         public EcEniEngineApp EniEngine { get; private set; }
         public EcEsiManager EsiManager { get; private set; }
-
-        private static IEcDataIo _ioManager;
-        public static IEcDataIo GlobalIoManager
-        {
-            // Created on first read when nothing was set. The field is static, so every instance
-            // shares one manager, and an instance built with an io manager replaces it for all of
-            // them.
-            get { return _ioManager ?? (_ioManager = new EcDefaultFileIo()); }
-            set { _ioManager = value; }
-        }
 
         public string LanguageTag { get; set; }
         

@@ -8,7 +8,7 @@ namespace EcEniEngine
     /// <summary>
     /// Contains methods for conversion
     /// </summary>
-    public class EcTypeConverter
+    public partial class EcTypeConverter
     {
         /// <summary>
         /// Constant for BOOL enum values
@@ -1539,22 +1539,6 @@ namespace EcEniEngine
         #endregion
 
         #region Helper Functions
-
-        /// <summary>
-        /// Converts a byte array into a string representing a list of hex numbers divided by space (i.e. "FF 12 DE AD")
-        /// </summary>
-        /// <param name="data">An byte array to convert</param>
-        /// <returns>The string representing the converted array (or an empty string, i.e. "")</returns>
-        public static string ConvertByteArrayToString(byte[] data)
-        {
-            if (null == data)
-            {
-                return "";
-            }
-            // BitConverter writes "DE-AD-BE-EF", and the dashes are changed to spaces. An empty
-            // array gives "".
-            return BitConverter.ToString(data).Replace("-", " ");
-        }
 
         /// <summary>
         /// Converts a string of hex numbers into a byte array.

@@ -1,0 +1,2 @@
+// The tests reach the engine's internal ESI information model.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]

@@ -110,6 +110,7 @@ namespace EcEniEngine
                             Flags = CreateFlags(sub.Value)
                         };
                         complex.SubItems.Add(pos++, subItem);
+                        AddSimpleType(od, type);
                         // Sub index 0 is followed by 8 bits of padding, as in ESI dictionaries
                         bitOffs += subIndex == 0 ? 16 : type.Value;
                         obj.Info.SubItems.Add(new EcInfoOdSubItem(obj.Info) { Name = subItem.Name, Info = CreateInfo(sub.Value) });
@@ -126,8 +127,7 @@ namespace EcEniEngine
                     obj.TypeName = type.Key;
                     obj.BitSize = type.Value;
                     obj.Info = CreateInfo(section.Value);
-                    if (!od.DataTypes.ContainsKey(type.Key))
-                        od.DataTypes.Add(type.Key, new EcInfoOdDataTypeSimple(od) { Name = type.Key, BitSize = type.Value });
+                    AddSimpleType(od, type);
                 }
                 obj.Flags = CreateFlags(section.Value);
 
@@ -135,6 +135,12 @@ namespace EcEniEngine
                     od.Objects.Add(index, obj);
             }
             return od;
+        }
+
+        private static void AddSimpleType(EcInfoOd od, KeyValuePair<string, uint> type)
+        {
+            if (!od.DataTypes.ContainsKey(type.Key))
+                od.DataTypes.Add(type.Key, new EcInfoOdDataTypeSimple(od) { Name = type.Key, BitSize = type.Value });
         }
 
         private static Dictionary<string, Dictionary<string, string>> ReadSections(Stream stream)

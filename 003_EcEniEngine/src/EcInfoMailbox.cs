@@ -262,7 +262,7 @@ namespace EcEniEngine
     internal class EcInfoCoEInitCommand : IEcInfoInitCommand
     {
         public bool Fixed { get; set; }
-        public List<EcTransitionType> Transition { get; private set; }
+        public List<EcTransitionType> Transition { get; set; }
         public string Comment { get; set; }
         public byte[] Data { get; set; }
         public uint Index { get; set; }

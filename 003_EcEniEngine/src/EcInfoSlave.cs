@@ -36,6 +36,11 @@ namespace EcEniEngine
         /// </summary>
         public string Physics { get; set; }
         public bool Invisible { get; set; }
+        /// <summary>
+        /// The slave's process data must be read and written with LRD/LWR instead of LRW
+        /// (Device@UseLrdLwr)
+        /// </summary>
+        public bool UseLrdLwr { get; set; }
         public ushort? IdentificationAdo { get; set; }
         public ushort IdentificationValueRegister { get; set; }
         public XmlDocument VendorSpecific { get; set; }
@@ -181,6 +186,7 @@ namespace EcEniEngine
             Name = EcInfoXml.MultiLangText(serInfo, deviceNode, "Name");
             Physics = deviceNode.GetAttribute("Physics", "");
             Invisible = EcInfoXml.Bool(serInfo, deviceNode, "Invisible") ?? false;
+            UseLrdLwr = EcInfoXml.Bool(serInfo, deviceNode, "UseLrdLwr") ?? false;
 
             XPathNavigator node = deviceNode.SelectSingleNode("Info/IdentificationAdo");
             if (node != null) IdentificationAdo = (ushort)EcXmlUtility.ParseHexInt(serInfo, node);
@@ -258,6 +264,7 @@ namespace EcEniEngine
             writer.WriteStartElement("Device");
             if (!string.IsNullOrEmpty(Physics)) writer.WriteAttributeString("Physics", Physics);
             if (Invisible) writer.WriteAttributeString("Invisible", "1");
+            if (UseLrdLwr) writer.WriteAttributeString("UseLrdLwr", "1");
             writer.WriteStartElement("Type");
             writer.WriteAttributeString("ProductCode", EcInfoXml.Hex(ProductCode));
             if (RevisionNo != null) writer.WriteAttributeString("RevisionNo", EcInfoXml.Hex(RevisionNo.Value));

@@ -1,5 +1,3 @@
-using System;
-
 namespace EcEniEngine
 {
     /// <summary>
@@ -69,75 +67,6 @@ namespace EcEniEngine
         EBootstrap,
         ESafeop,
         EOp
-    }
-
-    /// <summary>
-    /// State transitions of init commands, in the order of ETG.2100; numbered as
-    /// EcEniSlaveInitCmd.ETransition (0 there is "none"), which is cast to this type.
-    /// </summary>
-    public enum EcTransitionType
-    {
-        EIp = 1,
-        EPs,
-        EPi,
-        ESp,
-        ESo,
-        ESi,
-        EOs,
-        EOp,
-        EOi,
-        EIb,
-        EBi,
-        EIi,
-        EPp,
-        ESs
-    }
-
-    public static class EcTransitionTypeHelper
-    {
-        /// <summary>The ETG name, e.g. "PS".</summary>
-        public static string GetName(EcTransitionType transition)
-        {
-            return transition.ToString().Substring(1).ToUpperInvariant();
-        }
-
-        /// <summary>The transition of an ETG name ("PS", any case); null for an unknown name.</summary>
-        public static EcTransitionType? Parse(string name)
-        {
-            EcTransitionType transition;
-            if (name == null || name.Trim().Length != 2 ||
-                !Enum.TryParse("E" + name.Trim(), true, out transition)) return null;
-            return transition;
-        }
-    }
-
-    /// <summary>FMMU use, numbered as EcEniSlavePdo.EFmmuType.</summary>
-    public enum EcFmmuType
-    {
-        EUndefined = 0,
-        EOutputs = 1,
-        EInputs = 2,
-        EMboxstate = 3
-    }
-
-    /// <summary>Sync manager use, numbered as EcEniSlavePdo.ESyncManagerType.</summary>
-    public enum EcSyncManagerType
-    {
-        EUndefined = 0,
-        EMboxOut = 1,
-        EMboxIn = 2,
-        EOutputs = 3,
-        EInputs = 4,
-        EProcessDataOutput = EOutputs,
-        EProcessDataInput = EInputs
-    }
-
-    /// <summary>Direction of process data.</summary>
-    public enum EcPdoType
-    {
-        EInput,
-        EOutput,
-        EBoth
     }
 
     /// <summary>How the master learns that a mailbox holds data.</summary>

@@ -67,9 +67,11 @@ namespace Infralution.Localization
         private void ChangeUICulture(CultureInfo culture)
         {
             Control control = ManagedControl;
-            if (control != null)
+            // A control without resources of its own (no .resx) keeps its texts.
+            Type type = control?.GetType();
+            if (type != null && type.Assembly.GetManifestResourceInfo(type.FullName + ".resources") != null)
             {
-                ComponentResourceManager resources = new ComponentResourceManager(control.GetType());
+                ComponentResourceManager resources = new ComponentResourceManager(type);
                 Size size = control.Size;
                 Point location = control.Location;
                 resources.ApplyResources(control, "$this", culture);

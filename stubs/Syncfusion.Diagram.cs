@@ -124,6 +124,22 @@ namespace Syncfusion.Windows.Forms.Diagram
 
         internal virtual RectangleF LocalBounds { get { return RectangleF.Empty; } }
 
+        internal virtual LabelCollection NodeLabels { get { return null; } }
+
+        /// <summary>BoundingRectangle with room for the label text drawn under the node.</summary>
+        internal RectangleF PaintBounds
+        {
+            get
+            {
+                RectangleF b = BoundingRectangle;
+                if (NodeLabels != null)
+                    foreach (Label label in NodeLabels)
+                        if (!string.IsNullOrEmpty(label.Text))
+                            b.Height += label.Text.Split('\n').Length * label.FontStyle.Size * 1.6f;
+                return b;
+            }
+        }
+
         internal virtual bool HitLocal(PointF p) { return LocalBounds.Contains(p); }
 
         internal virtual void Draw(Graphics g) { }
@@ -206,8 +222,16 @@ namespace Syncfusion.Windows.Forms.Diagram
             if (!visible)
                 return;
             GraphicsState state = g.Save();
-            using (Matrix m = ToParentMatrix())
-                g.MultiplyTransform(m);
+            // The same transform as ToParentMatrix, made with Translate/RotateTransform: libgdiplus loses text drawn on a window
+            // after MultiplyTransform by a rotation.
+            g.TranslateTransform(origin.X, origin.Y);
+            if (angle != 0f)
+            {
+                PointF pin = PinLocal;
+                g.TranslateTransform(pin.X, pin.Y);
+                g.RotateTransform(angle);
+                g.TranslateTransform(-pin.X, -pin.Y);
+            }
             Draw(g);
             g.Restore(state);
         }
@@ -262,6 +286,7 @@ namespace Syncfusion.Windows.Forms.Diagram
         public bool EnableCentralPort { get; set; }
 
         internal override RectangleF LocalBounds { get { return new RectangleF(PointF.Empty, size); } }
+        internal override LabelCollection NodeLabels { get { return Labels; } }
 
         /// <summary>Resizes about the pin point, which stays where it is.</summary>
         public override void SetSize(SizeF newSize, MeasureUnits units)
@@ -485,6 +510,8 @@ namespace Syncfusion.Windows.Forms.Diagram
         public GroupNodePositions GroupNodePosition { get; set; }
 
         public int AppendChild(Node child) { return Nodes.Add(child); }
+
+        internal override LabelCollection NodeLabels { get { return Labels; } }
 
         /// <summary>The union of the children's bounds.</summary>
         internal override RectangleF LocalBounds
@@ -727,6 +754,7 @@ namespace Syncfusion.Windows.Forms.Diagram
     public class Model : Component, ICompositeNode, ISupportInitialize
     {
         private int updating;
+        private PageSize documentSize = new PageSize(800f, 600f);
 
         public Model()
         {
@@ -764,7 +792,12 @@ namespace Syncfusion.Windows.Forms.Diagram
         public BackgroundStyle BackgroundStyle { get; } = new BackgroundStyle();
         public bool BoundaryConstraintsEnabled { get; set; }
         public PageScale DocumentScale { get; } = new PageScale();
-        public PageSize DocumentSize { get; set; } = new PageSize(800f, 600f);
+        public PageSize DocumentSize
+        {
+            get { return documentSize; }
+            set { documentSize = value; OnChanged(); }
+        }
+
         public bool LineBridgingEnabled { get; set; }
         public bool LineRoutingEnabled { get; set; }
         public LineStyle LineStyle { get; } = new LineStyle();

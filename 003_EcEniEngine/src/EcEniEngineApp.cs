@@ -15,5 +15,11 @@ namespace EcEniEngine
             var handler = NotificationEvent;
             if (handler != null) handler(code, args);
         }
+
+        /// <summary>A new, empty device configuration of this engine.</summary>
+        public EcConfigDevice CreateDevice()
+        {
+            return new EcConfigDevice(this);
+        }
     }
 }

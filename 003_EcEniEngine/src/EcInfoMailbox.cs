@@ -76,6 +76,7 @@ namespace EcEniEngine
     /// </summary>
     internal class EcInfoMailboxCoE
     {
+        public EcConfigSlave Configuration { get; set; }
         public bool SdoInfo { get; set; }
         public bool PdoAssign { get; set; }
         public bool PdoConfig { get; set; }
@@ -137,6 +138,7 @@ namespace EcEniEngine
     /// </summary>
     internal class EcInfoMailboxEoE
     {
+        public EcConfigSlave Configuration { get; set; }
         public bool EoESetIpRequest { get; set; }
         public bool TimeStampSupported { get; set; }
         public bool VirtualSwitchPortEnabled { get; set; }

@@ -36,6 +36,8 @@ namespace EcEniEngine
         /// </summary>
         public string Physics { get; set; }
         public bool Invisible { get; set; }
+        /// <summary>Exchange the process data with LRD/LWR instead of LRW (the user's "DisableLRW").</summary>
+        public bool UseLrdLwr { get; set; }
         public ushort? IdentificationAdo { get; set; }
         public ushort IdentificationValueRegister { get; set; }
         public XmlDocument VendorSpecific { get; set; }

@@ -118,8 +118,20 @@ namespace EcEniEngine
     }
 
     /// <summary>
+    /// What an init command needs to be sent in: its own frame, a cycle, or no condition.
+    /// Numbered as EcEniSlave.ERequiresType, which is cast from it.
+    /// </summary>
+    enum EcRequiresType
+    {
+        EUndefined = 0,
+        EFrame = 1,
+        ECycle = 2
+    }
+
+    /// <summary>
     /// An init command of the master or a slave (ENI InitCmds/InitCmd): a register access sent
-    /// once in the state transitions listed.
+    /// once in the state transitions listed. Logical commands address by Addr, the others by Adp
+    /// and Ado; without Data, DataLength bytes are read or zeros written.
     /// </summary>
     class EcDependencyInitCmd
     {
@@ -135,12 +147,22 @@ namespace EcEniEngine
         /// <summary>Sent before the slaves' init commands of the same transition (master commands).</summary>
         public bool BeforeSlave { get; set; }
         public string Comment { get; set; }
+        public EcRequiresType Requires { get; set; }
         public EcCommandType Cmd { get; set; }
         public uint Adp { get; set; }
         public uint Ado { get; set; }
+        public uint Addr { get; set; }
         public byte[] Data { get; set; }
-        public int? Cnt { get; set; }
-        public uint Retries { get; set; }
+        public uint DataLength { get; set; }
+        public uint? Cnt { get; set; }
+        public uint? Retries { get; set; }
+        /// <summary>Timeout in ms; null for the master's default.</summary>
+        public uint? Timeout { get; set; }
+
+        private bool IsLogical
+        {
+            get { return Cmd == EcCommandType.ELrd || Cmd == EcCommandType.ELwr || Cmd == EcCommandType.ELrw; }
+        }
 
         public void GenerateXml(XmlWriter writer)
         {
@@ -154,12 +176,25 @@ namespace EcEniEngine
                 writer.WriteCData(Comment);
                 writer.WriteEndElement();
             }
+            if (Requires != EcRequiresType.EUndefined)
+                writer.WriteElementString("Requires", Requires == EcRequiresType.EFrame ? "frame" : "cycle");
             writer.WriteElementString("Cmd", ((int)Cmd).ToString());
-            writer.WriteElementString("Adp", Adp.ToString());
-            writer.WriteElementString("Ado", Ado.ToString());
-            writer.WriteElementString("Data", EcXmlUtility.ToHexBinary(Data));
+            if (IsLogical)
+            {
+                writer.WriteElementString("Addr", Addr.ToString());
+            }
+            else
+            {
+                writer.WriteElementString("Adp", Adp.ToString());
+                writer.WriteElementString("Ado", Ado.ToString());
+            }
+            if (Data != null)
+                writer.WriteElementString("Data", EcXmlUtility.ToHexBinary(Data));
+            else
+                writer.WriteElementString("DataLength", DataLength.ToString());
             if (Cnt != null) writer.WriteElementString("Cnt", Cnt.ToString());
-            writer.WriteElementString("Retries", Retries.ToString());
+            if (Retries != null) writer.WriteElementString("Retries", Retries.ToString());
+            if (Timeout != null) writer.WriteElementString("Timeout", Timeout.ToString());
             writer.WriteEndElement();
         }
 

@@ -42,7 +42,7 @@ namespace EcEniEngine
                 Comment = comment,
                 Cmd = EcCommandType.EBwr,
                 Ado = ado,
-                Data = new byte[length],
+                DataLength = (uint)length,
                 BeforeSlave = true
             };
             cmd.Transition.Add(EcTransitionType.EIp);

@@ -11,7 +11,7 @@ namespace EcEniEngine
     /// </summary>
     public class EcConfigSlave
     {
-        public EcConfigSlave(EcConfigDevice device)
+        public EcConfigSlave(EcConfigDevice device = null)
         {
             ConfigurationDevice = device;
             Information = new EcInfoSlave();
@@ -106,10 +106,12 @@ namespace EcEniEngine
             };
         }
 
-        // The ESI information and its parts that lead back to their slave.
+        // The ESI information and its parts that lead back to their slave. A slave whose ESI lists
+        // no sync units has the default sync unit 0, which its PDOs without Su belong to.
         private void AttachInformation()
         {
             Information.Configuration = this;
+            if (Information.SyncUnits.Count == 0) Information.SyncUnits.Add(EcInfoSyncUnit.CreateDefaultSu(Information));
             if (Information.Mailbox == null) return;
             Information.Mailbox.Configuration = this;
             if (Information.Mailbox.CoE != null) Information.Mailbox.CoE.Configuration = this;

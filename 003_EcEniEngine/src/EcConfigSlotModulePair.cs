@@ -120,6 +120,8 @@ namespace EcEniEngine
     /// </summary>
     class EcDependencyModularDevice
     {
+        private bool _ownCmdsRead;
+
         public EcDependencyModularDevice(EcConfigSlave cfg)
         {
             Configuration = cfg;
@@ -146,9 +148,11 @@ namespace EcEniEngine
             InputPdOs.AddRange(info.InputPdos.Where(p => !p.MdpGenerated));
             OutputPdOs.AddRange(info.OutputPdos.Where(p => !p.MdpGenerated));
 
+            // The device's own commands start as the ESI's and then keep the user's changes.
             var ownCmds = CoEInitCommands.Where(c => c.MdpSlotNo == uint.MaxValue).ToList();
-            if (ownCmds.Count == 0 && info.Mailbox != null && info.Mailbox.CoE != null && info.Mailbox.CoE.CoEInitCommands != null)
+            if (!_ownCmdsRead && info.Mailbox != null && info.Mailbox.CoE != null && info.Mailbox.CoE.CoEInitCommands != null)
                 ownCmds = info.Mailbox.CoE.CoEInitCommands.ToList();
+            _ownCmdsRead = true;
             CoEInitCommands.Clear();
             CoEInitCommands.AddRange(ownCmds);
 

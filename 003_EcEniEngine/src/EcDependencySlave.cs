@@ -111,7 +111,7 @@ namespace EcEniEngine
             InitCommands.Clear();
             AddStationAddressCmd();
             AddMailboxSmCmds();
-            AddProcessDataSmCmds(units);
+            AddProcessDataSmCmds();
             AddFmmuCmds(units);
             AddDcCmds();
         }
@@ -166,7 +166,7 @@ namespace EcEniEngine
                 EcTransitionType.EIp);
         }
 
-        private void AddProcessDataSmCmds(List<EcDependencySyncUnit> units)
+        private void AddProcessDataSmCmds()
         {
             var smList = Info.SyncManagers;
             for (var smIdx = 0; smIdx < smList.Count; smIdx++)

@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Resource.Resx;
+using EIPBuilder.Forms;
 using EIPBuilder.Language;
 using ECATBuilder;
 using ECATBuilder.EIP;

@@ -263,7 +263,7 @@ namespace ECATBuilder
                     if (device != null && pdo.Sm.Value < device.SmList.Count)
                         sm = device.SmList[(int)pdo.Sm.Value];
                     else
-                        sm = pdoType == PdoType.TxPdo ? SlaveConfigForm.SM_INPUT : SlaveConfigForm.SM_OUTPUT;
+                        sm = pdoType == PdoType.TxPdo ? TagForIsp.SM_INPUT : TagForIsp.SM_OUTPUT;
                 }
                 ini.WriteString(pdoName, "Symbol", "");
                 ini.WriteString(pdoName, "Fixed", pdo.Fixed.ToString());

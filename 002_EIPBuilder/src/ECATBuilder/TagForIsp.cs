@@ -15,8 +15,14 @@ namespace ECATBuilder
     /// uses for it. Rows follow the PDOs of the slaves' ini copies; the symbols live only here and
     /// in ecat.tag, and go to the PLC programming tool in IOMapping.ini.
     /// </summary>
-    public static class TagForIsp
+    public static partial class TagForIsp
     {
+        /// <summary>
+        /// The sync managers of the process data (SlaveConfigForm.SM_INPUT and SM_OUTPUT).
+        /// </summary>
+        internal const string SM_INPUT = "Inputs";
+        internal const string SM_OUTPUT = "Outputs";
+
         private static Dictionary<string, IOMappingInfo> ioMappingDic = new Dictionary<string, IOMappingInfo>();
 
         /// <summary>
@@ -57,7 +63,7 @@ namespace ECATBuilder
             foreach (string pdo in Split(ini.ReadString("Device", sectionsKey, "")))
             {
                 string sm = ini.ReadString(pdo, "Sm", "-1");
-                if ((sm != SlaveConfigForm.SM_INPUT && sm != SlaveConfigForm.SM_OUTPUT) || ini.ReadString(pdo, "Symbol", "").Contains("Remove"))
+                if ((sm != SM_INPUT && sm != SM_OUTPUT) || ini.ReadString(pdo, "Symbol", "").Contains("Remove"))
                 {
                     continue;
                 }
@@ -285,54 +291,6 @@ namespace ECATBuilder
                     else
                         serializer.Serialize(ioMappingDic, path);
                 }
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// Writes IOMapping.ini for the PLC programming tool: [IOMapping] with the counts, then a
-        /// section per entry, TxPdo_n for the inputs and RxPdo_n for the outputs, each side in the
-        /// master tab's order (by station address) with its running bit offset.
-        /// </summary>
-        public static bool WriteIOMappingIniEx(EIPBuilder.NWForm nwForm)
-        {
-            if (nwForm == null)
-            {
-                return false;
-            }
-            try
-            {
-                string path = ProjectInfo.ProjectPath + @"\" + ProjectInfo.ECAT_IOMAPPING;
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-                Ini ini = new Ini(path, null, true);
-                foreach (PdoType pdoType in new[] { PdoType.TxPdo, PdoType.RxPdo })
-                {
-                    string prefix = pdoType == PdoType.TxPdo ? "TxPdo" : "RxPdo";
-                    int count = 0;
-                    int offset = 0;
-                    foreach (var pair in ioMappingDic.Where(x => x.Value.Type == pdoType && x.Value.BitLen > 0).OrderBy(x => x.Value.StationAddress))
-                    {
-                        string section = prefix + "_" + count++;
-                        IOMappingInfo info = pair.Value;
-                        ini.WriteString(section, "Key", pair.Key);
-                        ini.WriteString(section, "Name", info.DeviceName + "[" + info.StationAddress + "]." + info.Name);
-                        ini.WriteString(section, "Symbol", info.Symbol);
-                        ini.WriteString(section, "DataType", info.DataType);
-                        ini.WriteString(section, "BitLen", info.BitLen.ToString());
-                        ini.WriteString(section, "BitOffset", offset.ToString());
-                        ini.WriteString(section, "Comment", info.Comment);
-                        offset += info.BitLen;
-                    }
-                    ini.WriteString("IOMapping", prefix + "Count", count.ToString());
-                }
-                ini.SaveToFile();
             }
             catch (Exception)
             {

@@ -50,7 +50,7 @@ namespace EIPBuilder.Utility
 
         public static int EDS_DELTA_VENDCODE = 0x31F;
 
-        public static EIPBuilder.EIP.MainForm MainForm { get; set; }
+        public static System.Windows.Forms.Form MainForm { get; set; }
 
         public static string GetHwPlcLabelName()
         {

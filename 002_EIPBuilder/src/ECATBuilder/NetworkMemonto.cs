@@ -23,12 +23,12 @@ namespace ECATBuilder
         /// <param name="nodeId"></param>
         /// <param name="moduleId"></param>
         /// <param name="isRight"></param>
-        /// <param name="IsFirstState"></param>
-        public void Push(Network network, int nodeId, int moduleId, bool isRight, bool IsFirstState = false)
+        /// <param name="isBefore"></param>
+        public void Push(Network network, int nodeId, int moduleId, bool isRight, bool isBefore = false)
         {
             // Initial states are recorded only when the slave settings differ from the last
             // recorded ones.
-            if (IsFirstState)
+            if (isBefore)
             {
                 if (!IsNeedToPush(EcatUtility.SlaveSettingTabState))
                 {

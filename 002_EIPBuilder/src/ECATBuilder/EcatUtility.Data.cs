@@ -116,7 +116,8 @@ namespace ECATBuilder
                                           uint? slotGroupIncrement, bool dependOnSlot, bool dependOnSlotGroup)
         {
             uint offset = 0;
-            // The increment of the slot itself wins over the one of all slots.
+            // The increment of the slot itself wins over the one of all slots. The callers give no
+            // slot group number, so a group-dependent value moves by the slot index too.
             if (dependOnSlot)
             {
                 offset += slotIndex * (slotIncrement ?? slotsIncrement ?? 0);

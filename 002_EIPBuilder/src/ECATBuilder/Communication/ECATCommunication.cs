@@ -86,8 +86,7 @@ namespace ECATBuilder.Communication
                 Ah = new AHForwardPacketFactory(sourceStationBid, sourceStationSid, 0);
             }
 
-            // 建構時就開啟連線；中途連線被關閉後，SendData 會再開啟。
-            Tcp.Open("127.0.0.1", CommSetInfo.GetCommgrPort());
+            // 連線在第一次 SendData 時才開啟（中途被關閉後也會再開啟），所以通訊管理程式未啟動時仍可建立此物件。
             ComLib.SetCOMMGRParams(CommSetInfo.GetDriverId(), CommSetInfo.GetUIntIpAddress(), 502);
         }
 

@@ -91,7 +91,7 @@ namespace Tests
                     ah.Set4254FuncParams(0, 1, 0, SCAN_AREA, 0x183C + 6, (BitConverter.ToUInt16(head, 4) + 6) / 2);
                     ScanModuleInfo modules = new ScanModuleInfo();
                     Assert.True(modules.Parse(Request(stream, ah)));
-                    Assert.Equal(new[] { Tuple.Create(1, 0x100u) }, modules.Modules.Select(m => Tuple.Create(m.SlotIndex, m.ModuleIdent)));
+                    Assert.Equal(new[] { Tuple.Create(0, 0x100u) }, modules.Modules.Select(m => Tuple.Create(m.SlotIndex, m.ModuleIdent)));
                 }
             }
             finally

@@ -10,7 +10,7 @@
 // Topology file:
 //   <Plc status="RUN|STOP" version="0x1203">
 //     <Slave vendor="0x2A0" product="0x2001" revision="0x1" alias="1" parent="0" port="B">   parent: position (1-based) of
-//       <Module slot="1" ident="0x100"/>                                                     the slave before it, 0 the
+//       <Module slot="0" ident="0x100"/>                                                     the slave before it, 0 the
 //       <Parameter index="0x8000" sub="0" value="5"/>                                        master; by default the slave
 //     </Slave>                                                                               listed before it, port B
 //     <ErrorLog code="0x3D00"/>

@@ -44,9 +44,9 @@ namespace ECATBuilder
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
             }
-            string masterTemplet = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName)
+            string masterTemplet = Application.StartupPath
                                      + "\\ReportTemplet\\Master.templet";
-            string slaveTemplet = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName)
+            string slaveTemplet = Application.StartupPath
                                      + "\\ReportTemplet\\Slave.templet";
             string masterTarget = ProjectInfo.ProjectPath + @"\~Master.tmp";
             string slaveTarget = ProjectInfo.ProjectPath + @"\~Slave.tmp";

@@ -20,7 +20,7 @@ namespace EIPBuilder.EIP
         public PrintPreviewForm()
         {
             this.Text = "Report.pdf";
-            this.Size = new Size(720, 900);
+            this.Size = new Size(860, 900);
             this.StartPosition = FormStartPosition.CenterParent;
             this.panelPages.Dock = DockStyle.Fill;
             this.panelPages.AutoScroll = true;

@@ -138,11 +138,7 @@ namespace EIPBuilder.Forms
                 deviceNode.ToolTipText = device.Description;
                 deviceNode.Tag = new Dictionary<string, string> { { TAGMAP_ESI_INI_FILE_PATH, device.IniPath } };
             }
-            if (search.Length > 0)
-                treeView_Product.ExpandAll();
-            else
-                foreach (TreeNode vendorNode in treeView_Product.Nodes)
-                    vendorNode.Expand();
+            treeView_Product.ExpandAll();
             treeView_Product.EndUpdate();
         }
 

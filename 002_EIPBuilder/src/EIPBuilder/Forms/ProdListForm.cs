@@ -136,7 +136,7 @@ namespace EIPBuilder.Forms
                 TreeNode parent = string.IsNullOrEmpty(device.GroupID) ? vendorNode : FindOrAdd(vendorNode.Nodes, device.GroupID);
                 TreeNode deviceNode = parent.Nodes.Add(device.Name.Trim().Replace(".", ""), device.Name);
                 deviceNode.ToolTipText = device.Description;
-                deviceNode.Tag = new Dictionary<string, string> { { TAGMAP_ESI_INI_FILE_PATH, device.IniPath } };
+                deviceNode.Tag = new Dictionary<string, string> { { TAGMAP_ESI_INI_FILE_PATH, ProjectInfo.EcatProjectPath + device.IniPath } };
             }
             treeView_Product.ExpandAll();
             treeView_Product.EndUpdate();

@@ -9,7 +9,7 @@ using DevExpress.XtraEditors;
 namespace ECATBuilder
 {
     /// <summary>
-    /// Adds a CoE init command to a slave, or edits one: a section of the device ini (Transition,
+    /// Adds a CoE init command to a slave, or edits one: a section of the device ini (InitCmd_<index>_<subindex>: Transition,
     /// Index, SubIndex, Data as hex digits, Comment) listed in [Device] InitCmdSections, written to
     /// the file on OK. A new command may not repeat the index and subindex of another one.
     /// </summary>
@@ -85,8 +85,9 @@ namespace ECATBuilder
             {
                 string sections = deviceIni.ReadString("Device", "InitCmdSections", "");
                 var names = sections.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-                int n = names.Count;
-                do { section = "InitCmd" + n++; } while (names.Contains(section));
+                section = "InitCmd_" + index + "_" + subIndex;
+                for (int n = 1; names.Contains(section); n++)
+                    section = "InitCmd_" + index + "_" + subIndex + "_" + n;
                 names.Add(section);
                 deviceIni.WriteString("Device", "InitCmdSections", string.Join(",", names));
                 existing?.Add(new CoeInitCmdInfo { Index = index, SubIndex = subIndex });

@@ -8,5 +8,10 @@ namespace EcEniEngine
         public class Entry
         {
         }
+
+        /// <summary>The patches of <paramref name="slave"/>; they live in its configuration settings.</summary>
+        public EcEniSlavePatch(EcEniSlave slave)
+        {
+        }
     }
 }

@@ -49,10 +49,10 @@ namespace EcEniEngine
             }
         }
 
-        /// <summary>Recomputes what this slave alone contributes to the ENI.</summary>
+        /// <summary>Recomputes what this slave alone contributes to the ENI (all but its place in the process image).</summary>
         public void UpdateDependency()
         {
-            Dependency.Update();
+            Dependency.UpdateNoPdi();
         }
 
         /// <summary>Moves the slave to another device.</summary>

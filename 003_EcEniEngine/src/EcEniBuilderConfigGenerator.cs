@@ -818,7 +818,7 @@ namespace EcEniEngine
                 Dictionary<string, string> attribs = new Dictionary<string, string>();
                 attribs.Add("Name", diffPdo.Name);
                 attribs.Add("Index", String.Format("#x{0:x}", diffPdo.Index));
-                attribs.Add("Type", (diffPdo.Type == EcSyncManagerType.EOutputs ? "Tx" : "Rx"));
+                attribs.Add("Type", (diffPdo.Type == EcPdoType.EOutput ? "Rx" : "Tx"));
                 ebiSlave.Pdos.DataToAdd.Add(attribs);
             }
 
@@ -842,7 +842,7 @@ namespace EcEniEngine
                 {
                     attribs.Add("Name", diffPdoEdit.Name);
                 }
-                attribs.Add("Type", (diffPdoEdit.Type == EcSyncManagerType.EOutputs ? "Tx" : "Rx"));
+                attribs.Add("Type", (diffPdoEdit.Type == EcPdoType.EOutput ? "Rx" : "Tx"));
                 ebiSlave.Pdos.DataToEdit.Add(attribs);
             }
 

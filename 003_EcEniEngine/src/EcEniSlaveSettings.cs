@@ -42,15 +42,7 @@ namespace EcEniEngine
         private EcEniSlaveSettings(EcEniSlave slave)
         {
             _slave = slave;
-            Settings = new SlaveSettings
-            {
-                CheckVendorId = true,
-                CheckProductCode = true,
-                PreopTimeout = 3000,
-                SafeopOpTimeout = 10000,
-                BackToInitTimeout = 5000,
-                BackToSafeopTimeout = 200
-            };
+            Settings = new SlaveSettings { CheckVendorId = true, CheckProductCode = true };
         }
 
         public SlaveSettings Settings { get; private set; }

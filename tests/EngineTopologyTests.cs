@@ -125,9 +125,12 @@ namespace Tests
             var coupler = Create(Coupler);
             var t1 = Create(Terminal);
             var t2 = Create(Terminal);
+            var coupler2 = Create(Coupler);
             Assert.True(device.AddSlave(coupler));
             Assert.True(device.AddSlave(coupler, null, t1));
             Assert.True(device.AddSlave(t1, null, t2));
+            // ENI order 1, 4, 2, 3: the E-Bus terminals belong behind the first coupler, not the one before them
+            Assert.True(device.AddSlave(coupler, null, coupler2));
             var eni = Path.Combine(_dir, "eni.xml");
             Assert.True(device.GenerateEni(eni));
 

@@ -272,6 +272,15 @@ namespace EcEniEngine
             GenerateProcessDataXml(writer);
             if (Mailbox != null) Mailbox.GenerateXml(writer);
             if (InitCommands.Count > 0) EcDependencyInitCmd.GenerateXml(writer, InitCommands);
+            if (settings.HasPreviousPort)
+            {
+                // the port of the slave before this one, by which an import rebuilds the topology
+                writer.WriteStartElement("PreviousPort");
+                writer.WriteAttributeString("Selected", "1");
+                writer.WriteElementString("Port", settings.PreviousPort.Port.GetName());
+                writer.WriteElementString("PhysAddr", settings.PreviousPort.PhysAddr.ToString());
+                writer.WriteEndElement();
+            }
             if (Dc != null && Dc.DcEnabled()) Dc.GenerateXml(writer);
 
             writer.WriteEndElement();

@@ -122,11 +122,11 @@ namespace EcEniEngine
             var old = (EcSlaveNode)Children[idx];
             if (old == null) return Append(slaves, EcEniPortInfo.ToOutName(idx));
 
-            var host = top.FindFreeHost(old.Value.Port.InPhysics);
-            if (host == null) return false;
             Children[idx] = null;
-            if (!Append(slaves, EcEniPortInfo.ToOutName(idx)))
+            var host = Append(slaves, EcEniPortInfo.ToOutName(idx)) ? top.FindFreeHost(old.Value.Port.InPhysics) : null;
+            if (host == null)
             {
+                top.Detach();
                 Children[idx] = old;
                 return false;
             }

@@ -1222,7 +1222,7 @@ namespace ECATBuilder.Communication
 
             List<byte> temp = new List<byte>();
             // 請求格式為 4 位元組大端序位址，加上 2 位元組數量 0x0001。
-            temp.AddRange(BitConverter.GetBytes(beginAddr).Reverse());
+            temp.AddRange(Enumerable.Reverse(BitConverter.GetBytes(beginAddr)));
             temp.Add(0x0);
             temp.Add(0x1);
 

@@ -16,7 +16,7 @@ using System.Linq;
 using DevExpress.XtraTreeList;
 using DevExpress.XtraEditors.Repository;
 using Delta.PLC.Common.Logger;
-using Resource;
+using Resx = Resource.Resx;
 
 namespace ECATBuilder
 {
@@ -374,8 +374,8 @@ namespace ECATBuilder
                     {
                         if (!string.IsNullOrWhiteSpace(treeList_Scan.Nodes[i].GetValue(SCAN_COL_SLAVE_ADDRESS).ToString()))
                         {
-                            int nodeId = treeList_Scan.Nodes[i].Id;
-                            var nodeInfo = treeNodeInfoList.FirstOrDefault(x => x.NodeId == nodeId);
+                            int scanNodeId = treeList_Scan.Nodes[i].Id;
+                            var nodeInfo = treeNodeInfoList.FirstOrDefault(x => x.NodeId == scanNodeId);
 
                             if (nodeInfo != null)
                             {

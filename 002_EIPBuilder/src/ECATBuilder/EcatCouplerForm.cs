@@ -2,16 +2,14 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Delta.PLC.Hal.ESiController;
 using Delta;
 using Delta.PLC.Common;
 using DevExpress.XtraSplashScreen;
-using Resource;
+using Resx = Resource.Resx;
 using Microsoft.Win32;
 using EIPBuilder.Utility;
 using EIPBuilder.NetworkNode;
 using Infralution.Localization;
-using EIPBuilder.DataProcess;
 
 namespace ECATBuilder
 {

@@ -6,18 +6,12 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using DevExpress.XtraEditors.DXErrorProvider;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList;
 using Delta.ESIPaser;
-using ECATBuilder.DAL;
 using Delta.IO;
 using System.Xml.XPath;
 using ECATBuilder.Communication;
-using ECATBuilder.SDO;
-using ECATBuilder.Utility;
-using ECATBuilder.Symbol;
-using DevExpress.Data.Access;
 using EIPBuilder;
 using ECATBuilder;
 using DevExpress.XtraEditors.Controls;
@@ -32,7 +26,7 @@ namespace ECATBuilder
         TreeListNode InitCmdNode;
         List<CoeInitCmdInfo> CoeInitCmdList = new List<CoeInitCmdInfo>();
         long total;
-        ECATCommunication ECATComm = new ECATCommunication();
+        ECATCommunication ECATComm;
         EIPBuilder.NWForm NwForm = null;
         EcatCouplerForm ecatCouplerForm = null;
         bool IsRight = false;
@@ -590,7 +584,7 @@ namespace ECATBuilder
         {
             // The key name picks the direction. Its value is a comma-separated list of PDO section
             // names.
-            string pdoType = type == PdoType.TxPDO ? "TxPdoSections" : "RxPdoSections";
+            string pdoType = type == PdoType.TxPdo ? "TxPdoSections" : "RxPdoSections";
 
             string[] pdoSections = DeviceIni.ReadString("Device", pdoType, "", 1024).Split(',');
 
@@ -633,7 +627,7 @@ namespace ECATBuilder
                                             // The name shown is type[station].pdo.entry. It is for
                                             // display only.
                                             string deviceName = typeStr + "[" + ModuleEcat.StationAddress + "]." + pdoName + "." + symbolName;
-                                            string position = type == PdoType.TxPDO ? "IN:" : "OUT:";
+                                            string position = type == PdoType.TxPdo ? "IN:" : "OUT:";
                                             // The key joins station, PDO index, entry index and
                                             // subindex with dots. It addresses the symbol map and
                                             // is kept in a hidden column for later edits.

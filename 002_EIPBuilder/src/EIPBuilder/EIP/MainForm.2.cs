@@ -30,10 +30,6 @@ namespace EIPBuilder.EIP
 {
     public partial class MainForm : XtraForm, IMainForm_Subject
     {
-        #region 用来查找windows
-        [DllImport("user32.dll", EntryPoint = "GetWindowText", CharSet = CharSet.Unicode)]
-        private static extern int GetWindowText(IntPtr hWnd, StringBuilder strText, int maxCount);
-        #endregion
         /// <summary>
         /// Call download form
         /// </summary>
@@ -835,8 +831,7 @@ namespace EIPBuilder.EIP
                 Menu_Layout.ItemLinks.RemoveAt(Menu_Layout.ItemLinks.Count - 2);
             }
 
-            string strFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            strFolderPath += @"\Example Vendor\EIPBuilder\Layout";
+            string strFolderPath = ProjectInfo.LAYOUT_PATH;
             if (Directory.Exists(strFolderPath))
             {
                 // Only top-level files with the .lau extension are listed, and each menu caption

@@ -172,8 +172,8 @@ namespace ECATBuilder.ConfigGenerator
 
             Slave slave = Slaves[currentIndex - 1];
 
-            string productCode = slave.Description.ProductCode;
-            string revisionNo = slave.Description.RevisionNo;
+            string productCode = slave.Description.ProductCode.ToString();
+            string revisionNo = slave.Description.RevisionNo.ToString();
             return "B";
         }
 

@@ -1,0 +1,134 @@
+using System;
+using System.CodeDom.Compiler;
+using System.IO;
+using System.Linq;
+using EcEniEngine;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The EBC file: what 002's ECATBuilder.ConfigGenerator writes, 003's EcEniBuilderConfig reads
+    /// (for 005 EniBuilder), validated against ebiSchema.xsd.
+    /// </summary>
+    public class EbcTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "ebc-" + Path.GetRandomFileName());
+
+        public EbcTests()
+        {
+            Directory.CreateDirectory(_dir);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_dir, true);
+        }
+
+        // 002 is not in the build yet: its ConfigGenerator is compiled here with the files it uses,
+        // and driven by this code inside that assembly (as NWForm.GenerateEni does).
+        private const string Writer = @"
+namespace Delta.PLC.Common.Logger { class Log { } }
+namespace ECATBuilder.ConfigGenerator
+{
+    public static class EbcWriter
+    {
+        public static bool Write(string fileName)
+        {
+            var config = new Configuration();
+            config.Info.EsiPath = ""EtherCAT"";
+            config.Info.EniFileName = ""eni.xml"";
+            config.Master.CycleTimeUs = 1000;
+            config.Master.Dc = new Master.MasterDc { DcMode = ""BusShift"" };
+
+            var drive = new Slave(1001);
+            drive.Description.VendorId = 0x2A1;
+            drive.Description.ProductCode = 0x2001;
+            drive.Description.RevisionNo = 1;
+            drive.EditPdo(0x1A00, ""Tx"", ""Drive inputs"");
+            drive.AddPdoEntry(0x1A00, 0x6077, 0, ""INT"", 16, ""Torque"");
+            drive.AddInitCmd(0x6060, 0, 1, ""PS;SO"", ""08"", ""Mode"", ""false"");
+            drive.RemoveInitCmd(0x1C12, 0, 1);
+            drive.WriteSettings(new ECATBuilder.StartupChecking { CheckRevisionNo = ECATBuilder.CheckType.EEq });
+            config.AddSlave(true, drive, 0, null);
+
+            var input = new Slave(1002);
+            input.Description.VendorId = 0x2A1;
+            input.Description.ProductCode = 0x3001;
+            input.Description.RevisionNo = 1;
+            input.Dc = new Slave.SlaveDc { OperationMode = ""DC"" };
+            input.AddExcludePdo(0x1A01);
+            config.AddSlave(false, input, 1001, ""B"");
+            return config.CreateXml(fileName);
+        }
+    }
+}";
+
+        private static string RepoDir()
+        {
+            var dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "EIPBuilder.sln"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        /// <summary>Writes the EBC of a drive on the master and a DC input behind its port B.</summary>
+        internal static void WriteEbc(string fileName)
+        {
+            var src = Path.Combine(RepoDir(), "002_EIPBuilder", "src");
+            var sources = Directory.GetFiles(Path.Combine(src, "ECATBuilder", "ConfigGenerator"), "*.cs")
+                .Concat(new[] { Path.Combine(src, "ECATBuilder", "Structures.cs"), Path.Combine(src, "ECATBuilder", "SettingEnums.cs"), Path.Combine(src, "EIPBuilder", "NodeBase.cs") })
+                .Select(File.ReadAllText).Concat(new[] { Writer }).ToArray();
+            var parameters = new CompilerParameters(new[] { "System.dll", "System.Core.dll", "System.Xml.dll", typeof(Delta.ESIPaser.Slot).Assembly.Location }) { GenerateInMemory = true };
+            var result = CodeDomProvider.CreateProvider("CSharp").CompileAssemblyFromSource(parameters, sources);
+            Assert.False(result.Errors.HasErrors, string.Join("\n", result.Errors.Cast<CompilerError>().Where(e => !e.IsWarning).Select(e => e.ToString())));
+            var write = result.CompiledAssembly.GetType("ECATBuilder.ConfigGenerator.EbcWriter").GetMethod("Write");
+            Assert.True((bool)write.Invoke(null, new object[] { fileName }));
+        }
+
+        [Fact]
+        public void EbcWrittenByTheProgramLoadsWithTheSameContent()
+        {
+            var file = Path.Combine(_dir, "config.xml");
+            WriteEbc(file);
+
+            var config = new EcEniBuilderConfig();
+            Assert.True(config.LoadConfiguration(file, false));
+            Assert.Equal("eni.xml", config.EniFileName);
+            Assert.Equal(1000u, config.Device.CycleTimeUs);
+            Assert.Equal("BusShift", config.Device.DcInfo.DcMode);
+            Assert.Equal(2, config.Slaves.Count);
+
+            var drive = config.Slaves[0];
+            Assert.Equal((ushort)1001, drive.StationAddress);
+            Assert.Equal(new uint[] { 0x2A1, 0x2001, 1 }, new[] { drive.VendorId, drive.ProductCode, drive.RevisionNo });
+            Assert.Null(drive.PreviousPort);
+            Assert.Null(drive.DcInfo);
+            var pdo = drive.Pdos.DataToEdit.Single();
+            Assert.Equal(new uint[] { 0x1A00 }, new[] { EcXmlUtility.ParseHexInt(pdo["Index"]) });
+            Assert.Equal(new[] { "Tx", "Drive inputs" }, new[] { pdo["Type"], pdo["Name"] });
+            var entry = drive.PdoEntries.DataToAdd.Single();
+            Assert.Equal(new uint[] { 0x1A00, 0x6077, 0, 16 }, new[] { "PdoIndex", "Index", "SubIndex", "Size" }.Select(k => EcXmlUtility.ParseHexInt(entry[k])));
+            Assert.Equal(new[] { "INT", "Torque" }, new[] { entry["DataType"], entry["Name"] });
+            var initCmd = drive.InitCmds.DataToAdd.Single();
+            Assert.Equal(new uint[] { 0x6060, 0, 1 }, new[] { "Index", "SubIndex", "Ccs" }.Select(k => EcXmlUtility.ParseHexInt(initCmd[k])));
+            Assert.Equal(new[] { "PS;SO", "08", "Mode", "false" }, new[] { initCmd["Transitions"], initCmd["Data"], initCmd["Comment"], initCmd["CompleteAccess"] });
+            Assert.Equal(0x1C12u, EcXmlUtility.ParseHexInt(drive.InitCmds.DataToRemove.Single()["Index"]));
+            Assert.Equal("Exact", drive.Settings["CheckRevisionNo"]);
+
+            var input = config.Slaves[1];
+            Assert.Equal((ushort)1002, input.StationAddress);
+            Assert.Equal(1001u, input.PreviousPort.PhysAddr);
+            Assert.Equal("B", input.PreviousPort.Port);
+            Assert.Equal("DC", input.DcInfo.OperationMode);
+            Assert.Equal(0x1A01u, EcXmlUtility.ParseHexInt(input.ExcludePdos.DataToAdd.Single()["Index"]));
+        }
+
+        [Fact]
+        public void SchemaRejectsAnEbcWithoutStationAddress()
+        {
+            var file = Path.Combine("data", "ebc", "broken.xml");
+            Assert.False(new EcEniBuilderConfig().LoadConfiguration(file, false));
+            Assert.True(new EcEniBuilderConfig().LoadConfiguration(file, true));
+        }
+    }
+}

@@ -236,9 +236,9 @@ namespace EniBuilder
                         LogSlaveError(slave, "Previous port not found.");
                         return null;
                     }
-                    // A PhyNone port cannot take a downstream slave. Only the port names B, C and
+                    // An EPortUndef port cannot take a downstream slave. Only the port names B, C and
                     // D are accepted as PreviousPort.
-                    if (previousPort.Name == EcEniSlave.SlavePort.PortName.PhyNone)
+                    if (previousPort.Name == EcEniSlave.SlavePort.PortName.EPortUndef)
                     {
                         LogSlaveError(slave, "Previous port is invalid (possible entries are: B, C, D).");
                         return null;
@@ -253,12 +253,12 @@ namespace EniBuilder
             // Renaming duplicate variable names            
             if (EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables)
             {
-                // The mode is switched to ProcessVariableNames for exactly one verification pass
-                // and then restored to Default before the uniqueness check. Leaving it switched
+                // The mode is switched to ENoVerifications (duplicate names are not reported) for
+                // exactly one pass and then restored to EDefault before the renaming. Leaving it switched
                 // would change every later VerifyUpdateDependencies call.
-                device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.ProcessVariableNames;
+                device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.ENoVerifications;
                 device.VerifyUpdateDependencies(false);
-                device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.Default;
+                device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.EDefault;
                 device.VerifyUniqueVariableNames(device.Slaves, false);
             }           
 
@@ -394,7 +394,7 @@ namespace EniBuilder
                         {
                             group.UseSeparateInOutOffset = true;
                             group.PdiInOffset = inOffset;
-                            group.PdiInOffset = outOffset;
+                            group.PdiOutOffset = outOffset;
                         }
                     }
 
@@ -530,7 +530,7 @@ namespace EniBuilder
             // DC init commands
             if (slaveNode.DcInfo != null)
             {
-                if (!slave.IsSupported(EcEniSlave.EFeature.Dc))
+                if (!slave.IsSupported(EcEniSlave.EFeature.EDc))
                 {
                     LogSlaveError(slave, "No DC or DC operation modes available.");
                     return false;
@@ -652,7 +652,7 @@ namespace EniBuilder
                     if (smTemp == null) return false;
                     // The first sync manager whose type matches the PDO direction is taken: the
                     // outputs type for output PDOs, the inputs type otherwise.
-                    var syncManagerFound = slave.PdosData.SyncManagers.FirstOrDefault(s => s.Type == (pdo.IsOutput ? EcEniSlavePdo.SyncManager.SmType.Process_Data_Outputs : EcEniSlavePdo.SyncManager.SmType.Process_Data_Inputs)); 
+                    var syncManagerFound = slave.PdosData.SyncManagers.FirstOrDefault(s => s.Type == (pdo.IsOutput ? EcEniSlavePdo.ESyncManagerType.EOutputs : EcEniSlavePdo.ESyncManagerType.EInputs)); 
                     if (syncManagerFound  == null)
                     {
                         Logger.LogError(String.Format("Slave PhysAddr={0}: SyncManager not found for ExcludePdo/Remove/Entry[{1}]", slave.Address, entryIdx));
@@ -676,7 +676,7 @@ namespace EniBuilder
         private bool ParsePdoList(EcEniSlave slave, EcEbiSlave slaveNode)
         {
             // This value is read once, before any removal.
-            var mdpUsed = slave.IsSupported(EcEniSlave.EFeature.Mdp);
+            var mdpUsed = slave.IsSupported(EcEniSlave.EFeature.EMdp);
 
             // Apply 'Pdo/Remove' elements
             int entryIdx = 0;
@@ -756,7 +756,7 @@ namespace EniBuilder
                 }
 
                 pdo.Name = pdoName;
-                slave.PdosData.Write(pdo);
+                slave.PdosData.Write(pdo, null, null);
                 entryIdx++;
             }
             if (entryIdx > 0) slave.Device.VerifyUpdateDependencies(false);
@@ -782,7 +782,7 @@ namespace EniBuilder
         /// </summary>
         private bool GeneratePdoIndex(Dictionary<string, string> dictionary, string tag, int i, EcEniSlave slave, EcEbiSlave slaveNode, ref uint pdoIndex, ref uint pdoEntryIndex, bool pdoEntryIsOptional = false)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.Mdp)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.EMdp)) return true;
 
             uint mdpSlotNr;
             // SlotNr is read as hex, so "10" means slot 16. A SlotNr that is present but does not
@@ -966,7 +966,7 @@ namespace EniBuilder
         /// </summary>
         private bool ParseMdpList(EcEniSlave slave, EcEbiSlave slaveNode)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.Mdp)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.EMdp)) return true;
             
             uint entryIdx = 0;
 
@@ -1044,9 +1044,9 @@ namespace EniBuilder
             {
                 if (EcEniEngineDefaults.EnableAutoRenamingDuplicateVariables)
                 {
-                    slave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.ProcessVariableNames;
+                    slave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.ENoVerifications;
                     slave.Device.VerifyUpdateDependencies(false);
-                    slave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.Default;
+                    slave.Device.UpdateDependencyMode = EcEniDevice.EUpdateDependencyMode.EDefault;
                     slave.Device.VerifyUniqueVariableNames(new[] {slave}, false);
                 }
                 slave.Device.VerifyUpdateDependencies(false);
@@ -1095,7 +1095,7 @@ namespace EniBuilder
         /// </summary>
         private bool GenerateInitCmdIndex(Dictionary<string, string> dictionary, string tag, int i, EcEniSlave slave, EcEbiSlave slaveNode, ref uint initCmdIndex)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.Mdp)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.EMdp)) return true;
 
             uint mdpSlotNr;
             const bool mdpSlotNrIsOptional = true;  // Not mdp init command
@@ -1122,7 +1122,7 @@ namespace EniBuilder
         }
         private bool ParseInitCmdList(EcEniSlave slave, EcEbiSlave slaveNode)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.InitCmds)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.ECoe)) return true;
             
             // Apply 'InitCmd/Remove' elements
             int entryIdx = 0;
@@ -1241,7 +1241,7 @@ namespace EniBuilder
         /// </summary>
         private bool ParseSoeInitCmdList(EcEniSlave slave, EcEbiSlave slaveNode)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.SoE)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.ESoe)) return true;
 
             // Apply 'SoeInitCmd/Remove' elements
             int entryIdx = 0;
@@ -1371,7 +1371,7 @@ namespace EniBuilder
         /// </summary>
         private bool ParseEoeParameters(EcEniSlave slave, EcEbiSlave slaveNode)
         {
-            if (!slave.IsSupported(EcEniSlave.EFeature.Eoe)) return true;
+            if (!slave.IsSupported(EcEniSlave.EFeature.EEoe)) return true;
 
             var eoeSettings = slave.EoeData.Settings;
 
@@ -1489,7 +1489,7 @@ namespace EniBuilder
             {
                 // The value lands in UseLrdLwr only for slaves that support FoE. The settings are
                 // written back either way.
-                if (slave.IsSupported(EcEniSlave.EFeature.FoE))
+                if (slave.IsSupported(EcEniSlave.EFeature.EFoe))
                 {
                     slave.SettingsData.Settings.UseLrdLwr = disableLrw;
                 }
@@ -1684,7 +1684,7 @@ namespace EniBuilder
                         continue;
                     }
 
-                    slave.VariablesData.AddVariable(pdo, varName, type.Name, type.BitSize);
+                    slave.VariablesData.AddVariable(pdo, varName, type.Name, type.BitSize, 0);
                     slave.Device.VerifyUpdateDependencies(false);
                     entryIdx++;                
                 }
@@ -1717,7 +1717,7 @@ namespace EniBuilder
                         continue;
                     }
 
-                    slave.VariablesData.AddVariable(pdo, varName, dataType.Name, dataType.BitSize);
+                    slave.VariablesData.AddVariable(pdo, varName, dataType.Name, dataType.BitSize, 0);
                     slave.Device.VerifyUpdateDependencies(false);
                     entryIdx++;                
                 }
@@ -1828,11 +1828,11 @@ namespace EniBuilder
                     // The names are matched exactly and case-sensitively. Unknown values keep the
                     // current mode and only log a warning.
                     if (masterNode.DcInfo.DcMode.Equals("BusShift")) 
-                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.BusShift;
+                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.EDcModeBusShift;
                     else if (masterNode.DcInfo.DcMode.Equals("MasterShift")) 
-                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.MasterShift;
+                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.EDcModeMasterShift;
                     else if (masterNode.DcInfo.DcMode.Equals("ExternalSync")) 
-                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.ExternalSync;
+                        device.SettingsData.DcMode = EcEniDevice.SettingsDcMode.EDcModeExternalSync;
                     else
                     {
                         Logger.LogWarn("Wrong format for attribute Master/Dc@Mode. Using default mode");                        

@@ -45,10 +45,8 @@ namespace ECATBuilder.ConfigGenerator
             drive.Description.VendorId = 0x2A1;
             drive.Description.ProductCode = 0x2001;
             drive.Description.RevisionNo = 1;
-            drive.EditPdo(0x1A00, ""Tx"", ""Drive inputs"");
-            drive.AddPdoEntry(0x1A00, 0x6077, 0, ""INT"", 16, ""Torque"");
-            drive.AddInitCmd(0x6060, 0, 1, ""PS;SO"", ""08"", ""Mode"", ""false"");
-            drive.RemoveInitCmd(0x1C12, 0, 1);
+            drive.EditPdoEntry(0x1A00, 0x6000, 1, ""ActualPosition"");
+            drive.AddInitCmd(0x8000, 2, 1, ""PS"", ""0500"", ""limit"", ""false"");
             drive.WriteSettings(new ECATBuilder.StartupChecking { CheckRevisionNo = ECATBuilder.CheckType.EEq });
             config.AddSlave(true, drive, 0, null);
 
@@ -56,9 +54,14 @@ namespace ECATBuilder.ConfigGenerator
             input.Description.VendorId = 0x2A1;
             input.Description.ProductCode = 0x3001;
             input.Description.RevisionNo = 1;
-            input.Dc = new Slave.SlaveDc { OperationMode = ""DC"" };
-            input.AddExcludePdo(0x1A01);
+            input.Dc = new Slave.SlaveDc { OperationMode = ""DcSync"" };
             config.AddSlave(false, input, 1001, ""B"");
+
+            var drive2 = new Slave(1003);
+            drive2.Description.VendorId = 0x2A1;
+            drive2.Description.ProductCode = 0x2001;
+            drive2.Description.RevisionNo = 1;
+            config.AddSlave(false, drive2, 1002, ""B"");
             return config.CreateXml(fileName);
         }
     }
@@ -71,7 +74,7 @@ namespace ECATBuilder.ConfigGenerator
             return dir;
         }
 
-        /// <summary>Writes the EBC of a drive on the master and a DC input behind its port B.</summary>
+        /// <summary>Writes the EBC of a drive on the master, a DC input behind its port B and a drive behind that.</summary>
         internal static void WriteEbc(string fileName)
         {
             var src = Path.Combine(RepoDir(), "002_EIPBuilder", "src");
@@ -96,31 +99,27 @@ namespace ECATBuilder.ConfigGenerator
             Assert.Equal("eni.xml", config.EniFileName);
             Assert.Equal(1000u, config.Device.CycleTimeUs);
             Assert.Equal("BusShift", config.Device.DcInfo.DcMode);
-            Assert.Equal(2, config.Slaves.Count);
+            Assert.Equal(3, config.Slaves.Count);
 
             var drive = config.Slaves[0];
             Assert.Equal((ushort)1001, drive.StationAddress);
             Assert.Equal(new uint[] { 0x2A1, 0x2001, 1 }, new[] { drive.VendorId, drive.ProductCode, drive.RevisionNo });
             Assert.Null(drive.PreviousPort);
             Assert.Null(drive.DcInfo);
-            var pdo = drive.Pdos.DataToEdit.Single();
-            Assert.Equal(new uint[] { 0x1A00 }, new[] { EcXmlUtility.ParseHexInt(pdo["Index"]) });
-            Assert.Equal(new[] { "Tx", "Drive inputs" }, new[] { pdo["Type"], pdo["Name"] });
-            var entry = drive.PdoEntries.DataToAdd.Single();
-            Assert.Equal(new uint[] { 0x1A00, 0x6077, 0, 16 }, new[] { "PdoIndex", "Index", "SubIndex", "Size" }.Select(k => EcXmlUtility.ParseHexInt(entry[k])));
-            Assert.Equal(new[] { "INT", "Torque" }, new[] { entry["DataType"], entry["Name"] });
+            var entry = drive.PdoEntries.DataToEdit.Single();
+            Assert.Equal(new uint[] { 0x1A00, 0x6000, 1 }, new[] { "PdoIndex", "Index", "SubIndex" }.Select(k => EcXmlUtility.ParseHexInt(entry[k])));
+            Assert.Equal("ActualPosition", entry["Name"]);
             var initCmd = drive.InitCmds.DataToAdd.Single();
-            Assert.Equal(new uint[] { 0x6060, 0, 1 }, new[] { "Index", "SubIndex", "Ccs" }.Select(k => EcXmlUtility.ParseHexInt(initCmd[k])));
-            Assert.Equal(new[] { "PS;SO", "08", "Mode", "false" }, new[] { initCmd["Transitions"], initCmd["Data"], initCmd["Comment"], initCmd["CompleteAccess"] });
-            Assert.Equal(0x1C12u, EcXmlUtility.ParseHexInt(drive.InitCmds.DataToRemove.Single()["Index"]));
+            Assert.Equal(new uint[] { 0x8000, 2, 1 }, new[] { "Index", "SubIndex", "Ccs" }.Select(k => EcXmlUtility.ParseHexInt(initCmd[k])));
+            Assert.Equal(new[] { "PS", "0500", "limit", "false" }, new[] { initCmd["Transitions"], initCmd["Data"], initCmd["Comment"], initCmd["CompleteAccess"] });
             Assert.Equal("Exact", drive.Settings["CheckRevisionNo"]);
 
             var input = config.Slaves[1];
             Assert.Equal((ushort)1002, input.StationAddress);
             Assert.Equal(1001u, input.PreviousPort.PhysAddr);
             Assert.Equal("B", input.PreviousPort.Port);
-            Assert.Equal("DC", input.DcInfo.OperationMode);
-            Assert.Equal(0x1A01u, EcXmlUtility.ParseHexInt(input.ExcludePdos.DataToAdd.Single()["Index"]));
+            Assert.Equal("DcSync", input.DcInfo.OperationMode);
+            Assert.Equal(1002u, config.Slaves[2].PreviousPort.PhysAddr);
         }
 
         [Fact]

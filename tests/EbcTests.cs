@@ -2,6 +2,8 @@ using System;
 using System.CodeDom.Compiler;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using EcEniEngine;
 using Xunit;
 
@@ -9,7 +11,8 @@ namespace Tests
 {
     /// <summary>
     /// The EBC file: what 002's ECATBuilder.ConfigGenerator writes, 003's EcEniBuilderConfig reads
-    /// (for 005 EniBuilder), validated against ebiSchema.xsd.
+    /// (for 005 EniBuilder), validated against ebiSchema.xsd; and EniBuilder's run on an EBC and
+    /// an ESI folder (tests/data/ebc).
     /// </summary>
     public class EbcTests : IDisposable
     {
@@ -128,6 +131,62 @@ namespace ECATBuilder.ConfigGenerator
             var file = Path.Combine("data", "ebc", "broken.xml");
             Assert.False(new EcEniBuilderConfig().LoadConfiguration(file, false));
             Assert.True(new EcEniBuilderConfig().LoadConfiguration(file, true));
+        }
+
+        /// <summary>
+        /// Runs EniBuilder's Main on data/ebc/config.xml with the ENI named into the test folder,
+        /// after edit changed the EBC text; returns what it wrote to stderr.
+        /// </summary>
+        private string RunEniBuilder(string configName, Func<string, string> edit)
+        {
+            var esiDir = Path.Combine(_dir, "EtherCAT");
+            Directory.CreateDirectory(esiDir);
+            foreach (var file in Directory.GetFiles(Path.Combine("data", "ebc", "EtherCAT")))
+                File.Copy(file, Path.Combine(esiDir, Path.GetFileName(file)));
+            var config = Path.Combine(_dir, "config.xml");
+            File.WriteAllText(config, edit(File.ReadAllText(Path.Combine("data", "ebc", configName))
+                .Replace("<EniFileName>eni.xml<", "<EniFileName>" + Path.Combine(_dir, "eni.xml") + "<")));
+
+            var error = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(error);
+            try
+            {
+                var main = typeof(EniBuilder.ProgramSettings).Assembly.GetType("EniBuilder.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+                main.Invoke(null, new object[] { new[] { config, "/APPDATA=" + _dir } });
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+            return error.ToString();
+        }
+
+        [Fact]
+        public void EniBuilderWritesTheEniOfTheEbc()
+        {
+            Assert.Equal("", RunEniBuilder("config.xml", text => text));
+
+            var config = XDocument.Load(Path.Combine(_dir, "eni.xml")).Root.Element("Config");
+            var slaves = config.Elements("Slave").ToList();
+            Assert.Equal(new[] { "1001", "1002", "1003" }, slaves.Select(s => s.Element("Info").Element("PhysAddr").Value));
+            Assert.Equal(new[] { "B", "1001" }, new[] { "Port", "PhysAddr" }.Select(n => slaves[1].Element("PreviousPort").Element(n).Value));
+            Assert.NotNull(slaves[1].Element("DC"));
+            var initCmd = slaves[0].Element("Mailbox").Element("CoE").Element("InitCmds").Elements("InitCmd").Single(c => c.Element("Index").Value == "32768" && c.Element("SubIndex").Value == "2");
+            Assert.Equal(new[] { "PS", "0500" }, new[] { initCmd.Element("Transition").Value, initCmd.Element("Data").Value });
+            var inputs = config.Element("ProcessImage").Element("Inputs").Elements("Variable").Select(v => v.Element("Name").Value).ToList();
+            Assert.Contains("Slave_1001.Status.ActualPosition", inputs);
+            Assert.Contains("Slave_1003.Status.Position", inputs);
+        }
+
+        [Theory]
+        [InlineData("config.xml", "#x3001", "#x3999", "ERR | EniEngine: Slave 1002: no ESI device found")]
+        [InlineData("broken.xml", "", "", "ERR | Configuration file")]
+        public void EniBuilderEndsWithAnErrorAndNoEni(string configName, string oldText, string newText, string message)
+        {
+            var error = RunEniBuilder(configName, text => oldText == "" ? text : text.Replace(oldText, newText));
+            Assert.Contains(message, error);
+            Assert.False(File.Exists(Path.Combine(_dir, "eni.xml")));
         }
     }
 }

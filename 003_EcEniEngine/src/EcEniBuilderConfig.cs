@@ -117,6 +117,28 @@ namespace EcEniEngine
         }
 
         /// <summary>
+        /// The revision check of a slave's Settings@CheckRevisionNo: "Exact", "Stages" or "Minor";
+        /// any other text is Exact.
+        /// </summary>
+        public static EcEniSlaveSettings.CheckType ConvertCheckType(string checkType)
+        {
+            switch (checkType)
+            {
+                case "Stages":
+                    return EcEniSlaveSettings.CheckType.Stages;
+                case "Minor":
+                    return EcEniSlaveSettings.CheckType.Minor;
+                default:
+                    return EcEniSlaveSettings.CheckType.Exact;
+            }
+        }
+
+        public static string ConvertCheckType(EcEniSlaveSettings.CheckType checkType)
+        {
+            return checkType.ToString();
+        }
+
+        /// <summary>
         /// The attributes of each child element name of parent (none when parent is null).
         /// </summary>
         private static void ReadList(XElement parent, string name, List<Dictionary<string, string>> list)

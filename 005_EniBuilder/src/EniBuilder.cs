@@ -150,8 +150,8 @@ namespace EniBuilder
                     }                    
                 }
 
-                // Try to create a strict slave with the selected revision       
-                var slave = device.CreateSlave(slaveNode.VendorId, slaveNode.ProductCode, slaveNode.RevisionNo);
+                // Try to create a strict slave with the selected revision (null when the ESI has none)     
+                var slave = device.CreateSlave(slaveNode.VendorId, slaveNode.ProductCode, slaveNode.RevisionNo, true);
                 if (slave != null)
                 {
                     // Create a non strict slave with the selected revision.

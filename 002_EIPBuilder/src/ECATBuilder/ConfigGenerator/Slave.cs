@@ -221,7 +221,11 @@ namespace ECATBuilder.ConfigGenerator
                 xml.WriteStartElement("Settings");
                 xml.WriteAttributeString("CheckVendorId", this.startupChecking.CheckVendorId ? "true" : "false");
                 xml.WriteAttributeString("CheckProductCode", this.startupChecking.CheckProductCode ? "true" : "false");
-                xml.WriteAttributeString("CheckRevisionNo", RevisionCheck(this.startupChecking.CheckRevisionNo));
+                // Without a revision check EniBuilder keeps its default.
+                if (this.startupChecking.CheckRevisionNo != CheckType.ENone)
+                {
+                    xml.WriteAttributeString("CheckRevisionNo", RevisionCheck(this.startupChecking.CheckRevisionNo));
+                }
                 xml.WriteEndElement();
             }
 
@@ -254,8 +258,6 @@ namespace ECATBuilder.ConfigGenerator
                     return "Stages";
                 case CheckType.ELwEq:
                     return "Minor";
-                case CheckType.ENone:
-                    return "None";
                 default:
                     return "Exact";
             }

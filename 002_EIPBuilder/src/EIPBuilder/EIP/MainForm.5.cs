@@ -6,7 +6,6 @@ using Delta.ESIPaser.EsiCache;
 using ECATBuilder;
 using EIPBuilder.EIP.About;
 using EIPBuilder.NetworkNode;
-using EIPBuilder.Print;
 using EIPBuilder.Utility;
 using OfficeOpenXml;
 using Resource.Resx;

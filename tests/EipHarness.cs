@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Delta.ESIInstall;
+using Delta.ESIPaser;
+using Delta.ESIPaser.EsiCache;
+using Delta.General.IO;
+using DevExpress.XtraEditors;
+using EIPBuilder.Utility;
+
+namespace Tests
+{
+    /// <summary>
+    /// Starts 002's MainForm in the test process the way Program does for its host's argument
+    /// ("1033 0 0 10 Demo'&lt;folder&gt;"), on a new project folder, with the test ESI files (three devices, one
+    /// modular) installed in a test ECAT data folder. Message boxes are answered by Answer.
+    /// </summary>
+    static class EipHarness
+    {
+        private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private static readonly Lazy<string> EcatRoot = new Lazy<string>(InstallEsiFiles);
+
+        /// <summary>The answer every message box gets; a test may set it for its own questions.</summary>
+        public static DialogResult Answer = DialogResult.Yes;
+
+        public static string Data(string folder, string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", folder, name);
+        }
+
+        private static string InstallEsiFiles()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "eipharness-" + Guid.NewGuid().ToString("N"));
+            EsiInstallOperator.ECAT_PROGRAM_DATA = root;
+            Directory.CreateDirectory(Path.Combine(root, "ENIBuilder", "ESIIni"));
+            Directory.CreateDirectory(Path.Combine(root, "ENIBuilder", "EtherCAT"));
+            var cache = new ESICache();
+            var installed = new HashSet<string>();
+            bool asked = true;
+            foreach (string name in new[] { "esi-sample.xml", "two-devices.xml" })
+            {
+                var esi = new ESI(Data("esi", name));
+                esi.ParseModuleInfoReferenceXML();
+                EsiInstallOperator.InstallEsi(esi, cache, installed, ref asked, new DevExpress.XtraSplashScreen.SplashScreenManager());
+            }
+            File.WriteAllText(root + "\\ESICache.xml", XmlObjectSerializer.Serialize(cache));
+            return root;
+        }
+
+        /// <summary>MainForm shown and loaded on a new project "name" in a new folder.</summary>
+        public static EIPBuilder.EIP.MainForm Start(string name = "Demo", int lcid = 1033)
+        {
+            XtraMessageBox.AnswerHook = (text, caption, buttons) => Answer;
+            string folder = Path.Combine(Path.GetTempPath(), "eipjob-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            ProjectInfo.IsOpenFromHw = true;
+            ProjectInfo.IspProjectPath = folder;
+            ProjectInfo.EcatProjectPath = EcatRoot.Value;
+            ProjectInfo.LangCode = lcid;
+            ProjectInfo.SetStationRackSlot(1, 0);
+            ProjectInfo.SetStationBidSid(1, 0);
+            ProjectInfo.IspProjectName = name;
+            var form = new EIPBuilder.EIP.MainForm();
+            form.Show();
+            Pump(500);
+            return form;
+        }
+
+        /// <summary>Lets the form handle what is queued (posted messages, timers, awaited work).</summary>
+        public static void Pump(int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            do
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            } while (DateTime.Now < end);
+        }
+
+        public static T Get<T>(object target, string name)
+        {
+            Type type = target as Type ?? target.GetType();
+            object instance = target is Type ? null : target;
+            for (; type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, All);
+                if (field != null) return (T)field.GetValue(instance);
+                PropertyInfo property = type.GetProperty(name, All);
+                if (property != null) return (T)property.GetValue(instance);
+            }
+            throw new MissingMemberException(name);
+        }
+
+        /// <summary>Calls a (private) method of the form, e.g. a menu handler with (null, null).</summary>
+        public static object Call(object target, string name, params object[] args)
+        {
+            Type type = target as Type ?? target.GetType();
+            object instance = target is Type ? null : target;
+            for (; type != null; type = type.BaseType)
+            {
+                foreach (MethodInfo method in type.GetMethods(All))
+                {
+                    if (method.Name == name && method.GetParameters().Length == args.Length)
+                        return method.Invoke(instance, args);
+                }
+            }
+            throw new MissingMethodException(name);
+        }
+    }
+}

@@ -36,7 +36,7 @@ namespace ECATBuilder
         TreeListNode CurrFocusTreeListNode;
         TreeListNode RootOfCurrFocusTreeListNode;
         uint OriginalAddr;
-        bool CheckDuplicateNodeID = true;
+        bool CheckDuplicateNodeID = false;
         string IniPath;
 
         private System.ComponentModel.IContainer components;

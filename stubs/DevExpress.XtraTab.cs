@@ -29,7 +29,14 @@ namespace DevExpress.XtraTab {
     readonly List<XtraTabPage> pages = new List<XtraTabPage>();
     internal XtraTabPageCollection(XtraTabControl owner) { this.owner = owner; }
     public void Add(XtraTabPage page) { pages.Add(page); page.Owner = owner; owner.ShowPages(); }
-    public void Clear() { foreach (XtraTabPage page in pages) page.Owner = null; pages.Clear(); ((TabControl)owner).TabPages.Clear(); }
+    // The container's active control leaves the pages first: Mono's TabControl fails when the page holding it is removed.
+    public void Clear() {
+      foreach (XtraTabPage page in pages) page.Owner = null;
+      pages.Clear();
+      var container = owner.GetContainerControl() as ContainerControl;
+      if (container != null && container.ActiveControl != null && owner.Contains(container.ActiveControl)) container.ActiveControl = owner;
+      ((TabControl)owner).TabPages.Clear();
+    }
     public IEnumerator<XtraTabPage> GetEnumerator() { return pages.GetEnumerator(); }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
   }

@@ -648,6 +648,7 @@ namespace ECATBuilder
 
             PdoSettingForm frm = new PdoSettingForm(PdoSettingMode.Edit, pdoType);
             int index = DeviceIni.ReadInteger(currMappingName, "Index", -1);
+            frm.SlotInfo = FindPdoMappingSlot(pdoType, index);
             frm.Attach(DeviceIni, currMappingName, ModuleEcat, TagForIsp.GetDeleteEsi());
             frm.ShowDialog();
 

@@ -9,6 +9,10 @@ using EIPBuilder;
 using EIPBuilder.EIP;
 using EIPBuilder.NetworkNode;
 using EIPBuilder.Utility;
+using DevExpress.XtraTreeList;
+using DevExpress.XtraTreeList.Columns;
+using DevExpress.XtraTreeList.Nodes;
+using DevExpress.XtraTreeList.ViewInfo;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -60,6 +64,21 @@ namespace Tests
             EipHarness.Get<Button>(form, button).PerformClick();
         }
 
+        /// <summary>Types text into a tree list cell as a user does: a click on the row, a click into the cell, the text, then the editor closed.</summary>
+        private static void TypeInCell(TreeList tree, TreeListNode node, int column, string text)
+        {
+            object viewInfo = EipHarness.Get<object>(tree, "ViewInfo");
+            using (System.Drawing.Graphics g = tree.CreateGraphics())
+                EipHarness.Call(viewInfo, "Calc", g);
+            var row = EipHarness.Get<System.Collections.IEnumerable>(viewInfo, "RowsInfo").Cast<RowInfo>().First(r => r.Node == node);
+            System.Drawing.Rectangle cell = row.Cells.First(c => EipHarness.Get<TreeListColumn>(c, "Column").AbsoluteIndex == column).Bounds;
+            var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+            EipHarness.Call(tree, "OnMouseDown", click);
+            EipHarness.Call(tree, "OnMouseDown", click);
+            tree.ActiveEditor.Text = text;
+            EipHarness.Call(tree, "CloseEditor", true);
+        }
+
         private static ModuleECAT Ecat(int id)
         {
             return (ModuleECAT)ProjectInfo.GetOperator().GetNode(id).CpuModule.ModuleBase;
@@ -109,6 +128,35 @@ namespace Tests
                 Assert.Empty(outputs.Nodes);
                 Assert.Equal("Remove", new Delta.IO.Ini(ini.IniPath).ReadString("RxPdo_0", "Symbol", ""));
                 Assert.DoesNotContain(TagForIsp.IoMappingDic.Keys, k => k.StartsWith("1002."));
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void IoMapping_SymbolTypedAutoFilledAndCleared_Undo()
+        {
+            MainForm form = Project();
+            try
+            {
+                SlaveConfigForm slave = Slave(form, 1, "tabPage_IOMapping");
+                var tree = EipHarness.Get<TreeList>(slave, "IOMapping_TreeList");
+                Func<string[]> symbols = () => new[] { "1001.6656.24576.1", "1001.5632.28672.1", "1001.5632.28672.2" }.Select(k => TagForIsp.IoMappingDic[k].Symbol ?? "").ToArray();
+
+                TypeInCell(tree, tree.Nodes[0], 4, "Start_1");
+                TypeInCell(tree, tree.Nodes[1], 5, "first lamp");
+                TypeInCell(tree, tree.Nodes[1], 4, "start_1");   // taken (case aside): refused, the cell shows the row's symbol again
+                Assert.Equal(new[] { "Start_1", "", "" }, symbols());
+                Assert.Equal("", tree.Nodes[1].GetValue(4));
+                Assert.Equal("first lamp", TagForIsp.IoMappingDic["1001.5632.28672.1"].Comment);
+
+                Click(slave, "btnAutoFillSymbol");
+                Assert.Equal(new[] { "Start_1", "_1001_Outputs_Status", "_1001_Outputs_Status_1" }, symbols());
+                Assert.Equal("_1001_Outputs_Status", tree.Nodes[1].GetValue(4));
+                Click(slave, "btnClearSymbol");
+                Assert.Equal(new[] { "", "", "" }, symbols());
+
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal(new[] { "Start_1", "_1001_Outputs_Status", "_1001_Outputs_Status_1" }, symbols());
             }
             finally { form.Close(); }
         }

@@ -162,6 +162,62 @@ namespace Tests
         }
 
         [Fact]
+        public void InitCommands_NewEditCopyToTheSameDeviceDelete_Undo()
+        {
+            MainForm form = Project();
+            try
+            {
+                int second = form.AddStation(form.GetProdListForm().GetProductList().FlattenTree().First(n => n.Text == "SAMPLE-DRV"));
+                SlaveConfigForm slave = Slave(form, 2, "tabPage_InitCmd");
+                var tree = EipHarness.Get<TreeList>(slave, "treeList_InitCmd");
+                string path = EipHarness.Get<string>(slave, "IniPath");
+                Func<string> rows = () => string.Join("|", tree.GetNodeList().Select(n => n.GetValue(2) + "=" + n.GetValue(3)));
+
+                OnDialog<AddCoEInitCommandForm>(add =>
+                {
+                    EipHarness.Get<TextBox>(add, "textBox_Index").Text = "0x6040";
+                    EipHarness.Get<TextBox>(add, "textBox_Data").Text = "0F00";
+                    Click(add, "btnOk");
+                });
+                Click(slave, "btnInitCmdNew");
+                tree.Focus();
+                tree.FocusedNode = tree.Nodes[1];
+                tree.FocusedNode = tree.Nodes[0];
+                OnDialog<AddCoEInitCommandForm>(edit => { EipHarness.Get<TextBox>(edit, "textBox_Data").Text = "0100"; Click(edit, "btnOk"); });
+                Click(slave, "btnInitCmdEdit");
+                Assert.Equal("0x6060:000=1|0x6040:000=0F00", rows());
+                var ini = new Delta.IO.Ini(path);
+                Assert.Equal("Edit", ini.ReadString("InitCmd_24672_0", "Symbol", ""));
+                Assert.Equal("Add", ini.ReadString("InitCmd_24640_0", "Symbol", ""));
+
+                OnDialog<CopyInitCmdForm>(copy =>
+                {
+                    EipHarness.Get<TreeList>(copy, "treeList_CopyInitCmd").Nodes.Single().Checked = true;
+                    Click(copy, "btnOk");
+                });
+                Click(slave, "btnInitCmdCopy");
+                var copied = new Delta.IO.Ini(ProjectInfo.ProjectPath + "\\~" + ProjectInfo.GetOperator().GetNode(second).CpuModule.CreateTime + ".ini");
+                Assert.Equal("InitCmd_24672_0,InitCmd_24640_0", copied.ReadString("Device", "InitCmdSections", ""));
+                Assert.Equal("0100", copied.ReadString("InitCmd_24672_0", "Data", ""));
+                Assert.Equal("0F00", copied.ReadString("InitCmd_24640_0", "Data", ""));
+
+                tree.FocusedNode = tree.Nodes[1];
+                EipHarness.Answer = DialogResult.OK;
+                Click(slave, "btnInitCmdDelete");
+                Assert.Equal("0x6060:000=1", rows());
+                Assert.Equal("InitCmd_24672_0", new Delta.IO.Ini(path).ReadString("Device", "InitCmdSections", ""));
+
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal("InitCmd_24672_0,InitCmd_24640_0", new Delta.IO.Ini(path).ReadString("Device", "InitCmdSections", ""));
+            }
+            finally
+            {
+                EipHarness.Answer = DialogResult.Yes;
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void General_StationAddressAndStartupChecks_UndoAndRedo()
         {
             MainForm form = Project();

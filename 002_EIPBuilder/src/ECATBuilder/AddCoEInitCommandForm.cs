@@ -11,7 +11,8 @@ namespace ECATBuilder
     /// <summary>
     /// Adds a CoE init command to a slave, or edits one: a section of the device ini (InitCmd_<index>_<subindex>: Transition,
     /// Index, SubIndex, Data as hex digits, Comment) listed in [Device] InitCmdSections, written to
-    /// the file on OK. A new command may not repeat the index and subindex of another one.
+    /// the file on OK as one undo step. A new command may not repeat the index and subindex of another one.
+    /// It is marked Symbol=Add (MyNativeInitCmd=F), an edited command of the device itself Symbol=Edit, as the ENI reads them.
     /// </summary>
     public class AddCoEInitCommandForm : XtraForm
     {
@@ -81,6 +82,7 @@ namespace ECATBuilder
                 XtraMessageBox.Show(this, label_Index.Text + " 0x" + index.ToString("X4") + ":" + subIndex, "ECAT Builder", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
+            PushUndo(true);
             if (section == null)
             {
                 string sections = deviceIni.ReadString("Device", "InitCmdSections", "");
@@ -91,6 +93,12 @@ namespace ECATBuilder
                 names.Add(section);
                 deviceIni.WriteString("Device", "InitCmdSections", string.Join(",", names));
                 existing?.Add(new CoeInitCmdInfo { Index = index, SubIndex = subIndex });
+                deviceIni.WriteString(section, "Symbol", "Add");
+                deviceIni.WriteString(section, "MyNativeInitCmd", "F");
+            }
+            else if (deviceIni.ReadString(section, "MyNativeInitCmd", "") == "T")
+            {
+                deviceIni.WriteString(section, "Symbol", "Edit");
             }
             deviceIni.WriteString(section, "Transition", comboBox_Transition.Text);
             deviceIni.WriteString(section, "Index", index.ToString());
@@ -98,7 +106,19 @@ namespace ECATBuilder
             deviceIni.WriteString(section, "Data", data);
             deviceIni.WriteString(section, "Comment", textBox_Comment.Text);
             deviceIni.SaveToFile();
+            PushUndo(false);
+            EIPBuilder.Utility.ProjectInfo.IsOperated = true;
             DialogResult = DialogResult.OK;
+        }
+
+        /// <summary>One half of an undo step: the device ini before (true) or after (false) the change.</summary>
+        private void PushUndo(bool isBefore)
+        {
+            int nodeId, moduleId;
+            EcatUtility.GetNodeIdModuleIdFromModuleECAT(moduleEcat, out nodeId, out moduleId);
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(deviceIni.IniPath);
+            EcatUtility.SlaveSettingTabState.DeviceIniPath = deviceIni.IniPath;
+            EcatUtility.UndoRedoMemonto.Push(EIPBuilder.Utility.ProjectInfo.GetOperator().GetNetwork(), nodeId, moduleId, true, isBefore);
         }
 
         protected override void Dispose(bool disposing)

@@ -218,6 +218,42 @@ namespace Tests
         }
 
         [Fact]
+        public void Parameters_AddedFromTheObjectListAndDeleted_Undo()
+        {
+            MainForm form = Project();
+            try
+            {
+                SlaveConfigForm slave = Slave(form, 1, "tabPage_Para");
+                var tree = EipHarness.Get<TreeList>(slave, "treeList_Parameter");
+                Func<string> rows = () => string.Join("|", tree.GetNodeList().Select(n => n.GetValue(0) + " " + n.GetValue(1)));
+                OnDialog<AddSlaveParameterForm>(add =>
+                {
+                    var objects = EipHarness.Get<TreeList>(add, "treeList_Parameter");   // 0x1C12 with subindex 1, 0x6060
+                    objects.FocusedNode = objects.Nodes.Last();
+                    EipHarness.Call(add, "treeList_Parameter_Click", objects, EventArgs.Empty);
+                    objects.FocusedNode = objects.Nodes[0].Nodes[0];
+                    EipHarness.Call(add, "treeList_Parameter_Click", objects, EventArgs.Empty);
+                    Click(add, "btnOk");
+                });
+                Click(slave, "btnParaAdd");
+                Assert.Equal("0x1C12:001 SubIndex 001|0x6060:000 Mode", rows());
+                tree.FocusedNode = tree.Nodes[0];
+                EipHarness.Answer = DialogResult.OK;
+                Click(slave, "btnParaDelete");
+                Assert.Equal("0x6060:000 Mode", rows());
+                Assert.Equal(new[] { "24672:0" }, Ecat(1).GetObjectMonitorList().Select(o => o.Index + ":" + o.SunIndex));
+
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal(new[] { "7186:1", "24672:0" }, Ecat(1).GetObjectMonitorList().Select(o => o.Index + ":" + o.SunIndex));
+            }
+            finally
+            {
+                EipHarness.Answer = DialogResult.Yes;
+                form.Close();
+            }
+        }
+
+        [Fact]
         public void General_StationAddressAndStartupChecks_UndoAndRedo()
         {
             MainForm form = Project();

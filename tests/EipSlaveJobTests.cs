@@ -254,6 +254,30 @@ namespace Tests
         }
 
         [Fact]
+        public void DistributedClock_OperationModeChosen_UndoAndRedo()
+        {
+            MainForm form = Project();
+            try
+            {
+                SlaveConfigForm slave = Slave(form, 1, "tabPage_distributedClock");
+                var mode = EipHarness.Get<DevExpress.XtraEditors.ComboBoxEdit>(slave, "cB_OperationMode");
+                string path = EipHarness.Get<string>(slave, "IniPath");
+                Func<string> chosen = () => new Delta.IO.Ini(path).ReadString("OpMode", "SelectDesc", "");
+                Assert.Equal("Free Run", mode.Text);
+                Assert.Equal("2000", EipHarness.Get<Control>(slave, "tB_SyncUnitCycle").Text);
+
+                mode.SelectedIndex = 1;
+                Assert.Equal("DC-Synchron", chosen());
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal("Free Run", chosen());
+                Assert.Equal("Free Run", mode.Text);
+                EipHarness.Call(form, "Menu_Redo_ItemClick", null, null);
+                Assert.Equal("DC-Synchron", chosen());
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
         public void General_StationAddressAndStartupChecks_UndoAndRedo()
         {
             MainForm form = Project();

@@ -190,12 +190,15 @@ namespace ECATBuilder
             EIPBuilder.NetworkNode.BaseOperator OperNetwork = EIPBuilder.Utility.ProjectInfo.GetOperator();
             // The combo's Tag still holds the previously selected text at this point, so the
             // "before" snapshot records the old mode. The Tag only takes the new text after the
-            // mode has been written.
+            // mode has been written. Both snapshots carry the device ini, which undo writes back.
             EcatUtility.SlaveSettingTabState.OperationMode = this.cB_OperationMode.Tag.ToString();
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(DeviceIni.IniPath);
+            EcatUtility.SlaveSettingTabState.DeviceIniPath = DeviceIni.IniPath;
             EcatUtility.UndoRedoMemonto.Push(OperNetwork.GetNetwork(), NodeId, ModuleId, IsRight, true);
             SetOperationMode(this.cB_OperationMode.Text);
             this.cB_OperationMode.Tag = this.cB_OperationMode.Text;
             EcatUtility.SlaveSettingTabState.OperationMode = this.cB_OperationMode.Text;
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(DeviceIni.IniPath);
             EcatUtility.UndoRedoMemonto.Push(OperNetwork.GetNetwork(), NodeId, ModuleId, IsRight, false);
         }
 

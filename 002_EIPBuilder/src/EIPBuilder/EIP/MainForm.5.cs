@@ -393,13 +393,13 @@ namespace EIPBuilder.EIP
                 TagForIsp.IoMappingDic = networkState.IoMappingDic;
                 GetProjTreeForm().InitForm();
                 GetProjTreeForm().ClickedSelectedNode(networkState.NodeId, networkState.ModuleId);
+                // Writes the saved device INI text back to its path so the file on disk matches
+                // the restored state, before the tab shows it.
+                if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.DeviceIniPath))
+                    File.WriteAllText(networkState.SlaveSettingTabState.DeviceIniPath, networkState.SlaveSettingTabState.DeviceIni);
                 GetNWForm().ShowBottomTab_Ecat(networkState.NodeId, true, networkState.ModuleId);
                 if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.OperationMode))
                     GetNWForm().EcatSlaveForm.SetOperationMode(networkState.SlaveSettingTabState.OperationMode);
-                // Writes the saved device INI text back to its path so the file on disk matches
-                // the restored state.
-                if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.DeviceIniPath))
-                    File.WriteAllText(networkState.SlaveSettingTabState.DeviceIniPath, networkState.SlaveSettingTabState.DeviceIni);
             }
         }
 
@@ -420,12 +420,12 @@ namespace EIPBuilder.EIP
                 TagForIsp.IoMappingDic = networkState.IoMappingDic;
                 GetProjTreeForm().InitForm();
                 GetProjTreeForm().ClickedSelectedNode(networkState.NodeId, networkState.ModuleId);
+                if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.DeviceIniPath))
+                    File.WriteAllText(networkState.SlaveSettingTabState.DeviceIniPath, networkState.SlaveSettingTabState.DeviceIni);
                 GetNWForm().ShowBottomTab_Ecat(networkState.NodeId, true, networkState.ModuleId);
 
                 if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.OperationMode))
                     GetNWForm().EcatSlaveForm.SetOperationMode(networkState.SlaveSettingTabState.OperationMode);
-                if (!String.IsNullOrWhiteSpace(networkState.SlaveSettingTabState.DeviceIniPath))
-                    File.WriteAllText(networkState.SlaveSettingTabState.DeviceIniPath, networkState.SlaveSettingTabState.DeviceIni);
             }
         }
 

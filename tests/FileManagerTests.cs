@@ -153,6 +153,44 @@ namespace Tests
             Assert.Equal(new Size(16, 14), image.Size);
         }
 
+        /// <summary>
+        /// The builder's "EDS Importer" starts the wizard on its ECAT folder; when the wizard finishes, the builder's
+        /// window gets message 1229 and reloads its product list.
+        /// </summary>
+        [Fact]
+        public void FinishedWizardMakesTheBuilderReloadItsProductList()
+        {
+            EIPBuilder.EIP.MainForm builder = EipHarness.Start();
+            try
+            {
+                var products = EipHarness.Get<EIPBuilder.Forms.ProdListForm>(builder, "m_prodListForm");
+                Func<int> deviceCount = () => products.GetProductList().Nodes.Cast<TreeNode>()
+                    .SelectMany(v => v.Nodes.Cast<TreeNode>()).Sum(g => g.Nodes.Count);
+                int before = deviceCount();
+                string source = NewFolder();
+                File.Copy(Data("engine", "esi/TestDrive.xml"), Path.Combine(source, "TestDrive.xml"));
+                using (var form = Start("ECAT", EIPBuilder.Utility.ProjectInfo.EcatProjectPath, IMPORT))
+                {
+                    Set(form, "ImportOption", 1);
+                    Get<TextBox>(form, "textBox_directory").Text = source;
+                    Next(form);
+                    Next(form);
+                    WizardControl wizard = Get<WizardControl>(form, "wizardControl");
+                    // Without the builder's argument the wizard's form closed itself in its constructor (the test
+                    // process has none), so it has no window of its own to send from.
+                    Get<FileManager.Base>(form, "FileOperator").GetHandle = () => builder.Handle;
+                    form.GetType().GetMethod("wizardControl_FinishClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { wizard, new System.ComponentModel.CancelEventArgs() });
+                }
+                EipHarness.Pump(1000);
+                Assert.Equal(before + 1, deviceCount());
+            }
+            finally
+            {
+                builder.Close();
+            }
+        }
+
         [Fact]
         public void ImportsAnEdsFileIntoTheCatalog()
         {

@@ -385,7 +385,7 @@ namespace EIPBuilder.EIP
                 // project path, each followed by a comma.
                 string arg = ProjectInfo.LangCode + ",ECAT,\'" + ProjectInfo.EcatProjectPath + "\',";
                 // WaitForExit blocks this form until FileManager closes.
-                Process.Start(ProjectInfo.GetEipExePath() + "\\Tools\\FileManager\\FileManager.exe", arg).WaitForExit();
+                Process.Start((ProjectInfo.GetEipExePath() + "\\Tools\\FileManager\\FileManager.exe").Replace('\\', Path.DirectorySeparatorChar), arg).WaitForExit();
             }
             catch
             { }

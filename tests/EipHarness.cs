@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -16,13 +17,12 @@ namespace Tests
     /// <summary>
     /// Starts 002's MainForm in the test process the way Program does for its host's argument
     /// ("1033 0 0 10 Demo'&lt;folder&gt;"), on a new project folder, with the test ESI files (three devices, one
-    /// modular) installed in a test ECAT data folder. Message boxes are answered by Answer.
+    /// modular) installed in a new test ECAT data folder, and the program's shared state as a new process has it.
+    /// Message boxes are answered by Answer.
     /// </summary>
     static class EipHarness
     {
         private const BindingFlags All = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-        private static readonly Lazy<string> EcatRoot = new Lazy<string>(InstallEsiFiles);
-
         /// <summary>The answer every message box gets; a test may set it for its own questions.</summary>
         public static DialogResult Answer = DialogResult.Yes;
 
@@ -53,12 +53,20 @@ namespace Tests
         /// <summary>MainForm shown and loaded on a new project "name" in a new folder.</summary>
         public static EIPBuilder.EIP.MainForm Start(string name = "Demo", int lcid = 1033)
         {
+            foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
+                left.Dispose();
+            ProjectInfo.GetOperator().SetNetwork(new EIPBuilder.NetworkNode.Network());
+            ECATBuilder.TagForIsp.ClearIOMappingDic();
+            ECATBuilder.EcatUtility.UndoRedoMemontoClear();
+            ECATBuilder.EcatUtility.CopyDeviceState = null;
+            ECATBuilder.ModuleECAT.ClearCache();
+            string ecatRoot = InstallEsiFiles();
             XtraMessageBox.AnswerHook = (text, caption, buttons) => Answer;
             string folder = Path.Combine(Path.GetTempPath(), "eipjob-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             ProjectInfo.IsOpenFromHw = true;
             ProjectInfo.IspProjectPath = folder;
-            ProjectInfo.EcatProjectPath = EcatRoot.Value;
+            ProjectInfo.EcatProjectPath = ecatRoot;
             ProjectInfo.LangCode = lcid;
             ProjectInfo.SetStationRackSlot(1, 0);
             ProjectInfo.SetStationBidSid(1, 0);

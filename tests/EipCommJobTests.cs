@@ -45,11 +45,39 @@ namespace Tests
         /// <summary>MainForm on a new project, every message box text kept in messages, the driver chosen as the settings form leaves it.</summary>
         private MainForm Start()
         {
+            ProjectInfo.GetOperator().GetNetwork().Observers?.Clear();
             MainForm form = EipHarness.Start();
             XtraMessageBox.AnswerHook = (text, caption, buttons) => { messages.Add(text); return EipHarness.Answer; };
             CommSetInfo.SetDriverName("Ethernet1");
             CommSetInfo.SetIpAddress("127.0.0.1");
             return form;
+        }
+
+        /// <summary>
+        /// EniBuilder (002's program folder, ENIBuilder\) in the ECAT folder, where the program's start copies it from beside
+        /// EIPBuilder.exe; the tests' folder holds no ENIBuilder folder.
+        /// </summary>
+        private static void InstallEniBuilder()
+        {
+            string testDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+            string source = Path.GetFullPath(Path.Combine(testDir, "..", "..", "..", "..", "002_EIPBuilder", "bin",
+                Path.GetFileName(Path.GetDirectoryName(testDir)), Path.GetFileName(testDir), "ENIBuilder"));
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(ProjectInfo.EcatProjectPath, "ENIBuilder", file.Substring(source.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
+        }
+
+        /// <summary>
+        /// Closes the form and takes its windows off the static network's observers: the operator outlives the form in
+        /// the test process, and a closed slave tab left on a later page fails the next test's notifications.
+        /// </summary>
+        private static void Close(MainForm form)
+        {
+            form.Close();
+            ProjectInfo.GetOperator().GetNetwork().Observers?.Clear();
         }
 
         /// <summary>Clicks a menu item of the main form.</summary>
@@ -95,10 +123,11 @@ namespace Tests
                 .OrderBy(x => x).ToArray();
         }
 
+        private static readonly string[] ScannedRows = { "1 SAMPLE-COUPLER / SAMPLE-DO8 SlotIndex:0 ModuleIdent:16385", "2 SAMPLE-DRV", "3 SAMPLE-IO" };
         private static readonly string[] ScannedProject = { "1 0x300 0:0x4001", "2 0x200", "3 0x10305070" };
 
-        /// <summary>Scan and Join from the menu: the scan list shows the three slaves (the coupler with its module) and Join makes them the project.</summary>
-        private void ScanAndJoin(MainForm form)
+        /// <summary>Scan and Join from the menu: the scan list shows the slaves (the coupler with its module) and Join makes them the project.</summary>
+        private void ScanAndJoin(MainForm form, string[] scannedRows, string[] scannedProject)
         {
             List<string> rows = null;
             OnDialog<ECATBuilder.ECATScanForm>(dialog =>
@@ -110,8 +139,8 @@ namespace Tests
                 EipHarness.Call(dialog, "bt_Join_Click", null, EventArgs.Empty);
             });
             Click(form, "Menu_ScanNW");
-            Assert.Equal(new[] { "1 SAMPLE-COUPLER / SAMPLE-DO8 SlotIndex:0 ModuleIdent:16385", "2 SAMPLE-DRV", "3 SAMPLE-IO" }, rows);
-            Assert.Equal(ScannedProject, Project());
+            Assert.Equal(scannedRows, rows);
+            Assert.Equal(scannedProject, Project());
         }
 
         [Fact]
@@ -121,21 +150,161 @@ namespace Tests
             MainForm form = Start();
             try
             {
-                ScanAndJoin(form);
-                Assert.DoesNotContain(messages, m => !m.EndsWith("?"));
-
-                // Server stopped: the menu shows the program's own message and opens the settings form.
-                server.Stop();
-                bool settingsShown = false;
-                OnDialog<CommSetForm>(dialog => settingsShown = true);
-                Click(form, "Menu_ScanNW");
-                Assert.Equal(Message("Main", "LAUNCH_COMMGR"), messages.Last());
-                Assert.True(settingsShown);
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                Assert.True(!messages.Any(m => !m.EndsWith("?")), string.Join(" | ", messages));
             }
             finally
             {
                 server.Stop();
-                form.Close();
+                Close(form);
+            }
+        }
+
+        [Fact]
+        public void DownloadThenUploadReturnsTheProject()
+        {
+            // Without the coupler: the ENI engine doesn't take its MDP slots yet (ERR lines for Mdp/Remove, Mdp/Edit).
+            PlcServer.Server server = StartServer(out string topology);
+            System.Xml.Linq.XElement plc = System.Xml.Linq.XElement.Load(topology);
+            plc.Element("Slave").Remove();
+            plc.Save(topology);
+            MainForm form = Start();
+            try
+            {
+                InstallEniBuilder();
+                string[] project = { "2 0x200", "3 0x10305070" };
+                ScanAndJoin(form, ScannedRows.Skip(1).ToArray(), project);
+                Click(form, "Menu_Downloader");
+                Assert.True(Message("ECATUpDown", "DownENI") == messages.Last(), string.Join(" | ", messages));
+
+                form.NewProject();
+                Assert.Empty(Project());
+                Click(form, "Menu_Uploader");
+                Assert.Equal(Message("ECATUpDown", "CompleteUp"), messages.Last());
+                Assert.Equal(project, Project());
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
+        [Fact]
+        public void DiagnoseShowsTheProjectAndTheNetworkAndADifferenceAfterTheTopologyChanges()
+        {
+            PlcServer.Server server = StartServer(out string topology);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                Func<object, string, string[]> rows = (dialog, tree) => EipHarness.Get<DevExpress.XtraTreeList.TreeList>(dialog, tree).Nodes
+                    .Cast<DevExpress.XtraTreeList.Nodes.TreeListNode>().Select(n => n.GetValue(0) + " " + n.GetValue(3)).ToArray();
+                string[] configured = null, actual = null, changed = null;
+                bool same = false, sameAfterChange = true;
+                OnDialog<ECATBuilder.ECATDiagnoseForm>(dialog =>
+                {
+                    configured = rows(dialog, "treeList_SW");
+                    actual = rows(dialog, "treeList_HW");
+                    same = (bool)EipHarness.Call(dialog, "CheckTopology");
+                    // The IO slave is replaced by a second drive.
+                    System.Xml.Linq.XElement plc = System.Xml.Linq.XElement.Load(topology);
+                    plc.Elements("Slave").Last().ReplaceWith(new System.Xml.Linq.XElement(plc.Elements("Slave").ElementAt(1)));
+                    plc.Save(topology);
+                    EipHarness.Call(dialog, "btnRefresh_Click", null, EventArgs.Empty);
+                    changed = rows(dialog, "treeList_HW");
+                    sameAfterChange = (bool)EipHarness.Call(dialog, "CheckTopology");
+                });
+                Click(form, "Menu_Diagnose");
+                string[] expected = { "SAMPLE-COUPLER 0x300(768)", "SAMPLE-DRV 0x200(512)", "SAMPLE-IO 0x10305070(271601776)" };
+                Assert.Equal(expected, configured);
+                Assert.Equal(expected, actual);
+                Assert.True(same);
+                Assert.Equal(new[] { expected[0], expected[1], expected[1] }, changed);
+                Assert.False(sameAfterChange);
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
+        /// <summary>The parameter tab of the IO slave (station 3) watching its object 0x6060:0.</summary>
+        private static ECATBuilder.SlaveConfigForm ParameterTab(MainForm form, out ECATBuilder.ModuleECAT slave)
+        {
+            EIPBuilder.NetworkNode.ModuleInfo module = ProjectInfo.GetOperator().GetAllModuleInfoList(true)
+                .First(m => (m.ModuleBase as ECATBuilder.ModuleECAT)?.StationAddress == 3);
+            slave = (ECATBuilder.ModuleECAT)module.ModuleBase;
+            slave.AddObjectToMonitor(0x6060, 0, "UINT", "Mode", "R(rw,rw,rw)", -1);
+            int nodeId = ProjectInfo.GetOperator().GetAllNodeId().First(id => ProjectInfo.GetOperator().GetNode(id).CpuModule == module);
+            form.GetNWForm().ShowBottomTab_Ecat(nodeId, true, EIPBuilder.NetworkNode.ModuleInfo.CPU_MOUDLE_ID);
+            ECATBuilder.SlaveConfigForm tab = form.GetNWForm().EcatSlaveForm;
+            EipHarness.Get<TabControl>(tab, "tabControl").SelectedTab = EipHarness.Get<TabPage>(tab, "tabPage_Para");
+            EipHarness.Call(tab, "CreateParameterTreeList");
+            EipHarness.Pump(50);
+            return tab;
+        }
+
+        [Fact]
+        public void SlaveParametersUploadAndDownloadMoveValues()
+        {
+            PlcServer.Server server = StartServer(out _);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                ECATBuilder.SlaveConfigForm tab = ParameterTab(form, out ECATBuilder.ModuleECAT slave);
+                EipHarness.Call(tab, "bt_ParaUpload_Click", null, EventArgs.Empty);
+                Assert.Equal("8", slave.GetObjectMonitorList().Single().Value);
+
+                var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(tab, "treeList_Parameter");
+                tree.Nodes[0].SetValue(4, "12");
+                EipHarness.Call(tab, "btnParaDownloadAll_Click", null, EventArgs.Empty);
+                slave.GetObjectMonitorList().Single().Value = null;
+                EipHarness.Call(tab, "bt_ParaUpload_Click", null, EventArgs.Empty);
+                Assert.Equal("12", slave.GetObjectMonitorList().Single().Value);
+                Assert.Equal(new[] { Message("Common", "SUCCESS") }, messages.Where(m => !m.EndsWith("?")).Distinct());
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
+        /// <summary>
+        /// With the server stopped, the menus show the program's message and open the communication settings; a slave's
+        /// parameter upload shows the error of its first request.
+        /// </summary>
+        [Fact]
+        public void JobsShowTheirErrorWithTheServerStopped()
+        {
+            PlcServer.Server server = StartServer(out _);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                server.Stop();
+                foreach (string item in new[] { "Menu_ScanNW", "Menu_Downloader", "Menu_Uploader", "Menu_Diagnose" })
+                {
+                    messages.Clear();
+                    bool settingsShown = false;
+                    OnDialog<CommSetForm>(dialog => settingsShown = true);
+                    Click(form, item);
+                    Assert.Equal(new[] { Message("Main", "LAUNCH_COMMGR") }, messages);
+                    Assert.True(settingsShown, item);
+                }
+
+                ECATBuilder.SlaveConfigForm tab = ParameterTab(form, out _);
+                messages.Clear();
+                EipHarness.Call(tab, "bt_ParaUpload_Click", null, EventArgs.Empty);
+                Assert.Equal(Message("ECATSlave", "DownloadPara") + ": " + Message("ECATCom", "SystemFail"), messages.Last());
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
             }
         }
 
@@ -179,7 +348,7 @@ namespace Tests
                 server.Stop();
                 if (driverInfo != null)
                     File.WriteAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Delta Industrial Automation", "COMMGR", "DriverInfo.dri"), driverInfo);
-                form.Close();
+                Close(form);
             }
         }
     }

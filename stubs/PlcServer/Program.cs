@@ -389,8 +389,8 @@ namespace PlcServer
 
         /// <summary>
         /// Carries out the parameter records after the 32-byte header (36 bytes each: station address, index, subindex u32 BE,
-        /// value 16 bytes, data type u16 BE, command, reserve, status u16 LE): command 1 reads, 2 writes; the status is 0,
-        /// or 2 when no slave has that station address or the command is unknown.
+        /// value 16 bytes, data type u16 BE, command u16 LE, status u16 LE (sent as 1, pending), reserve): command 1 reads,
+        /// 2 writes; the status becomes 0, or 2 when no slave has that station address or the command is unknown.
         /// </summary>
         byte[] ProcessParameters(byte[] content)
         {
@@ -406,8 +406,8 @@ namespace PlcServer
                     Array.Copy(parameters.TryGetValue(key, out byte[] value) ? value : new byte[16], 0, content, at + 12, 16);
                 else
                     parameters[key] = content.Skip(at + 12).Take(16).ToArray();
-                content[at + 34] = (byte)status;
-                content[at + 35] = 0;
+                content[at + 32] = (byte)status;
+                content[at + 33] = 0;
             }
             return content;
         }

@@ -40,7 +40,7 @@ namespace ECATBuilder
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
                     // 啟動程式名稱
-                    FileName = exePath,
+                    FileName = exePath.Replace('\\', Path.DirectorySeparatorChar),
                     // 啟動進程時傳遞給它的一組命令列引數
                     Arguments = "\"" + configFile + "\"",
                 };

@@ -6,7 +6,7 @@ namespace ECATBuilder
 {
     /// <summary>
     /// Shows the progress of an upload or download running on another thread: a timer polls the
-    /// value getter; the worker sets the step text and closes the form. Closing the form before the
+    /// value getter and closes the form at 100; the worker sets the step text and closes the form when it stops. Closing the form before the
     /// work has finished (the cancel button) hands status 1 to the finish callback, which stops it.
     /// </summary>
     public class ProgressBarForm : XtraForm
@@ -53,6 +53,8 @@ namespace ECATBuilder
         private void timer_Tick(object sender, EventArgs e)
         {
             progressBar.Value = Math.Max(0, Math.Min(100, getValue()));
+            if (getValue() >= 100)
+                SetProgressClose();
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

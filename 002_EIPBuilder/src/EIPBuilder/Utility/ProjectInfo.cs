@@ -105,9 +105,12 @@ namespace EIPBuilder.Utility
                 return (0 == GetSynchId());
             }
         }
+        /// <summary>
+        /// The program's folder: where its assemblies are, also when another process hosts them (the tests).
+        /// </summary>
         public static string GetEipExePath()
         {
-            return System.Windows.Forms.Application.StartupPath;
+            return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
         }
      
 

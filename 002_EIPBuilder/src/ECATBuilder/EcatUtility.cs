@@ -251,8 +251,8 @@ namespace ECATBuilder
 
         #region Physics
         /// <summary>
-        /// One character of a Physics string per port, A first: Y, H and K are Ethernet (MII),
-        /// E is E-Bus, anything else (space) an unused port.
+        /// One character of a Physics string per port, A first: Y and H are Ethernet (MII), K and
+        /// E are E-Bus, anything else (space) an unused port.
         /// </summary>
         private static PortType GetPortType(char physics)
         {
@@ -260,8 +260,8 @@ namespace ECATBuilder
             {
                 case 'Y':
                 case 'H':
-                case 'K':
                     return PortType.MII;
+                case 'K':
                 case 'E':
                     return PortType.EBUS;
                 default:
@@ -270,7 +270,7 @@ namespace ECATBuilder
         }
 
         /// <summary>
-        /// The output ports (B, C, D) of the given type. For example "YYE " with MII gives B.
+        /// The output ports (B, C, D) of the given type. For example "YYK " with MII gives B.
         /// </summary>
         public static List<Port> GetSlaveOutputPortListByPhysics(PortType portType, string physics)
         {

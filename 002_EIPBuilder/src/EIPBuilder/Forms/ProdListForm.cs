@@ -102,11 +102,27 @@ namespace EIPBuilder.Forms
 
         /// <summary>
         /// Adds the product of the node behind the selected node (behind the selected module of a
-        /// coupler) and returns the module infos of the stations made.
+        /// coupler) and returns the module infos of the stations made. A product whose input port
+        /// is E-Bus becomes a module on the E-Bus of the selected coupler or module.
         /// </summary>
         public List<ModuleInfo> AddMultiple(TreeNode node)
         {
             var moduleInfos = new List<ModuleInfo>();
+            string iniPath = ((Dictionary<string, string>)node.Tag)[TAGMAP_ESI_INI_FILE_PATH];
+            Device device = esiCache.Devices.FirstOrDefault(d => ProjectInfo.EcatProjectPath + d.IniPath == iniPath);
+            if (device != null && EcatUtility.GetInputPortType(device.Physics) == Delta.ESIPaser.PortType.EBUS)
+            {
+                var op = (ECATOperator)ProjectInfo.GetOperator();
+                int couplerId = currentNodeId;
+                int moduleId = new EcatCouplerOperator(op).AddModule(device.Physics, couplerId, currentModuleId, iniPath, Port.DEFAULT, node.Text);
+                if (moduleId < 0)
+                    return moduleInfos;
+                ModuleInfo moduleInfo = op.GetModuleInfo(couplerId, moduleId, true);
+                EcatUtility.CopyIniAfterAddOrInsert(moduleInfo);
+                EcatUtility.RefreshUiAfterModifyNode(mainForm, couplerId, true, moduleId, node.Text);
+                moduleInfos.Add(moduleInfo);
+                return moduleInfos;
+            }
             int nodeId = currentModuleId == ModuleInfo.CPU_MOUDLE_ID
                 ? mainForm.AddStation(currentNodeId, Port.DEFAULT, node)
                 : mainForm.AddStation(currentNodeId, currentModuleId, Port.DEFAULT, node);
@@ -134,7 +150,7 @@ namespace EIPBuilder.Forms
                 string vendorName = vendor != null ? vendor.VendorName : "0x" + device.VendorID.ToString("X8");
                 TreeNode vendorNode = FindOrAdd(treeView_Product.Nodes, vendorName);
                 TreeNode parent = string.IsNullOrEmpty(device.GroupID) ? vendorNode : FindOrAdd(vendorNode.Nodes, device.GroupID);
-                TreeNode deviceNode = parent.Nodes.Add(device.Name.Trim().Replace(".", ""), device.Name);
+                TreeNode deviceNode = parent.Nodes.Add(Path.GetFileNameWithoutExtension(device.IniPath.Replace('\\', '/')).Trim().Replace(".", ""), device.Name);
                 deviceNode.ToolTipText = device.Description;
                 deviceNode.Tag = new Dictionary<string, string> { { TAGMAP_ESI_INI_FILE_PATH, ProjectInfo.EcatProjectPath + device.IniPath } };
             }

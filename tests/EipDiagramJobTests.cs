@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Delta.ESIInstall;
+using Delta.ESIPaser;
+using Delta.ESIPaser.EsiCache;
+using Delta.General.IO;
+using ECATBuilder;
+using EIPBuilder.EIP;
+using EIPBuilder.NetworkNode;
+using EIPBuilder.Utility;
+using Syncfusion.Windows.Forms.Diagram;
+using Xunit;
+using Diagram = Syncfusion.Windows.Forms.Diagram.Controls.Diagram;
+
+namespace Tests
+{
+    /// <summary>
+    /// The editing jobs of 002's network diagram, coupler (E-Bus) diagram and project tree, run from
+    /// MainForm on a project built as a user builds it: products dropped from the product list onto
+    /// the network (the three test devices, one modular, and an E-Bus coupler with its terminals).
+    /// </summary>
+    public class EipDiagramJobTests
+    {
+        private const string IO = "SAMPLE-IO", DRIVE = "SAMPLE-DRV", MODULAR = "SAMPLE-COUPLER";
+        private const string EBUS_COUPLER = "SAMPLE-EK", EBUS_TERMINAL = "SAMPLE-EL";
+        private static bool ebusInstalled;
+        /// <summary>The texts of the message boxes shown since the start.</summary>
+        private static readonly List<string> Messages = new List<string>();
+
+        private static BaseOperator Op { get { return ProjectInfo.GetOperator(); } }
+
+        /// <summary>MainForm on a new project with the three test devices dropped on the network.</summary>
+        private static MainForm StartWithThreeSlaves()
+        {
+            // A network, I/O mapping, undo history and copy left by an earlier test in this process go.
+            Op.SetNetwork(new Network());
+            TagForIsp.ClearIOMappingDic();
+            EcatUtility.UndoRedoMemontoClear();
+            EcatUtility.CopyDeviceState = null;
+            MainForm form = EipHarness.Start();
+            if (!ebusInstalled)
+            {
+                // The E-Bus coupler and terminal join the harness's ESI files, as an ESI install does.
+                string root = EsiInstallOperator.ECAT_PROGRAM_DATA;
+                var cache = new ESICache();
+                cache.Parse(root + "\\ESICache.xml");
+                var esi = new ESI(EipHarness.Data("eipdiagram", "ebus.xml"));
+                bool asked = true;
+                EsiInstallOperator.InstallEsi(esi, cache, new HashSet<string>(), ref asked, new DevExpress.XtraSplashScreen.SplashScreenManager());
+                File.WriteAllText(root + "\\ESICache.xml", XmlObjectSerializer.Serialize(cache));
+                ebusInstalled = true;
+            }
+            form.GetProdListForm().ReloadEsiCacheAndRefreshProductList();
+            Messages.Clear();
+            DevExpress.XtraEditors.XtraMessageBox.AnswerHook = (text, caption, buttons) => { Messages.Add(text); return EipHarness.Answer; };
+            Drop(form, IO);
+            Drop(form, DRIVE);
+            Drop(form, MODULAR);
+            return form;
+        }
+
+        private static void Close(MainForm form)
+        {
+            form.ClearAllCouplerTab();
+            EipHarness.Answer = DialogResult.No;    // don't save
+            form.Close();
+            EipHarness.Answer = DialogResult.Yes;
+        }
+
+        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode child in Flatten(node.Nodes))
+                    yield return child;
+            }
+        }
+
+        private static TreeNode Product(MainForm form, string name)
+        {
+            return Flatten(form.GetProdListForm().GetProductList().Nodes).First(n => n.Text == name);
+        }
+
+        /// <summary>The product dragged from the list and dropped on the network diagram.</summary>
+        private static void Drop(MainForm form, string product)
+        {
+            NetworkDiagram diagram = form.GetNWForm().GetNetworkDiagram();
+            var data = new DataObject(Product(form, product));
+            EipHarness.Call(diagram, "diagram1_DragDrop", EipHarness.Get<Diagram>(diagram, "diagram1"),
+                new DragEventArgs(data, 0, 300, 300, DragDropEffects.Copy, DragDropEffects.Copy));
+            EipHarness.Pump(50);
+        }
+
+        /// <summary>The device names of the slaves in the network's order.</summary>
+        private static List<string> Slaves()
+        {
+            return Op.GetAllNodeId().Select(Op.GetNode).Where(n => !n.IsMaster).Select(n => n.NodeName).ToList();
+        }
+
+        private static int SlaveId(string name, int index = 0)
+        {
+            return Op.GetAllNodeId().Where(id => Op.GetNode(id).NodeName == name).ElementAt(index);
+        }
+
+        /// <summary>Presses and releases a mouse button on a node of a diagram control, clicks times (2: a double click).</summary>
+        private static void Click(Diagram control, Node node, int clicks, MouseButtons button = MouseButtons.Left)
+        {
+            for (int i = 1; i <= clicks; i++)
+            {
+                RectangleF b = node.BoundingRectangle;
+                PointF centre = new PointF(b.X + b.Width / 2, b.Y + b.Height / 2);
+                Node parent = node.Parent as Node;
+                PointF model = parent != null ? parent.ConvertToModelCoordinates(centre) : centre;
+                PointF o = control.Controller.ConvertToModelCoordinates(Point.Empty);
+                PointF u = control.Controller.ConvertToModelCoordinates(new Point(100, 0));
+                float scale = 100f / (u.X - o.X);
+                var at = new Point((int)((model.X - o.X) * scale), (int)((model.Y - o.Y) * scale));
+                var e = new MouseEventArgs(button, i, at.X, at.Y, 0);
+                EipHarness.Call(control, "OnMouseDown", e);
+                if (i == 2)
+                    EipHarness.Call(control, "OnMouseDoubleClick", e);
+                EipHarness.Call(control, "OnMouseUp", e);
+                EipHarness.Pump(30);
+            }
+        }
+
+        private static Diagram NetworkControl(MainForm form)
+        {
+            return EipHarness.Get<Diagram>(form.GetNWForm().GetNetworkDiagram(), "diagram1");
+        }
+
+        /// <summary>Clicks the picture of a station in the network diagram.</summary>
+        private static void ClickStation(MainForm form, int stationId, int clicks, MouseButtons button = MouseButtons.Left)
+        {
+            var station = (Group)form.GetNWForm().GetNetworkDiagram().GetStationMap()[stationId];
+            var module = (Group)station.Nodes.FindNodeByName("cpuModule");
+            Click(NetworkControl(form), module.Nodes.FindNodeByName("bnModule"), clicks, button);
+        }
+
+        /// <summary>Clicks an item of a context menu that the last right click opened.</summary>
+        private static void MenuItem(object form, string menu, string item)
+        {
+            var strip = EipHarness.Get<ContextMenuStrip>(form, menu);
+            Assert.True(strip.Visible);
+            EipHarness.Get<ToolStripMenuItem>(form, item).PerformClick();
+            strip.Close();
+            EipHarness.Pump(30);
+        }
+
+        private static int SlaveTabNode(MainForm form)
+        {
+            return EipHarness.Get<int>(form.GetNWForm().EcatSlaveForm, "NodeId");
+        }
+
+        private static TreeView Tree(MainForm form)
+        {
+            return EipHarness.Get<TreeView>(form.GetProjTreeForm(), "projTreeView");
+        }
+
+        private static void TreeClick(MainForm form, string key, MouseButtons button = MouseButtons.Left)
+        {
+            TreeNode node = Flatten(Tree(form).Nodes).First(n => n.Name == key);
+            EipHarness.Call(form.GetProjTreeForm(), "projTreeView_NodeMouseClick", Tree(form), new TreeNodeMouseClickEventArgs(node, button, 1, 0, 0));
+            EipHarness.Pump(30);
+        }
+
+        [Fact]
+        public void ProductsDroppedOnTheNetworkBecomeAChainOfSlaves()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                Assert.Equal(new[] { IO, DRIVE, MODULAR }, Slaves());
+                int io = SlaveId(IO), drive = SlaveId(DRIVE), modular = SlaveId(MODULAR);
+                Assert.Equal(io, ((ModuleECAT)Op.GetCpuModule(drive).ModuleBase).PreviousInfo.NodeId);
+                Assert.Equal(drive, ((ModuleECAT)Op.GetCpuModule(modular).ModuleBase).PreviousInfo.NodeId);
+                Assert.Subset(new HashSet<int>(form.GetNWForm().GetNetworkDiagram().GetStationMap().Keys), new HashSet<int> { io, drive, modular });
+                TreeNode master = Tree(form).Nodes[0].Nodes["Master"];
+                Assert.Equal(new[] { io, drive, modular }.Select(id => id.ToString()), master.Nodes.Cast<TreeNode>().Select(n => n.Name));
+            }
+            finally { Close(form); }
+        }
+    
+        [Fact]
+        public void ClicksOnAStationOpenItsTabs()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                int drive = SlaveId(DRIVE);
+                ClickStation(form, drive, 2);
+                Assert.Equal(drive, SlaveTabNode(form));
+                Assert.Equal(drive.ToString(), Tree(form).SelectedNode.Name);
+
+                Drop(form, EBUS_COUPLER);
+                int coupler = SlaveId(EBUS_COUPLER);
+                Assert.Null(form.GetVisibleCoupler());
+                ClickStation(form, coupler, 2);
+                Assert.Equal(coupler, SlaveTabNode(form));
+                Assert.Equal(((ModuleECAT)Op.GetCpuModule(coupler).ModuleBase).StationAddress.ToString(), form.GetVisibleCoupler().Text);
+                Assert.Empty(Messages);
+            }
+            finally { Close(form); }
+        }
+    }
+}

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml;
 using System.Xml.XPath;
 using EcResources.Logger;
@@ -42,6 +43,16 @@ namespace EcEniEngine
 
             if (reload) return;
             if (!string.IsNullOrEmpty(info.Name)) Settings.CustomName = info.Name;
+            // Each slot (numbered from 1 as in EcEniMdpSlotList) starts with its ESI default module.
+            uint slotNr = 1;
+            foreach (var slot in info.Slots ?? new EcInfoSlotList())
+            {
+                var module = info.Modules?.FirstOrDefault(m => m.ModuleIdent == slot.DefaultModuleIdent);
+                for (uint i = 0; i < (slot.MaxInstances == 0 ? 1 : slot.MaxInstances); i++, slotNr++)
+                {
+                    if (module != null) Settings.SlotModulePairs.Add(new EcConfigSlotModulePair { UsedSlotNumber = slotNr, Module = module });
+                }
+            }
             if (info.Mailbox != null)
             {
                 Settings.MboxStateSupported = info.Mailbox.MboxStateSupported;

@@ -636,6 +636,7 @@ namespace EcEniEngine
             {
                 MdpModulesList = new EcEniMdpModulesList(cfgSlaveInfo.Modules, cfgSlaveInfo.Slots);
                 MdpSlotList = new EcEniMdpSlotList(this);
+                MdpSlotList.SetSlotModulePairs(SlaveConfig.Settings.SlotModulePairs, MdpModulesList);
             }
 
             if (SlaveConfig == null)

@@ -98,6 +98,8 @@ namespace EcEniEngine
         public byte[] ImageData16X14 { get; set; }
         public List<EcInfoModuleClass> ModuleClasses { get; private set; }
         public List<uint> ModuleIdents { get; private set; }
+        /// <summary>The module a new slave has in this slot (ModuleIdent Default="1"), if any.</summary>
+        public uint? DefaultModuleIdent { get; set; }
 
         public EcInfoSlot(EcInfoSlotList slotList)
         {
@@ -141,7 +143,10 @@ namespace EcEniEngine
             }
             it = slotNode.Select("ModuleIdent");
             while (it.MoveNext())
+            {
                 slot.ModuleIdents.Add(EcXmlUtility.ParseHexInt(serInfo, it.Current));
+                if (EcXmlUtility.ParseBoolean(it.Current.GetAttribute("Default", ""))) slot.DefaultModuleIdent = slot.ModuleIdents.Last();
+            }
             return slot;
         }
 

@@ -39,8 +39,8 @@ namespace ECATBuilder
                     // 確定狀態是否可透過來取得 ProcessStartInfo.RedirectStandardOutput
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
-                    // 啟動程式名稱
-                    FileName = exePath,
+                    // 啟動程式名稱 (Mono runs a program only by a path with its own separators)
+                    FileName = exePath.Replace('\\', Path.DirectorySeparatorChar),
                     // 啟動進程時傳遞給它的一組命令列引數
                     Arguments = "\"" + configFile + "\"",
                 };

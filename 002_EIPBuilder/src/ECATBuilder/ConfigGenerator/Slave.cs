@@ -67,19 +67,22 @@ namespace ECATBuilder.ConfigGenerator
             this.Description = new Description();
         }
 
-        public void AddMdp(ushort slotNr, uint moduleIdent)
+        /// <summary>
+        /// slotIndex is the program's slot index (from 0); the EBC's SlotNr counts from 1.
+        /// </summary>
+        public void AddMdp(ushort slotIndex, uint moduleIdent)
         {
-            Change("Mdp", "Add", "SlotNr", Hex(slotNr), "ModuleIdent", Hex(moduleIdent));
+            Change("Mdp", "Add", "SlotNr", Hex(slotIndex + 1u), "ModuleIdent", Hex(moduleIdent));
         }
 
-        public void EditMdpName(ushort slotNr, string name)
+        public void EditMdpName(ushort slotIndex, string name)
         {
-            Change("Mdp", "Edit", "SlotNr", Hex(slotNr), "Name", name);
+            Change("Mdp", "Edit", "SlotNr", Hex(slotIndex + 1u), "Name", name);
         }
 
-        public void RemoveMdp(ushort slotNr)
+        public void RemoveMdp(ushort slotIndex)
         {
-            Change("Mdp", "Remove", "SlotNr", Hex(slotNr));
+            Change("Mdp", "Remove", "SlotNr", Hex(slotIndex + 1u));
         }
 
         /// <summary>

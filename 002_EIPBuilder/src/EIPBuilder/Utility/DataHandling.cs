@@ -16,7 +16,7 @@ namespace EIPBuilder.Utility
         /// The ECAT data shipped beside the exe (the ENIBuilder folder with EniBuilder.exe and its
         /// data) is copied into ProjectInfo.EcatProjectPath. A file is copied when the ECAT folder
         /// lacks it or holds an older one, so files added there (installed ESI files) stay. The
-        /// ECATTEMP work folder is created as well.
+        /// ECATTEMP work folder and the ENIBuilder\ENI folder the save writes eni.xml into are created as well.
         /// </summary>
         public static void CopyEcatDataToProgramData()
         {
@@ -35,6 +35,7 @@ namespace EIPBuilder.Utility
                 }
             }
             Directory.CreateDirectory(Path.Combine(ProjectInfo.EcatProjectPath, "ECATTEMP"));
+            Directory.CreateDirectory(Path.Combine(target, "ENI"));
         }
 
         /// <summary>

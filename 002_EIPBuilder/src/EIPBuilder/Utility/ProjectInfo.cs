@@ -105,9 +105,13 @@ namespace EIPBuilder.Utility
                 return (0 == GetSynchId());
             }
         }
+        /// <summary>
+        /// The folder of EIPBuilder.exe (Application.StartupPath when it is the program started; also
+        /// when MainForm runs inside another host, as in the tests).
+        /// </summary>
         public static string GetEipExePath()
         {
-            return System.Windows.Forms.Application.StartupPath;
+            return System.IO.Path.GetDirectoryName(typeof(ProjectInfo).Assembly.Location);
         }
      
 

@@ -106,11 +106,12 @@ namespace EIPBuilder.Utility
             }
         }
         /// <summary>
-        /// The program's folder: where its assemblies are, also when another process hosts them (the tests).
+        /// The folder of EIPBuilder.exe (Application.StartupPath when it is the program started; also
+        /// when MainForm runs inside another host, as in the tests).
         /// </summary>
         public static string GetEipExePath()
         {
-            return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/');
+            return System.IO.Path.GetDirectoryName(typeof(ProjectInfo).Assembly.Location);
         }
      
 

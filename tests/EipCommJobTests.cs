@@ -163,17 +163,12 @@ namespace Tests
         [Fact]
         public void DownloadThenUploadReturnsTheProject()
         {
-            // Without the coupler: the ENI engine doesn't take its MDP slots yet (ERR lines for Mdp/Remove, Mdp/Edit).
-            PlcServer.Server server = StartServer(out string topology);
-            System.Xml.Linq.XElement plc = System.Xml.Linq.XElement.Load(topology);
-            plc.Element("Slave").Remove();
-            plc.Save(topology);
+            PlcServer.Server server = StartServer(out _);
             MainForm form = Start();
             try
             {
                 InstallEniBuilder();
-                string[] project = { "2 0x200", "3 0x10305070" };
-                ScanAndJoin(form, ScannedRows.Skip(1).ToArray(), project);
+                ScanAndJoin(form, ScannedRows, ScannedProject);
                 Click(form, "Menu_Downloader");
                 Assert.True(Message("ECATUpDown", "DownENI") == messages.Last(), string.Join(" | ", messages));
 
@@ -181,7 +176,7 @@ namespace Tests
                 Assert.Empty(Project());
                 Click(form, "Menu_Uploader");
                 Assert.Equal(Message("ECATUpDown", "CompleteUp"), messages.Last());
-                Assert.Equal(project, Project());
+                Assert.Equal(ScannedProject, Project());
             }
             finally
             {

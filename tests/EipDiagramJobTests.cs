@@ -207,5 +207,135 @@ namespace Tests
             }
             finally { Close(form); }
         }
+    
+        [Fact]
+        public void DiagramDeletesCopiesAndPastesSlaves()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                NetworkDiagram diagram = form.GetNWForm().GetNetworkDiagram();
+                ClickStation(form, SlaveId(MODULAR), 1);
+                EipHarness.Call(NetworkControl(form), "OnKeyUp", new KeyEventArgs(Keys.Delete));
+                Assert.Equal(new[] { IO, DRIVE }, Slaves());
+
+                ClickStation(form, SlaveId(IO), 1, MouseButtons.Right);
+                MenuItem(diagram, "contextMenuStrip1", "copyToolStripMenuItem");
+                ClickStation(form, SlaveId(DRIVE), 1, MouseButtons.Right);
+                MenuItem(diagram, "contextMenuStrip1", "PasteToolStripMenuItem");
+                Assert.Equal(new[] { IO, DRIVE, IO }, Slaves());
+                int pasted = SlaveId(IO, 1);
+                Assert.Equal(SlaveId(DRIVE), ((ModuleECAT)Op.GetCpuModule(pasted).ModuleBase).PreviousInfo.NodeId);
+                Assert.True(diagram.GetStationMap().ContainsKey(pasted));
+
+                ClickStation(form, pasted, 1, MouseButtons.Right);
+                MenuItem(diagram, "contextMenuStrip1", "deleteTheStationToolStripMenuItem");
+                Assert.Equal(new[] { IO, DRIVE }, Slaves());
+                Assert.False(diagram.GetStationMap().ContainsKey(pasted));
+                Assert.DoesNotContain(Messages, m => m.Contains("Exception"));
+            }
+            finally { Close(form); }
+        }
+    
+        /// <summary>The E-Bus modules of a coupler, in the order of its list.</summary>
+        private static List<ModuleInfo> Terminals(int coupler)
+        {
+            return Op.GetNode(coupler).RightModuleList.ToList();
+        }
+
+        [Fact]
+        public void CouplerDiagramRemovesCopiesAndPastesTerminals()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                Drop(form, EBUS_COUPLER);
+                int coupler = SlaveId(EBUS_COUPLER);
+                ClickStation(form, coupler, 1);
+                TreeNode terminal = Product(form, EBUS_TERMINAL);
+                for (int i = 0; i < 2; i++)
+                    EipHarness.Call(form.GetProdListForm(), "treeView_Product_NodeMouseDoubleClick", null, new TreeNodeMouseClickEventArgs(terminal, MouseButtons.Left, 2, 0, 0));
+                Assert.Equal(2, Terminals(coupler).Count);
+                ClickStation(form, coupler, 2);
+                EcatCouplerDiagram couplerDiagram = form.GetVisibleCoupler().EcatCouplerDiagram;
+                var control = EipHarness.Get<Diagram>(couplerDiagram, "diagram");
+                Func<ModuleInfo, Node> picture = m => EipHarness.Get<EcatCouplerDiagramOperator>(couplerDiagram, "_op").ImageNodeList
+                    .First(n => (int)((Node)n).PropertyBag[EcatCouplerDiagramOperator.MODULE_ID] == m.Id);
+
+                Click(control, picture(Terminals(coupler)[0]), 1, MouseButtons.Right);
+                MenuItem(couplerDiagram, "contextMenuStrip", "copyToolStripMenuItem");
+                Click(control, picture(Terminals(coupler)[1]), 1, MouseButtons.Right);
+                MenuItem(couplerDiagram, "contextMenuStrip", "pasteToolStripMenuItem");
+                Assert.Equal(3, Terminals(coupler).Count);
+                Assert.Equal(Terminals(coupler)[1].Id, ((ModuleECAT)Terminals(coupler)[2].ModuleBase).PreviousInfo.ModuleId);
+                Assert.Equal(4, EipHarness.Get<EcatCouplerDiagramOperator>(couplerDiagram, "_op").ImageNodeList.Count);
+
+                ModuleInfo removed = Terminals(coupler)[2];
+                Click(control, picture(removed), 1, MouseButtons.Right);
+                MenuItem(couplerDiagram, "contextMenuStrip", "removeSlaveToolStripMenuItem");
+                Assert.Equal(2, Terminals(coupler).Count);
+                Assert.DoesNotContain(Terminals(coupler), m => m.Id == removed.Id);
+                Assert.Equal(3, EipHarness.Get<EcatCouplerDiagramOperator>(couplerDiagram, "_op").ImageNodeList.Count);
+                Assert.DoesNotContain(Messages, m => m.Contains("Exception"));
+            }
+            finally { Close(form); }
+        }
+    
+        [Fact]
+        public void ProjectTreeAndMainFormOpenDeleteCopyAndPasteSlaves()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                int io = SlaveId(IO);
+                TreeClick(form, io.ToString());
+                Assert.Equal(io, SlaveTabNode(form));
+                Assert.False(form.GetNWForm().GetIsShowMasterTab());
+                TreeClick(form, "Master");
+                Assert.True(form.GetNWForm().GetIsShowMasterTab());
+
+                TreeClick(form, io.ToString(), MouseButtons.Right);
+                MenuItem(form.GetProjTreeForm(), "contextMenuStripEcat", "copyToolStripMenuItem");
+                TreeClick(form, SlaveId(MODULAR).ToString(), MouseButtons.Right);
+                MenuItem(form.GetProjTreeForm(), "contextMenuStripEcat", "pasteToolStripMenuItem");
+                Assert.Equal(new[] { IO, DRIVE, MODULAR, IO }, Slaves());
+                TreeClick(form, SlaveId(IO, 1).ToString(), MouseButtons.Right);
+                MenuItem(form.GetProjTreeForm(), "contextMenuStripEcat", "deleteToolStripMenuItem");
+                Assert.Equal(new[] { IO, DRIVE, MODULAR }, Slaves());
+                Assert.Equal(3, Tree(form).Nodes[0].Nodes["Master"].Nodes.Count);
+
+                TreeClick(form, SlaveId(DRIVE).ToString());
+                EipHarness.Call(form, "Menu_Copy_ItemClick", null, null);
+                TreeClick(form, SlaveId(MODULAR).ToString());
+                EipHarness.Call(form, "Menu_Paste_ItemClick", null, null);
+                Assert.Equal(new[] { IO, DRIVE, MODULAR, DRIVE }, Slaves());
+                Assert.Equal(4, Tree(form).Nodes[0].Nodes["Master"].Nodes.Count);
+            }
+            finally { Close(form); }
+        }
+    
+        [Fact]
+        public void UndoAndRedoADeletedSlave()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                int modular = SlaveId(MODULAR);
+                TreeClick(form, modular.ToString());
+                EipHarness.Call(form.GetProjTreeForm(), "projTreeView_KeyDown", Tree(form), new KeyEventArgs(Keys.Delete));
+                Assert.Equal(new[] { IO, DRIVE }, Slaves());
+
+                form.Menu_Undo_ItemClick(null, null);
+                Assert.Equal(new[] { IO, DRIVE, MODULAR }, Slaves());
+                Assert.True(form.GetNWForm().GetNetworkDiagram().GetStationMap().ContainsKey(modular));
+                Assert.NotNull(Tree(form).Nodes[0].Nodes["Master"].Nodes[modular.ToString()]);
+
+                form.Menu_Redo_ItemClick(null, null);
+                Assert.Equal(new[] { IO, DRIVE }, Slaves());
+                Assert.False(form.GetNWForm().GetNetworkDiagram().GetStationMap().ContainsKey(modular));
+                Assert.Null(Tree(form).Nodes[0].Nodes["Master"].Nodes[modular.ToString()]);
+            }
+            finally { Close(form); }
+        }
     }
 }

@@ -1172,6 +1172,9 @@ namespace EIPBuilder
 
             if (isNodeMii)
             {
+                // The diagram deletes its selected station: the one of this tree node, also when the
+                // tree selected it before the diagram had drawn it (a station just added).
+                MainForm.GetNWForm().GetNetworkDiagram().LocationNode(nodeId);
                 if (MainForm.GetNWForm().GetNetworkDiagram().DeleteStationDialog())
                 {
                     RefreshSelectNodeInfo(foucsNode);

@@ -9,7 +9,15 @@ using DevExpress.Utils;
 using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 namespace DevExpress.XtraEditors {
-  public class XtraForm : Form { public AppearanceObject Appearance { get; } = new AppearanceObject(); }
+  public class XtraForm : Form {
+    public AppearanceObject Appearance { get; } = new AppearanceObject();
+    // A form hosted in another control is kept at least one pixel high and wide: under Mono a hosted form squeezed to nothing
+    // (a tab page or split panel made too small) overflows the stack when it is shown again at a real size.
+    protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified) {
+      if (!TopLevel) { width = Math.Max(width, 1); height = Math.Max(height, 1); }
+      base.SetBoundsCore(x, y, width, height, specified);
+    }
+  }
 
   /// <summary>A message box whose button captions come from Localizer.Active.</summary>
   public class XtraMessageBox {

@@ -9,14 +9,21 @@ using EIPBuilder.EIP;
 using EIPBuilder.MessageWindow;
 using EIPBuilder.Utility;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
+    /// <summary>
+    /// MainForm's window jobs on a started program: New and Close, language, layouts, skins, toolbars, message windows,
+    /// tiles and tabs, About. Menu items are clicked through their handlers; a check item's click is its Checked toggled.
+    /// </summary>
     public class EipWindowJobTests
     {
-        private readonly ITestOutputHelper output;
-        public EipWindowJobTests(ITestOutputHelper output) { this.output = output; }
+        /// <summary>EipHarness.Start on an empty network, as the program starts (tests before may leave theirs in BaseOperator's static).</summary>
+        private static MainForm Start(string name = "Demo", int lcid = 1033)
+        {
+            ProjectInfo.GetOperator().SetNetwork(new EIPBuilder.NetworkNode.Network());
+            return EipHarness.Start(name, lcid);
+        }
 
         /// <summary>Acts on the first shown form of type T once a dialog opens it (ShowDialog keeps pumping).</summary>
         private static void OnDialog<T>(Action<T> act) where T : Form
@@ -37,10 +44,190 @@ namespace Tests
             return EipHarness.Get<DockManager>(form, "dockManager").Panels.First(p => (string)p.Tag == tag);
         }
 
+        /// <summary>The product list's device node of that name, as the diagram's drop gets it.</summary>
+        private static TreeNode Product(MainForm form, string name)
+        {
+            var list = EipHarness.Get<EIPBuilder.Forms.ProdListForm>(form, "m_prodListForm").GetProductList();
+            return list.Nodes.Find(name, true).First(n => n.Tag != null);
+        }
+
+        /// <summary>Issue 9: New and Close on the program started on a new project (Save: the project file tests).</summary>
+        [Fact]
+        public void NewAndCloseWorkOnTheStartedProject()
+        {
+            var form = Start("Cell");
+            bool closed = false;
+            try
+            {
+                var op = ProjectInfo.GetOperator();
+                int before = op.GetNodeCount();
+                Assert.True(form.AddStation(Product(form, "SAMPLE-DRV")) >= 0);
+                Assert.Equal(before + 1, op.GetNodeCount());
+
+                // New leaves the master alone.
+                EipHarness.Call(form, "Menu_New_ItemClick", null, null);
+                Assert.Equal(1, op.GetNodeCount());
+                Assert.False(ProjectInfo.IsOperated);
+
+                // Close asks to save a changed project; No drops a project folder that was never saved.
+                Assert.True(form.AddStation(Product(form, "SAMPLE-DRV")) >= 0);
+                form.FormClosed += (s, e) => closed = true;
+                EipHarness.Answer = DialogResult.No;
+                EipHarness.Call(form, "Menu_Exit_ItemClick", null, null);
+                Assert.True(closed);
+                Assert.False(Directory.Exists(ProjectInfo.ProjectPath));
+            }
+            finally
+            {
+                EipHarness.Answer = DialogResult.Yes;
+                if (!closed) form.Close();
+            }
+        }
+
+        /// <summary>The start's LCID chooses the language; the (hidden) language menu's items switch every caption.</summary>
+        [Fact]
+        public void LanguageMenuSwitchesTheCaptions()
+        {
+            var form = Start(lcid: 1028);
+            try
+            {
+                var file = EipHarness.Get<BarSubItem>(form, "Menu_File");
+                DockPanel tree = Panel(form, "PJTREE");
+                Assert.Equal("檔案", file.Caption);
+                Assert.Equal("專案", tree.Text);
+
+                EipHarness.Call(form, "Menu_zhCN_ItemClick", null, null);
+                Assert.Equal("文件", file.Caption);
+                Assert.Equal("项目", tree.Text);
+                Assert.Equal(2052, ProjectInfo.LangCode);
+
+                EipHarness.Call(form, "Menu_enUS_ItemClick", null, null);
+                Assert.Equal("File", file.Caption);
+                Assert.Equal("Project", tree.Text);
+                Assert.Equal("Output", Panel(form, "OUTPUT").Text);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        /// <summary>Skins, toolbars and message windows on and off, documents tiled and tabbed.</summary>
+        [Fact]
+        public void SkinsToolbarsMessageWindowsTileAndTab()
+        {
+            var form = Start();
+            try
+            {
+                var skins = EipHarness.Get<BarSubItem>(form, "barSubItem_Skin").ItemLinks.Cast<BarItemLink>().Select(l => (BarCheckItem)l.Item).ToList();
+                skins.First(i => i.Caption == "Office 2013").Checked = true;
+                skins.First(i => i.Caption == "Coffee").Checked = true;
+                Assert.Equal("Coffee", DevExpress.LookAndFeel.UserLookAndFeel.Default.SkinName);
+                Assert.Equal(new[] { "Coffee" }, skins.Where(i => i.Checked).Select(i => i.Caption));
+
+                Bar comm = EipHarness.Get<Bar>(form, "commToolbar");
+                var commItem = EipHarness.Get<BarCheckItem>(form, "Menu_CommToolbar");
+                commItem.Checked = false;
+                Assert.False(comm.Visible);
+                commItem.Checked = true;
+                Assert.True(comm.Visible);
+
+                var checking = EipHarness.Get<BarCheckItem>(form, "barButtonItem_CheckingWindow");
+                var connection = EipHarness.Get<BarCheckItem>(form, "barButtonItem_ConnectionWindow");
+                checking.Checked = true;
+                connection.Checked = true;
+                Assert.Equal(DockVisibility.Visible, Panel(form, "CHECKMSG").Visibility);
+                Assert.Equal(DockVisibility.Visible, Panel(form, "CONNMSG").Visibility);
+                checking.Checked = false;
+                Assert.Equal(DockVisibility.Hidden, Panel(form, "CHECKMSG").Visibility);
+
+                // A second document: the tab of a slave's E-Bus diagram.
+                int nodeId = form.AddStation(Product(form, "SAMPLE-COUPLER"));
+                form.OpenCouplerDiagram(nodeId, EIPBuilder.NetworkNode.ModuleInfo.CPU_MOUDLE_ID);
+                var view = EipHarness.Get<DevExpress.XtraBars.Docking2010.Views.Tabbed.TabbedView>(form, "tabbedView1");
+                var shown = view.Documents.Where(d => d.IsVisible).Select(d => d.Control).ToList();
+                Assert.Equal(2, shown.Count);
+                EipHarness.Call(form, "Menu_TileVert_ItemClick", null, null);
+                Assert.True(shown[1].Left >= shown[0].Right);
+                EipHarness.Call(form, "Menu_TileHori_ItemClick", null, null);
+                Assert.True(shown[1].Top >= shown[0].Bottom);
+                EipHarness.Call(form, "Menu_TabSwitch_ItemClick", null, null);
+                Assert.Equal(shown[0].Bounds, shown[1].Bounds);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        /// <summary>Message windows: the type filter, clear, and a checking message's double click reaching its owner.</summary>
+        [Fact]
+        public void MessageWindowsFilterClearAndCheckingMessageOwner()
+        {
+            var form = Start();
+            try
+            {
+                var conn = EipHarness.Get<ConnMsgForm>(form, "m_connMsgForm");
+                var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(conn, "treeList");
+                conn.AddMessages(new List<ConnectionMessage>
+                {
+                    new ConnectionMessage { MsgType = ConnectionMessage.MessageType.Error, Description = "lost" },
+                    new ConnectionMessage { MsgType = ConnectionMessage.MessageType.Information, Description = "found" },
+                });
+                Assert.Equal(2, tree.Nodes.Count);
+                var error = EipHarness.Get<BarCheckItem>(conn, "barCheckItem_Error");
+                Assert.Equal("1 Error", error.Caption);
+                error.Checked = false;
+                Assert.Equal(new[] { "found" }, tree.Nodes.Cast<DevExpress.XtraTreeList.Nodes.TreeListNode>().Where(n => n.Visible).Select(n => n.GetDisplayText(2)));
+                EipHarness.Call(conn, "clearnAllMessagesToolStripMenuItem_Click", null, EventArgs.Empty);
+                Assert.Empty(tree.Nodes);
+
+                var checkingForm = EipHarness.Get<CheckingMsgForm>(form, "m_checkingMsgForm");
+                var owner = new Owner();
+                var message = new CheckingMessage { MsgType = CheckingMessage.MessageType.Warning, Description = "duplicate", Owner = owner };
+                checkingForm.AddMessages(new List<CheckingMessage> { message });
+                var checkingTree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(checkingForm, "treeList");
+                checkingTree.FocusedNode = checkingTree.Nodes[0];
+                EipHarness.Call(checkingForm, "treeList_DoubleClick", checkingTree, EventArgs.Empty);
+                Assert.Same(message, owner.Clicked);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
+        private class Owner : ICheckingMsg_Observer
+        {
+            public CheckingMessage Clicked;
+            public void CheckingMessageDoubleClick(CheckingMessage message) { Clicked = message; }
+        }
+
+        [Fact]
+        public void AboutShowsTheProgramsVersion()
+        {
+            var form = Start();
+            try
+            {
+                string version = null;
+                OnDialog<EIPBuilder.EIP.About.AboutForm>(d =>
+                {
+                    version = EipHarness.Get<DevExpress.XtraEditors.LabelControl>(d, "labelControl_Version").Text;
+                    d.Close();
+                });
+                EipHarness.Call(form, "Menu_About_ItemClick", null, null);
+                Assert.Equal("Version " + typeof(MainForm).Assembly.GetName().Version, version);
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
         [Fact]
         public void LayoutsSaveLoadDefaultDeleteAndReset()
         {
-            var form = EipHarness.Start();
+            var form = Start();
             string name = "test-" + Guid.NewGuid().ToString("N");
             string file = ProjectInfo.LAYOUT_PATH + "\\" + name + ".lau";
             try

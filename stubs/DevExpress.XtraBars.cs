@@ -141,7 +141,21 @@ namespace DevExpress.XtraBars {
     }
     internal override void PerformClick(BarItemLink link) { }
   }
-  public class BarDockingMenuItem : BarSubItem { }
+  // Lists the bar manager's dock panels, a check at those shown; choosing one shows it.
+  public class BarDockingMenuItem : BarSubItem {
+    internal override ToolStripItem CreateUi(BarItemLink link, bool inMenu) {
+      var t = base.CreateUi(link, inMenu);
+      // Filled when the pointer reaches the item, before a click opens it (an empty item does not open).
+      t.MouseEnter += (s, e) => {
+        Menu.Items.Clear();
+        foreach (var p in Manager?.DockManager?.Panels ?? Enumerable.Empty<DevExpress.XtraBars.Docking.DockPanel>()) {
+          var panel = p;
+          Menu.Items.Add(new ToolStripMenuItem(p.Text, null, (s2, e2) => panel.Show()) { Checked = p.Visibility != DevExpress.XtraBars.Docking.DockVisibility.Hidden });
+        }
+      };
+      return t;
+    }
+  }
   public class BarItemLink {
     bool beginGroup; readonly BarItemLinkCollection owner;
     internal ToolStripItem Ui; internal ToolStripSeparator Separator; internal bool Shown = true; internal string Caption; internal BarItemPaintStyle? PaintStyle;

@@ -27,7 +27,6 @@ namespace Tests
     {
         private const string IO = "SAMPLE-IO", DRIVE = "SAMPLE-DRV", MODULAR = "SAMPLE-COUPLER";
         private const string EBUS_COUPLER = "SAMPLE-EK", EBUS_TERMINAL = "SAMPLE-EL";
-        private static bool ebusInstalled;
         /// <summary>The texts of the message boxes shown since the start.</summary>
         private static readonly List<string> Messages = new List<string>();
 
@@ -42,7 +41,6 @@ namespace Tests
             EcatUtility.UndoRedoMemontoClear();
             EcatUtility.CopyDeviceState = null;
             MainForm form = EipHarness.Start();
-            if (!ebusInstalled)
             {
                 // The E-Bus coupler and terminal join the harness's ESI files, as an ESI install does.
                 string root = EsiInstallOperator.ECAT_PROGRAM_DATA;
@@ -52,7 +50,6 @@ namespace Tests
                 bool asked = true;
                 EsiInstallOperator.InstallEsi(esi, cache, new HashSet<string>(), ref asked, new DevExpress.XtraSplashScreen.SplashScreenManager());
                 File.WriteAllText(root + "\\ESICache.xml", XmlObjectSerializer.Serialize(cache));
-                ebusInstalled = true;
             }
             form.GetProdListForm().ReloadEsiCacheAndRefreshProductList();
             Messages.Clear();

@@ -44,11 +44,21 @@ namespace Tests
             return EipHarness.Get<DockManager>(form, "dockManager").Panels.First(p => (string)p.Tag == tag);
         }
 
+        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
+        {
+            foreach (TreeNode node in nodes)
+            {
+                yield return node;
+                foreach (TreeNode child in Flatten(node.Nodes))
+                    yield return child;
+            }
+        }
+
         /// <summary>The product list's device node of that name, as the diagram's drop gets it.</summary>
         private static TreeNode Product(MainForm form, string name)
         {
             var list = EipHarness.Get<EIPBuilder.Forms.ProdListForm>(form, "m_prodListForm").GetProductList();
-            return list.Nodes.Find(name, true).First(n => n.Tag != null);
+            return Flatten(list.Nodes).First(n => n.Text == name && n.Tag != null);
         }
 
         /// <summary>Issue 9: New and Close on the program started on a new project (Save: the project file tests).</summary>

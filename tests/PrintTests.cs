@@ -1,24 +1,89 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using ECATBuilder;
+using ECATBuilder.ECAT.Extension;
+using EIPBuilder.EIP;
 using EIPBuilder.Utility;
 using Xunit;
 
 namespace Tests
 {
-    /// <summary>The print report's templates filled, saved as PDFs and merged, read back with pdftotext.</summary>
-    [Collection("Print")]
+    /// <summary>The print report: the job through the menu, and its templates filled, saved as PDFs and merged,
+    /// read back with pdftotext.</summary>
     public class PrintTests
     {
+        /// <summary>Runs act on the form of type T once the code under test shows it (modally), then closes it.</summary>
+        private static void OnDialog<T>(Action<T> act) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (dialog == null) return;
+                timer.Stop();
+                timer.Dispose();
+                try { act(dialog); }
+                finally { if (dialog.Visible) dialog.Close(); }
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void Print_MasterAndTwoSlaves_WritesReportPdfAndShowsItsPages()
+        {
+            MainForm form = EipHarness.Start();
+            try
+            {
+                // The IO and the drive of the product list, as dropped on the network (station addresses 1001, 1002).
+                foreach (TreeNode product in form.GetProdListForm().GetProductList().FlattenTree().Where(n => n.Tag is Dictionary<string, string>).Take(2).ToList())
+                    form.AddStation(product);
+                int pages = 0;
+                OnDialog<PrintForm>(print =>
+                {
+                    foreach (string box in new[] { "checkEdit_Topology", "checkEdit_MasterConfiguration", "checkEdit_SlaveConfiguration" })
+                        EipHarness.Get<CheckEdit>(print, box).Checked = true;
+                    EipHarness.Get<CheckEdit>(print, "checkEdit_InitCommands").Checked = false;
+                    OnDialog<PrintPreviewForm>(preview => pages = EipHarness.Get<FlowLayoutPanel>(preview, "panelPages").Controls.Count);
+                    EipHarness.Get<SimpleButton>(print, "btnPrint").PerformClick();
+                });
+                EipHarness.Call(form, "Menu_PrintScreen_ItemClick", null, null);
+
+                string report = ProjectInfo.ProjectPath.Replace('\\', Path.DirectorySeparatorChar) + "/Report.pdf";
+                Assert.Equal(3, pages);
+                Assert.Equal(new[] { "Report.pdf" }, Directory.GetFiles(Path.GetDirectoryName(report), "*.pdf").Select(Path.GetFileName));
+                Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(report), "~*.tmp"));
+                Assert.Contains("\n   1     0 image", Run("pdfimages", "-list -f 1 -l 1 \"" + report + "\""));
+                string master = PdfText(report, 1);
+                Assert.Contains("Cycle Time", master);
+                Assert.Contains("SAMPLE-DRV[1002].Control.Controlword UINT OUT: 4 2", master);
+                string io = PdfText(report, 2), drive = PdfText(report, 3);
+                Assert.Contains("Slave - SAMPLE-IO[1001]", io);
+                Assert.Contains("0x10305070 (271601776)", io);
+                Assert.Contains("0x20000 (131072)", io);
+                Assert.Contains("Slave - SAMPLE-DRV[1002]", drive);
+                Assert.Contains("Sample Vendor", drive);
+                Assert.Contains("0x200 (512)", drive);
+                Assert.Contains("SAMPLE-DRV[1002].Control.Controlword UINT OUT: 0 2", drive);
+                Assert.Contains("Distributed Clock", drive);
+                Assert.DoesNotContain("Init Commands", drive);   // its box unchecked: the row is deleted
+            }
+            finally { form.Close(); }
+        }
+
         private static string Templet(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportTemplet", name);
         }
 
-        private static string PdfText(string pdf, int page = 0)
+        private static string Run(string tool, string arguments)
         {
-            ProcessStartInfo start = new ProcessStartInfo("pdftotext", (page > 0 ? "-f " + page + " -l " + page + " " : "") + "-layout \"" + pdf + "\" -")
+            ProcessStartInfo start = new ProcessStartInfo(tool, arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -31,44 +96,13 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void SlaveTemplet_FilledAndSaved_PdfShowsTheSlavesValuesAndDropsDeletedRows()
+        private static string PdfText(string pdf, int page = 0)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "printtests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            DocumentHelper.CopyFile(Templet("Slave.templet"), folder + "\\~Slave.tmp");
-            DocumentHelper.LoadDocx(folder + "\\~Slave.tmp");
-            DocumentHelper.DeleteTableRow("{@key_9}");
-            DocumentHelper.InsertValue("{@key_1}", "Unit Name");
-            DocumentHelper.InsertValue("{@key_3}", "Vendor");
-            DocumentHelper.InsertValue("{@key_4}", "Product Code");
-            DocumentHelper.InsertValue("{@key_7}", "I/O Mapping");
-            DocumentHelper.InsertValue("{@title_Picture}", "EtherCAT Configuration Diagram");
-            using (Bitmap picture = new Bitmap(300, 120))
-            {
-                DocumentHelper.InsertPicture("{@Picture1}", picture, 1);
-            }
-            DocumentHelper.InsertValue("{@value_1}", "R1-EC5500D0[1001]");
-            DocumentHelper.InsertValue("{@value_3}", "Contoso Drives");
-            DocumentHelper.InsertValue("{@value_4}", "0x10305070 (271601776)");
-            DocumentHelper.InsertValue("{@value_7}", "Drive[1001].Tx.Status UINT IN: 0 2 Status1 first \n"
-                + "Drive[1001].Rx.Control UINT OUT: 0 2 Control1 second \n");
-            DocumentHelper.SaveAsPdf(folder + "\\~Slave_1001.pdf");
-
-            string text = PdfText(Path.Combine(folder, "~Slave_1001.pdf"));
-            Assert.Contains("EtherCAT Configuration Diagram", text);
-            Assert.Contains("R1-EC5500D0[1001]", text);
-            Assert.Contains("Contoso Drives", text);
-            Assert.Contains("0x10305070 (271601776)", text);
-            Assert.Contains("Status1 first", text);
-            Assert.Contains("Control1 second", text);
-            Assert.DoesNotContain("{@key_9}", text);
-            Assert.Contains("{@value_8}", text);   // rows not filled stay as they are
-            Directory.Delete(folder, true);
+            return Run("pdftotext", (page > 0 ? "-f " + page + " -l " + page + " " : "") + "-layout \"" + pdf + "\" -");
         }
 
         [Fact]
-        public void MasterAndSlavePdfs_Merged_MasterPageFirstAndEmptyTableGone()
+        public void MasterRowsDeletedByIndex_PdfsMergedInNameOrder_MasterPageFirst()
         {
             string folder = Path.Combine(Path.GetTempPath(), "printtests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

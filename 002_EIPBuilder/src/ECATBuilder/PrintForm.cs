@@ -44,9 +44,9 @@ namespace ECATBuilder
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName));
             }
-            string masterTemplet = Application.StartupPath
+            string masterTemplet = ProjectInfo.GetEipExePath()
                                      + "\\ReportTemplet\\Master.templet";
-            string slaveTemplet = Application.StartupPath
+            string slaveTemplet = ProjectInfo.GetEipExePath()
                                      + "\\ReportTemplet\\Slave.templet";
             string masterTarget = ProjectInfo.ProjectPath + @"\~Master.tmp";
             string slaveTarget = ProjectInfo.ProjectPath + @"\~Slave.tmp";

@@ -371,7 +371,7 @@ namespace EIPBuilder.Utility
 
         /// <summary>
         /// Gives PDFsharp a sans-serif TrueType font from the system's font files: Arial on Windows,
-        /// DejaVu Sans on Linux.
+        /// DejaVu Sans (or Liberation Sans) on Linux.
         /// </summary>
         private class FileFontResolver : IFontResolver
         {
@@ -381,11 +381,13 @@ namespace EIPBuilder.Utility
             {
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Fonts", "arial.ttf"),
                 "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf",
+                "/usr/share/fonts/truetype/liberation/LiberationSans-Regular.ttf",
             };
             private static readonly string[] BoldFiles =
             {
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Fonts", "arialbd.ttf"),
                 "/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf",
+                "/usr/share/fonts/truetype/liberation/LiberationSans-Bold.ttf",
             };
 
             public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)

@@ -23,13 +23,21 @@ namespace Tests
         private readonly ITestOutputHelper output;
         public EipSlaveJobTests(ITestOutputHelper output) { this.output = output; }
 
-        /// <summary>MainForm with the three products of the list dropped on the network (ids 1 IO, 2 drive, 3 coupler).</summary>
+        /// <summary>MainForm with the three products of the list dropped on the network diagram (ids 1 IO, 2 drive, 3 coupler).</summary>
         private static MainForm Project()
         {
             MainForm form = EipHarness.Start();
-            foreach (TreeNode product in form.GetProdListForm().GetProductList().FlattenTree().Where(n => n.Tag is Dictionary<string, string>).ToList())
-                form.AddStation(product);
+            foreach (string product in new[] { "SAMPLE-IO", "SAMPLE-DRV", "SAMPLE-COUPLER" })
+                Drop(form, product);
             return form;
+        }
+
+        private static void Drop(MainForm form, string product)
+        {
+            NetworkDiagram diagram = form.GetNWForm().GetNetworkDiagram();
+            var data = new DataObject(form.GetProdListForm().GetProductList().FlattenTree().First(n => n.Text == product));
+            EipHarness.Call(diagram, "diagram1_DragDrop", EipHarness.Get<object>(diagram, "diagram1"),
+                new DragEventArgs(data, 0, 300, 300, DragDropEffects.Copy, DragDropEffects.Copy));
         }
 
         /// <summary>The slave tab of node id, on the tab page named.</summary>
@@ -167,7 +175,8 @@ namespace Tests
             MainForm form = Project();
             try
             {
-                int second = form.AddStation(form.GetProdListForm().GetProductList().FlattenTree().First(n => n.Text == "SAMPLE-DRV"));
+                Drop(form, "SAMPLE-DRV");
+                int second = ProjectInfo.GetOperator().GetAllNodeId().Max();
                 SlaveConfigForm slave = Slave(form, 2, "tabPage_InitCmd");
                 var tree = EipHarness.Get<TreeList>(slave, "treeList_InitCmd");
                 string path = EipHarness.Get<string>(slave, "IniPath");
@@ -273,6 +282,41 @@ namespace Tests
                 Assert.Equal("Free Run", mode.Text);
                 EipHarness.Call(form, "Menu_Redo_ItemClick", null, null);
                 Assert.Equal("DC-Synchron", chosen());
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void Modules_PlugAndUnplug_UndoAndRedo()
+        {
+            MainForm form = Project();
+            try
+            {
+                SlaveConfigForm slave = Slave(form, 3, "tabPage_Modules");
+                var slots = EipHarness.Get<TreeList>(slave, "treeListSlot");
+                string path = EipHarness.Get<string>(slave, "IniPath");
+                Func<string> pdos = () => new Delta.IO.Ini(path).ReadString("Device", "RxPdoSections", "");
+                foreach (int slot in new[] { 1, 2 })
+                {
+                    slots.FocusedNode = slots.Nodes[slot];
+                    OnDialog<ECATBuilder.ECAT.AddSlotForm>(add => Click(add, "btnOk"));
+                    Click(slave, "simpleButtonPlug");
+                }
+                Assert.Equal("001 : Slot [SAMPLE-DO8] (8 digital outputs)", slots.Nodes[1].GetValue(0));
+                Assert.Equal("RxPdo_Slot1_0,RxPdo_Slot2_0", pdos());
+                Assert.Contains("1003.5633.28688.1", TagForIsp.IoMappingDic.Keys);   // 0x1601, 0x7010:1: moved by the slot's increments
+
+                slots.FocusedNode = slots.Nodes[1];
+                Click(slave, "simpleButtonUnplug");
+                Assert.Equal("001 : Slot[--]", slots.Nodes[1].GetValue(0));
+                Assert.Equal("RxPdo_Slot2_0", pdos());
+                Assert.DoesNotContain("1003.5633.28688.1", TagForIsp.IoMappingDic.Keys);
+
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal(new uint?[] { null, 0x4001, 0x4001, null }, Ecat(3).Slots.SlotList.Select(x => x.ModuleIdent));
+                Assert.Equal("RxPdo_Slot1_0,RxPdo_Slot2_0", pdos());
+                EipHarness.Call(form, "Menu_Redo_ItemClick", null, null);
+                Assert.Equal("RxPdo_Slot2_0", pdos());
             }
             finally { form.Close(); }
         }

@@ -378,6 +378,8 @@ namespace ECATBuilder
             // The undo entry is keyed by the node and module indices looked up from ModuleEcat,
             // not by this form's NodeId and ModuleId fields.
             EcatUtility.GetNodeIdModuleIdFromModuleECAT(ModuleEcat, out nodeAddress, out ModIndex);
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(DeviceIni.IniPath);
+            EcatUtility.SlaveSettingTabState.DeviceIniPath = DeviceIni.IniPath;
             EcatUtility.UndoRedoMemonto.Push(OperNetwork.GetNetwork(), nodeAddress, ModIndex, IsSlotRight, true);
             if (slotInfo.Empty == false)
             {
@@ -393,8 +395,9 @@ namespace ECATBuilder
             }
 
             // The list is refreshed even when the slot was already empty, so the undo pair is
-            // always completed.
+            // always completed. Both snapshots carry the device ini, which undo writes back.
             RefreshSlotTreeList();
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(DeviceIni.IniPath);
             EcatUtility.UndoRedoMemonto.Push(OperNetwork.GetNetwork(), nodeAddress, ModIndex, IsSlotRight, false);
         }
 
@@ -452,7 +455,7 @@ namespace ECATBuilder
             {
                 // The fallback image is loaded from the project folder. It is shifted 4 px right
                 // because it is not drawn from the 16x14 slot data.
-                image = Bitmap.FromFile(EIPBuilder.Utility.ProjectInfo.EcatProjectPath+@"\ENIBuilder\EtherCATImage\unknown.png");
+                image = Bitmap.FromFile((EIPBuilder.Utility.ProjectInfo.EcatProjectPath+@"\ENIBuilder\EtherCATImage\unknown.png").Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 offsetOfImage = 4;
             }
 

@@ -41,14 +41,41 @@ namespace ECATBuilder.ECAT
                 listBox_Module.SelectedIndex = 0;
         }
 
+        /// <summary>
+        /// Plugs the chosen module, as one undo step: a module already in the slot goes out with its
+        /// PDOs first; the new one's PDOs and init commands go into the slave's ini (and its I/O mapping).
+        /// </summary>
         private void btnOk_Click(object sender, EventArgs e)
         {
             if (!(listBox_Module.SelectedItem is ModuleType module))
                 return;
+            PushUndo(true);
             if (!slotInfo.Empty)
+            {
+                ModuleType plugged = moduleEcat.GetModuleType(slotInfo);
+                EcatUtility.RemovePdoToIni(moduleEcat, slotInfo, plugged, PdoType.RxPdo, deviceIni.IniPath);
+                EcatUtility.RemovePdoToIni(moduleEcat, slotInfo, plugged, PdoType.TxPdo, deviceIni.IniPath);
                 moduleEcat.UnplugModule(slotInfo.SlotIndex);
+            }
             if (moduleEcat.PlugModule(slotInfo.SlotIndex, module.ModuleIdent))
+            {
+                EcatUtility.WritePdoToIni(moduleEcat, slotInfo, module, PdoType.RxPdo, deviceIni.IniPath);
+                EcatUtility.WritePdoToIni(moduleEcat, slotInfo, module, PdoType.TxPdo, deviceIni.IniPath);
+                EcatUtility.WriteInitCmdToIniByOriginal(slotInfo, moduleEcat, module, deviceIni.IniPath);
                 DialogResult = DialogResult.OK;
+            }
+            PushUndo(false);
+            EIPBuilder.Utility.ProjectInfo.IsOperated = true;
+        }
+
+        /// <summary>One half of an undo step: the network and the slave's ini before (true) or after (false) the change.</summary>
+        private void PushUndo(bool isBefore)
+        {
+            int nodeId, moduleId;
+            EcatUtility.GetNodeIdModuleIdFromModuleECAT(moduleEcat, out nodeId, out moduleId);
+            EcatUtility.SlaveSettingTabState.DeviceIni = System.IO.File.ReadAllText(deviceIni.IniPath);
+            EcatUtility.SlaveSettingTabState.DeviceIniPath = deviceIni.IniPath;
+            EcatUtility.UndoRedoMemonto.Push(EIPBuilder.Utility.ProjectInfo.GetOperator().GetNetwork(), nodeId, moduleId, true, isBefore);
         }
 
         protected override void Dispose(bool disposing)

@@ -7,10 +7,16 @@ using System.ComponentModel;
 namespace DevExpress.XtraTab {
   public class XtraTabControl : TabControl, ISupportInitialize {
     public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
+    // The container's active control leaves the pages before one is removed: Mono's TabControl fails when the page holding it goes.
+    internal void LeavePages() {
+      var container = GetContainerControl() as ContainerControl;
+      if (container != null && container.ActiveControl != null && container.ActiveControl != this && Contains(container.ActiveControl)) container.ActiveControl = this;
+    }
     void ISupportInitialize.BeginInit() { } void ISupportInitialize.EndInit() { }
     public new XtraTabPageCollection TabPages { get; }
     public void BeginUpdate() { SuspendLayout(); } public void EndUpdate() { ResumeLayout(); }
     internal void ShowPages() {
+      LeavePages();
       int shown = 0;
       foreach (XtraTabPage page in TabPages) {
         if (!page.PageVisible) { base.TabPages.Remove(page); continue; }
@@ -29,12 +35,10 @@ namespace DevExpress.XtraTab {
     readonly List<XtraTabPage> pages = new List<XtraTabPage>();
     internal XtraTabPageCollection(XtraTabControl owner) { this.owner = owner; }
     public void Add(XtraTabPage page) { pages.Add(page); page.Owner = owner; owner.ShowPages(); }
-    // The container's active control leaves the pages first: Mono's TabControl fails when the page holding it is removed.
     public void Clear() {
       foreach (XtraTabPage page in pages) page.Owner = null;
       pages.Clear();
-      var container = owner.GetContainerControl() as ContainerControl;
-      if (container != null && container.ActiveControl != null && owner.Contains(container.ActiveControl)) container.ActiveControl = owner;
+      owner.LeavePages();
       ((TabControl)owner).TabPages.Clear();
     }
     public IEnumerator<XtraTabPage> GetEnumerator() { return pages.GetEnumerator(); }

@@ -87,6 +87,24 @@ namespace Tests
             EipHarness.Call(tree, "CloseEditor", true);
         }
 
+        /// <summary>Answers the next open or save file dialog with the path, as a user typing it and pressing Open or Save.</summary>
+        private static void OnFileDialog(string path)
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.Contains("DialogForm"));
+                if (dialog == null) return;
+                timer.Stop();
+                timer.Dispose();
+                object fileDialog = EipHarness.Get<object>(dialog, "owner");
+                EipHarness.Get<ComboBox>(fileDialog, "fileNameComboBox").Text = path;
+                EipHarness.Get<Button>(fileDialog, "openSaveButton").PerformClick();
+                if (dialog.Visible) dialog.Close();
+            };
+            timer.Start();
+        }
+
         private static ModuleECAT Ecat(int id)
         {
             return (ModuleECAT)ProjectInfo.GetOperator().GetNode(id).CpuModule.ModuleBase;
@@ -317,6 +335,62 @@ namespace Tests
                 Assert.Equal("RxPdo_Slot1_0,RxPdo_Slot2_0", pdos());
                 EipHarness.Call(form, "Menu_Redo_ItemClick", null, null);
                 Assert.Equal("RxPdo_Slot2_0", pdos());
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void Master_CycleTimeIoMappingExportAndImportAsXlsxDisableAllSlaves_Undo()
+        {
+            MainForm form = Project();
+            try
+            {
+                form.GetNWForm().ShowBottomTab_Ecat(0, true, ModuleInfo.CPU_MOUDLE_ID);
+                MasterConfigForm master = form.GetNWForm().EcatMasterForm;
+                EipHarness.Get<DevExpress.XtraEditors.ComboBoxEdit>(master, "comboBoxCycleTime").SelectedIndex = 0;
+                Assert.Equal(1000u, ((NodeECAT)ProjectInfo.GetOperator().GetMasterNode().NodeBase).CycleTimeUs);
+                Assert.Equal("1000", EipHarness.Get<Control>(Slave(form, 1, "tabPage_distributedClock"), "tB_SyncUnitCycle").Text);
+
+                form.GetNWForm().ShowBottomTab_Ecat(0, true, ModuleInfo.CPU_MOUDLE_ID);
+                var tabs = EipHarness.Get<TabControl>(master, "tabControl");
+                tabs.SelectedTab = EipHarness.Get<TabPage>(master, "tabPage_IOMapping");
+                var io = EipHarness.Get<TreeList>(master, "treeList_MasterIOMapping");
+                Assert.Equal(new[] { "SAMPLE-IO[1001].Outputs.Status", "SAMPLE-IO[1001].Outputs.Status_1", "SAMPLE-DRV[1002].Control.Controlword", "SAMPLE-IO[1001].Inputs.In" },
+                    io.GetNodeList().Select(n => n.GetValue(0)));
+
+                string xlsx = System.IO.Path.Combine(ProjectInfo.ProjectPath, "io.xlsx");
+                OnFileDialog(xlsx);
+                Click(master, "btnExport");
+                using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsx)))
+                {
+                    var sheet = package.Workbook.Worksheets[1];
+                    Assert.Equal(5, sheet.Dimension.End.Row);
+                    Assert.Equal("1002.5632.24640.0", sheet.Cells[4, 1].Text);
+                    Assert.Equal("SAMPLE-DRV[1002].Control.Controlword", sheet.Cells[4, 2].Text);
+                }
+                foreach (string symbol in new[] { "Drive_control", "Drive_word" })
+                {
+                    using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsx)))
+                    {
+                        package.Workbook.Worksheets[1].Cells[4, 3].Value = symbol;
+                        package.Workbook.Worksheets[1].Cells[4, 4].Value = "word 1";
+                        package.Save();
+                    }
+                    OnFileDialog(xlsx);
+                    Click(master, "btnImport");
+                }
+                Assert.Equal("Drive_word", TagForIsp.IoMappingDic["1002.5632.24640.0"].Symbol);
+                Assert.Equal("word 1", TagForIsp.IoMappingDic["1002.5632.24640.0"].Comment);
+                Assert.Equal("Drive_word", io.Nodes[2].GetValue(4));
+                EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
+                Assert.Equal("Drive_control", TagForIsp.IoMappingDic["1002.5632.24640.0"].Symbol);
+
+                form.GetNWForm().ShowBottomTab_Ecat(0, true, ModuleInfo.CPU_MOUDLE_ID);
+                tabs.SelectedTab = EipHarness.Get<TabPage>(master, "tabPage_General");
+                var disable = EipHarness.Get<DevExpress.XtraEditors.CheckEdit>(master, "checkEditDisableSlaves");
+                disable.Checked = true;
+                EipHarness.Call(disable, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.True(ProjectInfo.GetOperator().GetNetwork().IsDisableAllStation);
             }
             finally { form.Close(); }
         }

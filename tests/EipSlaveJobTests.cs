@@ -72,17 +72,22 @@ namespace Tests
             EipHarness.Get<Button>(form, button).PerformClick();
         }
 
-        /// <summary>Types text into a tree list cell as a user does: a click on the row, a click into the cell, the text, then the editor closed.</summary>
-        private static void TypeInCell(TreeList tree, TreeListNode node, int column, string text)
+        /// <summary>A left click into a tree list cell, as the user gives it.</summary>
+        private static void ClickCell(TreeList tree, TreeListNode node, int column)
         {
             object viewInfo = EipHarness.Get<object>(tree, "ViewInfo");
             using (System.Drawing.Graphics g = tree.CreateGraphics())
                 EipHarness.Call(viewInfo, "Calc", g);
             var row = EipHarness.Get<System.Collections.IEnumerable>(viewInfo, "RowsInfo").Cast<RowInfo>().First(r => r.Node == node);
             System.Drawing.Rectangle cell = row.Cells.First(c => EipHarness.Get<TreeListColumn>(c, "Column").AbsoluteIndex == column).Bounds;
-            var click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
-            EipHarness.Call(tree, "OnMouseDown", click);
-            EipHarness.Call(tree, "OnMouseDown", click);
+            EipHarness.Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0));
+        }
+
+        /// <summary>Types text into a tree list cell as a user does: a click on the row, a click into the cell, the text, then the editor closed.</summary>
+        private static void TypeInCell(TreeList tree, TreeListNode node, int column, string text)
+        {
+            ClickCell(tree, node, column);
+            ClickCell(tree, node, column);
             tree.ActiveEditor.Text = text;
             EipHarness.Call(tree, "CloseEditor", true);
         }
@@ -154,6 +159,28 @@ namespace Tests
                 Assert.Empty(outputs.Nodes);
                 Assert.Equal("Remove", new Delta.IO.Ini(ini.IniPath).ReadString("RxPdo_0", "Symbol", ""));
                 Assert.DoesNotContain(TagForIsp.IoMappingDic.Keys, k => k.StartsWith("1002."));
+            }
+            finally { form.Close(); }
+        }
+
+        [Fact]
+        public void PdoAssignment_UncheckedAndCheckedAgain_KeepsTheSymbols()
+        {
+            MainForm form = Project();
+            try
+            {
+                Assert.True(TagForIsp.UpdateSymbolIOMappingDic("1001.6656.24576.1", "Start_1"));
+                SlaveConfigForm slave = Slave(form, 1, "tabPage_PdoMapping");
+                var inputs = EipHarness.Get<TreeList>(slave, "cellMergeTreeList_Input");
+                string path = EipHarness.Get<string>(slave, "IniPath");
+                ClickCell(inputs, inputs.Nodes[0], 0);
+                Assert.Equal("Inputs,-1", inputs.Nodes[0].GetValue(0));
+                Assert.Equal("", new Delta.IO.Ini(path).ReadString("TxPdo_0", "Sm", "-1"));
+                Assert.DoesNotContain("1001.6656.24576.1", TagForIsp.IoMappingDic.Keys);
+
+                ClickCell(inputs, inputs.Nodes[0], 0);
+                Assert.Equal("Inputs", new Delta.IO.Ini(path).ReadString("TxPdo_0", "Sm", "-1"));
+                Assert.Equal("Start_1", TagForIsp.IoMappingDic["1001.6656.24576.1"].Symbol);
             }
             finally { form.Close(); }
         }

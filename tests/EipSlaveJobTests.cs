@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using DevExpress.XtraBars;
 using ECATBuilder;
 using ECATBuilder.ECAT.Extension;
 using EIPBuilder;
@@ -14,14 +13,15 @@ using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraTreeList.Nodes;
 using DevExpress.XtraTreeList.ViewInfo;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Tests
 {
+    /// <summary>
+    /// The slave and master tabs' jobs from MainForm on a project of three slaves dropped on the network diagram, each
+    /// through the tab's own controls and dialogs (answered as a user would), with undo and redo from MainForm's menu.
+    /// </summary>
     public class EipSlaveJobTests
     {
-        private readonly ITestOutputHelper output;
-        public EipSlaveJobTests(ITestOutputHelper output) { this.output = output; }
 
         /// <summary>MainForm with the three products of the list dropped on the network diagram (ids 1 IO, 2 drive, 3 coupler).</summary>
         private static MainForm Project()

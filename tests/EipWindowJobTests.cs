@@ -18,13 +18,6 @@ namespace Tests
     /// </summary>
     public class EipWindowJobTests
     {
-        /// <summary>EipHarness.Start on an empty network, as the program starts (tests before may leave theirs in BaseOperator's static).</summary>
-        private static MainForm Start(string name = "Demo", int lcid = 1033)
-        {
-            ProjectInfo.GetOperator().SetNetwork(new EIPBuilder.NetworkNode.Network());
-            return EipHarness.Start(name, lcid);
-        }
-
         /// <summary>Acts on the first shown form of type T once a dialog opens it (ShowDialog keeps pumping).</summary>
         private static void OnDialog<T>(Action<T> act) where T : Form
         {
@@ -48,38 +41,49 @@ namespace Tests
         private static TreeNode Product(MainForm form, string name)
         {
             var list = EipHarness.Get<EIPBuilder.Forms.ProdListForm>(form, "m_prodListForm").GetProductList();
-            return list.Nodes.Find(name, true).First(n => n.Tag != null);
+            var nodes = new List<TreeNode>(list.Nodes.Cast<TreeNode>());
+            for (int i = 0; i < nodes.Count; i++)
+                nodes.AddRange(nodes[i].Nodes.Cast<TreeNode>());
+            return nodes.First(n => n.Tag != null && n.Text == name);
         }
 
-        /// <summary>Issue 9: New and Close on the program started on a new project (Save: the project file tests).</summary>
+        /// <summary>Issue 9: New, Save and Close on the program started on a new project.</summary>
         [Fact]
-        public void NewAndCloseWorkOnTheStartedProject()
+        public void NewSaveAndCloseWorkOnTheStartedProject()
         {
-            var form = Start("Cell");
+            var form = EipHarness.Start("Cell");
             bool closed = false;
             try
             {
+                // EniBuilder in the ECAT folder, as the program's start copies it from beside EIPBuilder.exe.
+                foreach (string file in new[] { "EniBuilder.exe", "EniBuilder.exe.config", "EcEniEngine.dll" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(ProjectInfo.EcatProjectPath, "ENIBuilder", file));
                 var op = ProjectInfo.GetOperator();
-                int before = op.GetNodeCount();
                 Assert.True(form.AddStation(Product(form, "SAMPLE-DRV")) >= 0);
-                Assert.Equal(before + 1, op.GetNodeCount());
+                Assert.Equal(2, op.GetNodeCount());
+                string project = Path.Combine(ProjectInfo.ProjectPath, "Cell.ecatproj");
+
+                EipHarness.Call(form, "Menu_Save_ItemClick", null, null);
+                Assert.True(File.Exists(project));
+                Assert.True(File.Exists(Path.Combine(ProjectInfo.ProjectPath, "Cell.ecateni")));
+                DateTime saved = File.GetLastWriteTimeUtc(project);
 
                 // New leaves the master alone.
                 EipHarness.Call(form, "Menu_New_ItemClick", null, null);
                 Assert.Equal(1, op.GetNodeCount());
                 Assert.False(ProjectInfo.IsOperated);
 
-                // Close asks to save a changed project; No drops a project folder that was never saved.
+                // Close asks to save the changed project; Yes saves it, and the work files go.
                 Assert.True(form.AddStation(Product(form, "SAMPLE-DRV")) >= 0);
                 form.FormClosed += (s, e) => closed = true;
-                EipHarness.Answer = DialogResult.No;
+                System.Threading.Thread.Sleep(20);
                 EipHarness.Call(form, "Menu_Exit_ItemClick", null, null);
                 Assert.True(closed);
-                Assert.False(Directory.Exists(ProjectInfo.ProjectPath));
+                Assert.True(File.GetLastWriteTimeUtc(project) > saved);
+                Assert.False(File.Exists(Path.Combine(ProjectInfo.ProjectPath, ProjectInfo.ECAT_NETWORK)));
             }
             finally
             {
-                EipHarness.Answer = DialogResult.Yes;
                 if (!closed) form.Close();
             }
         }
@@ -88,7 +92,7 @@ namespace Tests
         [Fact]
         public void LanguageMenuSwitchesTheCaptions()
         {
-            var form = Start(lcid: 1028);
+            var form = EipHarness.Start(lcid: 1028);
             try
             {
                 var file = EipHarness.Get<BarSubItem>(form, "Menu_File");
@@ -116,7 +120,7 @@ namespace Tests
         [Fact]
         public void SkinsToolbarsMessageWindowsTileAndTab()
         {
-            var form = Start();
+            var form = EipHarness.Start();
             try
             {
                 var skins = EipHarness.Get<BarSubItem>(form, "barSubItem_Skin").ItemLinks.Cast<BarItemLink>().Select(l => (BarCheckItem)l.Item).ToList();
@@ -164,7 +168,7 @@ namespace Tests
         [Fact]
         public void MessageWindowsFilterClearAndCheckingMessageOwner()
         {
-            var form = Start();
+            var form = EipHarness.Start();
             try
             {
                 var conn = EipHarness.Get<ConnMsgForm>(form, "m_connMsgForm");
@@ -206,7 +210,7 @@ namespace Tests
         [Fact]
         public void AboutShowsTheProgramsVersion()
         {
-            var form = Start();
+            var form = EipHarness.Start();
             try
             {
                 string version = null;
@@ -227,7 +231,7 @@ namespace Tests
         [Fact]
         public void LayoutsSaveLoadDefaultDeleteAndReset()
         {
-            var form = Start();
+            var form = EipHarness.Start();
             string name = "test-" + Guid.NewGuid().ToString("N");
             string file = ProjectInfo.LAYOUT_PATH + "\\" + name + ".lau";
             try
@@ -249,7 +253,7 @@ namespace Tests
                 Assert.Equal(output.Text, EipHarness.Get<OutputMsgForm>(form, "m_outputForm").Text);
 
                 // Default: the shipped DefLayout.lau shows the edit toolbar and hides the output window.
-                EipHarness.Call(form, "LoadLayout", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DefLayout.lau"));
+                EipHarness.Call(form, "Menu_DefaultLayout_ItemClick", null, null);
                 Assert.True(editToolbar.Visible);
                 Assert.Equal(DockVisibility.Hidden, output.Visibility);
 

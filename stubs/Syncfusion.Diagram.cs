@@ -369,12 +369,15 @@ namespace Syncfusion.Windows.Forms.Diagram
     {
         private readonly Image image;
 
-        /// <summary>A file that can't be read leaves the node without a picture: it is drawn as an empty 100 x 100 frame.</summary>
+        /// <summary>
+        /// A file that can't be read leaves the node without a picture: it is drawn as an empty 100 x 100 frame. The
+        /// callers join paths with '\', which libgdiplus does not map (MONO_IOMAP covers only managed file calls).
+        /// </summary>
         public BitmapNode(string fileName)
         {
             if (File.Exists(fileName))
             {
-                using (Image file = Image.FromFile(fileName))
+                using (Image file = Image.FromFile(fileName.Replace('\\', Path.DirectorySeparatorChar)))
                     image = new Bitmap(file);
             }
             Init();

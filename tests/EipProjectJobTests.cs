@@ -24,9 +24,8 @@ namespace Tests
         private readonly List<string> boxes = new List<string>();
 
         /// <summary>
-        /// MainForm on a new project (EipHarness) with EniBuilder in
-        /// the ECAT folder, as an installed program folder gives it, and the three products double-clicked in the product
-        /// list (each goes behind the one before).
+        /// MainForm on a new project (EipHarness) with EniBuilder in the ECAT folder, as an installed program folder gives
+        /// it, and the three test products double-clicked in the product list (each goes behind the one before).
         /// </summary>
         private MainForm StartWithThreeSlaves()
         {

@@ -276,6 +276,10 @@ namespace Tests
                 Assert.Equal(2, Terminals(coupler).Count);
                 Assert.DoesNotContain(Terminals(coupler), m => m.Id == removed.Id);
                 Assert.Equal(3, EipHarness.Get<EcatCouplerDiagramOperator>(couplerDiagram, "_op").ImageNodeList.Count);
+
+                form.Menu_Undo_ItemClick(null, null);
+                Assert.Equal(3, Terminals(coupler).Count);
+                Assert.Equal(4, EipHarness.Get<EcatCouplerDiagramOperator>(form.GetVisibleCoupler().EcatCouplerDiagram, "_op").ImageNodeList.Count);
                 Assert.DoesNotContain(Messages, m => m.Contains("Exception"));
             }
             finally { Close(form); }

@@ -32,6 +32,8 @@ namespace EIPBuilder.Forms
             this.treeView_Product.Name = "treeView_Product";
             this.treeView_Product.ShowNodeToolTips = true;
             this.treeView_Product.ItemDrag += new System.Windows.Forms.ItemDragEventHandler(this.treeView_Product_ItemDrag);
+            this.treeView_Product.MouseDown += new System.Windows.Forms.MouseEventHandler(this.treeView_Product_MouseDown);
+            this.treeView_Product.MouseMove += new System.Windows.Forms.MouseEventHandler(this.treeView_Product_MouseMove);
             this.treeView_Product.NodeMouseDoubleClick += new System.Windows.Forms.TreeNodeMouseClickEventHandler(this.treeView_Product_NodeMouseDoubleClick);
             // 
             // searchControl

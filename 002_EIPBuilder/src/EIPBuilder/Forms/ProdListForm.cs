@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -175,6 +176,26 @@ namespace EIPBuilder.Forms
         {
             if (e.Item is TreeNode node && node.Tag is Dictionary<string, string>)
                 DoDragDrop(node, DragDropEffects.Copy);
+        }
+
+        // Mono's TreeView raises no ItemDrag: there a move of the left button held on a product past
+        // the drag size starts its drag.
+        private Rectangle dragBox = Rectangle.Empty;
+
+        private void treeView_Product_MouseDown(object sender, MouseEventArgs e)
+        {
+            Size size = SystemInformation.DragSize;
+            dragBox = new Rectangle(e.X - size.Width / 2, e.Y - size.Height / 2, size.Width, size.Height);
+        }
+
+        private void treeView_Product_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (e.Button != MouseButtons.Left || dragBox.IsEmpty || dragBox.Contains(e.Location) || Type.GetType("Mono.Runtime") == null)
+                return;
+            TreeNode node = treeView_Product.GetNodeAt(dragBox.X + dragBox.Width / 2, dragBox.Y + dragBox.Height / 2);
+            dragBox = Rectangle.Empty;
+            if (node != null)
+                treeView_Product_ItemDrag(sender, new ItemDragEventArgs(MouseButtons.Left, node));
         }
 
         private void treeView_Product_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)

@@ -374,7 +374,7 @@ namespace Syncfusion.Windows.Forms.Diagram
         {
             if (File.Exists(fileName))
             {
-                using (Image file = Image.FromFile(fileName))
+                using (Image file = Image.FromFile(fileName.Replace('\\', Path.DirectorySeparatorChar)))
                     image = new Bitmap(file);
             }
             Init();

@@ -313,6 +313,7 @@ namespace Tests
                 TreeClick(form, SlaveId(MODULAR).ToString());
                 EipHarness.Call(form, "Menu_Paste_ItemClick", null, null);
                 Assert.Equal(new[] { IO, DRIVE, MODULAR, DRIVE }, Slaves());
+                Assert.Single(Op.GetAllConnectionFromNode(SlaveId(DRIVE, 1)));
                 Assert.Equal(4, Tree(form).Nodes[0].Nodes["Master"].Nodes.Count);
             }
             finally { Close(form); }

@@ -127,8 +127,11 @@ namespace EIPBuilder.Forms
             int nodeId = currentModuleId == ModuleInfo.CPU_MOUDLE_ID
                 ? mainForm.AddStation(currentNodeId, Port.DEFAULT, node)
                 : mainForm.AddStation(currentNodeId, currentModuleId, Port.DEFAULT, node);
-            if (nodeId >= 0)
-                moduleInfos.Add(ProjectInfo.GetOperator().GetCpuModule(nodeId));
+            if (nodeId < 0)
+                return moduleInfos;
+            // Joined to the network line as a dropped or scanned station is.
+            ProjectInfo.GetOperator().AddConnection(0, nodeId, ModuleType.CPU, 0, false);
+            moduleInfos.Add(ProjectInfo.GetOperator().GetCpuModule(nodeId));
             return moduleInfos;
         }
 

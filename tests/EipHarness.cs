@@ -61,6 +61,8 @@ namespace Tests
             ECATBuilder.EcatUtility.CopyDeviceState = null;
             ECATBuilder.ModuleECAT.ClearCache();
             string ecatRoot = InstallEsiFiles();
+            // Mono's file dialogs open on the desktop folder and stop on a message box where there is none.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
             XtraMessageBox.AnswerHook = (text, caption, buttons) => Answer;
             string folder = Path.Combine(Path.GetTempPath(), "eipjob-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

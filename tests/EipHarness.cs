@@ -50,11 +50,20 @@ namespace Tests
             return root;
         }
 
-        /// <summary>MainForm shown and loaded on a new project "name" in a new folder.</summary>
-        public static EIPBuilder.EIP.MainForm Start(string name = "Demo", int lcid = 1033)
+        /// <summary>
+        /// Disposes the forms an earlier test left open: their timers and closing handlers would run (on the
+        /// static paths of later tests) in this test's message loop.
+        /// </summary>
+        public static void DisposeOpenForms()
         {
             foreach (Form left in Application.OpenForms.Cast<Form>().ToList())
                 left.Dispose();
+        }
+
+        /// <summary>MainForm shown and loaded on a new project "name" in a new folder.</summary>
+        public static EIPBuilder.EIP.MainForm Start(string name = "Demo", int lcid = 1033)
+        {
+            DisposeOpenForms();
             ProjectInfo.GetOperator().SetNetwork(new EIPBuilder.NetworkNode.Network());
             ECATBuilder.TagForIsp.ClearIOMappingDic();
             ECATBuilder.EcatUtility.UndoRedoMemontoClear();

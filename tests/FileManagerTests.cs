@@ -27,6 +27,11 @@ namespace Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", folder, name);
         }
 
+        public FileManagerTests()
+        {
+            EipHarness.DisposeOpenForms();
+        }
+
         private static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "fmtests-" + Guid.NewGuid().ToString("N"));

@@ -86,29 +86,6 @@ namespace Tests
             EipHarness.Call(EipHarness.Get<DevExpress.XtraBars.BarItem>(form, item), "PerformClick", (object)null);
         }
 
-        /// <summary>Runs act on the next dialog of type T once it shows (inside its modal loop), then closes it.</summary>
-        private static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog == null)
-                    return;
-                timer.Stop();
-                timer.Dispose();
-                try
-                {
-                    act(dialog);
-                }
-                finally
-                {
-                    dialog.Close();
-                }
-            };
-            timer.Start();
-        }
-
         private static string Message(string group, string key)
         {
             return Resource.Resx.MultiLanguage.GetString(group, key);
@@ -130,7 +107,7 @@ namespace Tests
         private void ScanAndJoin(MainForm form, string[] scannedRows, string[] scannedProject)
         {
             List<string> rows = null;
-            OnDialog<ECATBuilder.ECATScanForm>(dialog =>
+            EipHarness.OnDialog<ECATBuilder.ECATScanForm>(dialog =>
             {
                 EipHarness.Call(dialog, "bt_Scan_Click", null, EventArgs.Empty);
                 var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(dialog, "treeList_Scan");
@@ -197,7 +174,7 @@ namespace Tests
                     .Cast<DevExpress.XtraTreeList.Nodes.TreeListNode>().Select(n => n.GetValue(0) + " " + n.GetValue(3)).ToArray();
                 string[] configured = null, actual = null, changed = null;
                 bool same = false, sameAfterChange = true;
-                OnDialog<ECATBuilder.ECATDiagnoseForm>(dialog =>
+                EipHarness.OnDialog<ECATBuilder.ECATDiagnoseForm>(dialog =>
                 {
                     configured = rows(dialog, "treeList_SW");
                     actual = rows(dialog, "treeList_HW");
@@ -285,7 +262,7 @@ namespace Tests
                 {
                     messages.Clear();
                     bool settingsShown = false;
-                    OnDialog<CommSetForm>(dialog => settingsShown = true);
+                    EipHarness.OnDialog<CommSetForm>(dialog => settingsShown = true);
                     Click(form, item);
                     Assert.Equal(new[] { Message("Main", "LAUNCH_COMMGR") }, messages);
                     Assert.True(settingsShown, item);
@@ -315,7 +292,7 @@ namespace Tests
                 List<string> before = new List<string>();
                 CommSetInfo.GetDriverNameList(ref before);
                 string added = null;
-                OnDialog<CommSetForm>(dialog =>
+                EipHarness.OnDialog<CommSetForm>(dialog =>
                 {
                     EipHarness.Call(dialog, "button_Add_Click", null, EventArgs.Empty);
                     EipHarness.Call(dialog, "button_Sync_Click", null, EventArgs.Empty);
@@ -334,7 +311,7 @@ namespace Tests
 
                 // Server stopped: the add command ends with the program's own message.
                 server.Stop();
-                OnDialog<CommSetForm>(dialog => EipHarness.Call(dialog, "button_Add_Click", null, EventArgs.Empty));
+                EipHarness.OnDialog<CommSetForm>(dialog => EipHarness.Call(dialog, "button_Add_Click", null, EventArgs.Empty));
                 Click(form, "Menu_CommSetting");
                 Assert.Equal(new[] { Message("Main", "LAUNCH_COMMGR") }, messages);
             }

@@ -9,6 +9,7 @@ using Delta.ESIPaser;
 using Delta.ESIPaser.EsiCache;
 using Delta.General.IO;
 using ECATBuilder;
+using ECATBuilder.ECAT.Extension;
 using EIPBuilder.EIP;
 using EIPBuilder.NetworkNode;
 using EIPBuilder.Utility;
@@ -68,19 +69,9 @@ namespace Tests
             EipHarness.Answer = DialogResult.Yes;
         }
 
-        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode child in Flatten(node.Nodes))
-                    yield return child;
-            }
-        }
-
         private static TreeNode Product(MainForm form, string name)
         {
-            return Flatten(form.GetProdListForm().GetProductList().Nodes).First(n => n.Text == name);
+            return form.GetProdListForm().GetProductList().FlattenTree().First(n => n.Text == name);
         }
 
         /// <summary>The product dragged from the list and dropped on the network diagram.</summary>
@@ -161,7 +152,7 @@ namespace Tests
 
         private static void TreeClick(MainForm form, string key, MouseButtons button = MouseButtons.Left)
         {
-            TreeNode node = Flatten(Tree(form).Nodes).First(n => n.Name == key);
+            TreeNode node = Tree(form).FlattenTree().First(n => n.Name == key);
             EipHarness.Call(form.GetProjTreeForm(), "projTreeView_NodeMouseClick", Tree(form), new TreeNodeMouseClickEventArgs(node, button, 1, 0, 0));
             EipHarness.Pump(30);
         }

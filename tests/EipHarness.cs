@@ -88,6 +88,36 @@ namespace Tests
             return form;
         }
 
+        /// <summary>
+        /// Runs act on the first shown form of type T (that "which" takes) once the code under test shows it (ShowDialog
+        /// keeps pumping), then closes it if act left it open: a dialog left open would block the test.
+        /// </summary>
+        public static void OnDialog<T>(Action<T> act, Func<T, bool> which = null) where T : Form
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f)));
+                if (dialog == null) return;
+                timer.Stop();
+                timer.Dispose();
+                try { act(dialog); }
+                finally { if (dialog.Visible) dialog.Close(); }
+            };
+            timer.Start();
+        }
+
+        /// <summary>Answers the next open or save file dialog with the path, as a user typing it and pressing Open or Save.</summary>
+        public static void AnswerFileDialog(string path)
+        {
+            OnDialog<Form>(dialog =>
+            {
+                object fileDialog = Get<object>(dialog, "owner");
+                Get<ComboBox>(fileDialog, "fileNameComboBox").Text = path;
+                Get<Button>(fileDialog, "openSaveButton").PerformClick();
+            }, f => f.GetType().FullName.Contains("DialogForm"));
+        }
+
         /// <summary>Lets the form handle what is queued (posted messages, timers, awaited work).</summary>
         public static void Pump(int milliseconds)
         {

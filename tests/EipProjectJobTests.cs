@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ECATBuilder;
@@ -88,26 +87,6 @@ namespace Tests
             }).ToList();
         }
 
-        /// <summary>Answers the next file dialog: the file name typed in, then Save/Open.</summary>
-        private static void AnswerFileDialog(string fileName)
-        {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms)
-                {
-                    var dialog = f.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(f) as FileDialog;
-                    if (dialog == null || !f.Visible)
-                        continue;
-                    timer.Dispose();
-                    EipHarness.Get<ComboBox>(dialog, "fileNameComboBox").Text = fileName;
-                    EipHarness.Call(dialog, "OnClickOpenSaveButton", null, EventArgs.Empty);
-                    return;
-                }
-            };
-            timer.Start();
-        }
-
         /// <summary>
         /// Starts MainForm again on the project folder of this one, as the program started on it (with no network in
         /// memory, as in a new process).
@@ -137,7 +116,7 @@ namespace Tests
             try
             {
                 string eniFile = Path.Combine(ProjectInfo.ProjectPath, "export.xml");
-                AnswerFileDialog(eniFile);
+                EipHarness.AnswerFileDialog(eniFile);
                 EipHarness.Call(form, "barBtn_ExportENI_ItemClick", null, null);
 
                 Assert.Empty(boxes);
@@ -192,14 +171,14 @@ namespace Tests
             string projFile = Path.Combine(Path.GetTempPath(), "eipjob-" + Guid.NewGuid().ToString("N") + ".proj");
             try
             {
-                AnswerFileDialog(projFile);
+                EipHarness.AnswerFileDialog(projFile);
                 EipHarness.Call(form, "Menu_Export_ItemClick", null, null);
                 Assert.True(File.Exists(projFile));
                 form.Close();
 
                 form = Start("Other");
                 Assert.Empty(Network());
-                AnswerFileDialog(projFile);
+                EipHarness.AnswerFileDialog(projFile);
                 EipHarness.Call(form, "Menu_Import_ItemClick", null, null);
 
                 Assert.Equal(new[] { "ECAT Builder: " + Resource.Resx.Main.OPEN_PROJECT_MESSAGE }, boxes);
@@ -220,7 +199,7 @@ namespace Tests
             string xlsx = Path.Combine(Path.GetTempPath(), "eipjob-" + Guid.NewGuid().ToString("N") + ".xlsx");
             try
             {
-                AnswerFileDialog(xlsx);
+                EipHarness.AnswerFileDialog(xlsx);
                 EipHarness.Call(form, "barButtonItem4_ItemClick", null, null);
             }
             finally
@@ -260,17 +239,11 @@ namespace Tests
         /// <summary>Answers the Options dialog: "attach ESI files" set as given, then OK.</summary>
         private static void SetOptions(MainForm form, bool attachEsiFiles)
         {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            EipHarness.OnDialog<ECATBuilder.EIP.OptionForm>(options =>
             {
-                var options = Application.OpenForms.OfType<ECATBuilder.EIP.OptionForm>().FirstOrDefault(f => f.Visible);
-                if (options == null)
-                    return;
-                timer.Dispose();
                 EipHarness.Get<DevExpress.XtraEditors.CheckEdit>(options, "checkEditAttachESIFIle").Checked = attachEsiFiles;
                 EipHarness.Get<DevExpress.XtraEditors.SimpleButton>(options, "button_OK").PerformClick();
-            };
-            timer.Start();
+            });
             EipHarness.Call(form, "Menu_Option_ItemClick", null, null);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ECATBuilder;
@@ -51,22 +50,6 @@ namespace Tests
             return slave;
         }
 
-        /// <summary>Runs act on the form of type T once the code under test shows it (modally).</summary>
-        private static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog == null) return;
-                timer.Stop();
-                timer.Dispose();
-                try { act(dialog); }
-                finally { if (dialog.Visible) dialog.Close(); }   // a dialog left open would block the test
-            };
-            timer.Start();
-        }
-
         private static void Click(object form, string button)
         {
             EipHarness.Get<Button>(form, button).PerformClick();
@@ -92,24 +75,6 @@ namespace Tests
             EipHarness.Call(tree, "CloseEditor", true);
         }
 
-        /// <summary>Answers the next open or save file dialog with the path, as a user typing it and pressing Open or Save.</summary>
-        private static void OnFileDialog(string path)
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().FullName.Contains("DialogForm"));
-                if (dialog == null) return;
-                timer.Stop();
-                timer.Dispose();
-                object fileDialog = EipHarness.Get<object>(dialog, "owner");
-                EipHarness.Get<ComboBox>(fileDialog, "fileNameComboBox").Text = path;
-                EipHarness.Get<Button>(fileDialog, "openSaveButton").PerformClick();
-                if (dialog.Visible) dialog.Close();
-            };
-            timer.Start();
-        }
-
         private static ModuleECAT Ecat(int id)
         {
             return (ModuleECAT)ProjectInfo.GetOperator().GetNode(id).CpuModule.ModuleBase;
@@ -126,16 +91,16 @@ namespace Tests
                 outputs.Focus();
                 outputs.FocusedNode = outputs.Nodes[0].Nodes[0];
                 var ini = new Delta.IO.Ini(EipHarness.Get<string>(slave, "IniPath"));
-                OnDialog<PdoSettingForm>(pdo =>
+                EipHarness.OnDialog<PdoSettingForm>(pdo =>
                 {
                     var entries = EipHarness.Get<ListView>(pdo, "listView_Entry");
-                    OnDialog<AddPdoEntryForm>(add => Click(add, "btnOk"));
+                    EipHarness.OnDialog<AddPdoEntryForm>(add => Click(add, "btnOk"));
                     Click(pdo, "btnAddEntry");
                     Assert.Equal(new[] { "Controlword", "Reserve" }, entries.Items.Cast<ListViewItem>().Select(i => i.Text));
                     entries.Items[1].Selected = true;
                     Click(pdo, "btnDeleteEntry");
                     Assert.Equal(new[] { "Controlword" }, entries.Items.Cast<ListViewItem>().Select(i => i.Text));
-                    OnDialog<EditPdoEntryForm>(edit => { EipHarness.Get<TextBox>(edit, "textBoxName").Text = "Control word"; Click(edit, "btnOk"); });
+                    EipHarness.OnDialog<EditPdoEntryForm>(edit => { EipHarness.Get<TextBox>(edit, "textBoxName").Text = "Control word"; Click(edit, "btnOk"); });
                     Click(pdo, "btnEditEntry");
                     EipHarness.Get<TextBox>(pdo, "textBox_Name").Text = "Drive control";
                     Click(pdo, "btnOk");
@@ -227,7 +192,7 @@ namespace Tests
                 string path = EipHarness.Get<string>(slave, "IniPath");
                 Func<string> rows = () => string.Join("|", tree.GetNodeList().Select(n => n.GetValue(2) + "=" + n.GetValue(3)));
 
-                OnDialog<AddCoEInitCommandForm>(add =>
+                EipHarness.OnDialog<AddCoEInitCommandForm>(add =>
                 {
                     EipHarness.Get<TextBox>(add, "textBox_Index").Text = "0x6040";
                     EipHarness.Get<TextBox>(add, "textBox_Data").Text = "0F00";
@@ -237,14 +202,14 @@ namespace Tests
                 tree.Focus();
                 tree.FocusedNode = tree.Nodes[1];
                 tree.FocusedNode = tree.Nodes[0];
-                OnDialog<AddCoEInitCommandForm>(edit => { EipHarness.Get<TextBox>(edit, "textBox_Data").Text = "0100"; Click(edit, "btnOk"); });
+                EipHarness.OnDialog<AddCoEInitCommandForm>(edit => { EipHarness.Get<TextBox>(edit, "textBox_Data").Text = "0100"; Click(edit, "btnOk"); });
                 Click(slave, "btnInitCmdEdit");
                 Assert.Equal("0x6060:000=1|0x6040:000=0F00", rows());
                 var ini = new Delta.IO.Ini(path);
                 Assert.Equal("Edit", ini.ReadString("InitCmd_24672_0", "Symbol", ""));
                 Assert.Equal("Add", ini.ReadString("InitCmd_24640_0", "Symbol", ""));
 
-                OnDialog<CopyInitCmdForm>(copy =>
+                EipHarness.OnDialog<CopyInitCmdForm>(copy =>
                 {
                     EipHarness.Get<TreeList>(copy, "treeList_CopyInitCmd").Nodes.Single().Checked = true;
                     Click(copy, "btnOk");
@@ -280,7 +245,7 @@ namespace Tests
                 SlaveConfigForm slave = Slave(form, 1, "tabPage_Para");
                 var tree = EipHarness.Get<TreeList>(slave, "treeList_Parameter");
                 Func<string> rows = () => string.Join("|", tree.GetNodeList().Select(n => n.GetValue(0) + " " + n.GetValue(1)));
-                OnDialog<AddSlaveParameterForm>(add =>
+                EipHarness.OnDialog<AddSlaveParameterForm>(add =>
                 {
                     var objects = EipHarness.Get<TreeList>(add, "treeList_Parameter");   // 0x1C12 with subindex 1, 0x6060
                     objects.FocusedNode = objects.Nodes.Last();
@@ -344,7 +309,7 @@ namespace Tests
                 foreach (int slot in new[] { 1, 2 })
                 {
                     slots.FocusedNode = slots.Nodes[slot];
-                    OnDialog<ECATBuilder.ECAT.AddSlotForm>(add => Click(add, "btnOk"));
+                    EipHarness.OnDialog<ECATBuilder.ECAT.AddSlotForm>(add => Click(add, "btnOk"));
                     Click(slave, "simpleButtonPlug");
                 }
                 Assert.Equal("001 : Slot [SAMPLE-DO8] (8 digital outputs)", slots.Nodes[1].GetValue(0));
@@ -386,7 +351,7 @@ namespace Tests
                     io.GetNodeList().Select(n => n.GetValue(0)));
 
                 string xlsx = System.IO.Path.Combine(ProjectInfo.ProjectPath, "io.xlsx");
-                OnFileDialog(xlsx);
+                EipHarness.AnswerFileDialog(xlsx);
                 Click(master, "btnExport");
                 using (var package = new OfficeOpenXml.ExcelPackage(new System.IO.FileInfo(xlsx)))
                 {
@@ -403,7 +368,7 @@ namespace Tests
                         package.Workbook.Worksheets[1].Cells[4, 4].Value = "word 1";
                         package.Save();
                     }
-                    OnFileDialog(xlsx);
+                    EipHarness.AnswerFileDialog(xlsx);
                     Click(master, "btnImport");
                 }
                 Assert.Equal("Drive_word", TagForIsp.IoMappingDic["1002.5632.24640.0"].Symbol);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using DevExpress.XtraBars.Docking;
+using ECATBuilder.ECAT.Extension;
 using EIPBuilder.EIP;
 using EIPBuilder.MessageWindow;
 using EIPBuilder.Utility;
@@ -18,40 +19,16 @@ namespace Tests
     /// </summary>
     public class EipWindowJobTests
     {
-        /// <summary>Acts on the first shown form of type T once a dialog opens it (ShowDialog keeps pumping).</summary>
-        private static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog == null) return;
-                timer.Dispose();
-                act(dialog);
-            };
-            timer.Start();
-        }
-
         private static DockPanel Panel(MainForm form, string tag)
         {
             return EipHarness.Get<DockManager>(form, "dockManager").Panels.First(p => (string)p.Tag == tag);
-        }
-
-        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
-        {
-            foreach (TreeNode node in nodes)
-            {
-                yield return node;
-                foreach (TreeNode child in Flatten(node.Nodes))
-                    yield return child;
-            }
         }
 
         /// <summary>The product list's device node of that name, as the diagram's drop gets it.</summary>
         private static TreeNode Product(MainForm form, string name)
         {
             var list = EipHarness.Get<EIPBuilder.Forms.ProdListForm>(form, "m_prodListForm").GetProductList();
-            return Flatten(list.Nodes).First(n => n.Text == name && n.Tag != null);
+            return list.FlattenTree().First(n => n.Text == name && n.Tag != null);
         }
 
         /// <summary>Issue 9: New, Save and Close on the program started on a new project.</summary>
@@ -221,7 +198,7 @@ namespace Tests
             try
             {
                 string version = null;
-                OnDialog<EIPBuilder.EIP.About.AboutForm>(d =>
+                EipHarness.OnDialog<EIPBuilder.EIP.About.AboutForm>(d =>
                 {
                     version = EipHarness.Get<DevExpress.XtraEditors.LabelControl>(d, "labelControl_Version").Text;
                     d.Close();
@@ -250,7 +227,7 @@ namespace Tests
 
                 // Save: a layout with the output window shown and the edit toolbar hidden.
                 EipHarness.Get<BarCheckItem>(form, "Menu_EditToolbar").Checked = false;
-                OnDialog<EIPBuilder.Layout.SaveLayout>(d =>
+                EipHarness.OnDialog<EIPBuilder.Layout.SaveLayout>(d =>
                 {
                     EipHarness.Get<DevExpress.XtraEditors.ComboBoxEdit>(d, "comboBox1").Text = name;
                     EipHarness.Call(d, "button_OK_Click", null, EventArgs.Empty);
@@ -280,7 +257,7 @@ namespace Tests
                 Assert.Equal(200, tree.Width);
 
                 // Delete it again.
-                OnDialog<EIPBuilder.Layout.DeleteLayout>(d =>
+                EipHarness.OnDialog<EIPBuilder.Layout.DeleteLayout>(d =>
                 {
                     var list = EipHarness.Get<ListBox>(d, "listBox");
                     list.SelectedItem = name;

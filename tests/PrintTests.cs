@@ -18,22 +18,6 @@ namespace Tests
     /// read back with pdftotext.</summary>
     public class PrintTests
     {
-        /// <summary>Runs act on the form of type T once the code under test shows it (modally), then closes it.</summary>
-        private static void OnDialog<T>(Action<T> act) where T : Form
-        {
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
-                if (dialog == null) return;
-                timer.Stop();
-                timer.Dispose();
-                try { act(dialog); }
-                finally { if (dialog.Visible) dialog.Close(); }
-            };
-            timer.Start();
-        }
-
         [Fact]
         public void Print_MasterAndTwoSlaves_WritesReportPdfAndShowsItsPages()
         {
@@ -44,12 +28,12 @@ namespace Tests
                 foreach (TreeNode product in form.GetProdListForm().GetProductList().FlattenTree().Where(n => n.Tag is Dictionary<string, string>).Take(2).ToList())
                     form.AddStation(product);
                 int pages = 0;
-                OnDialog<PrintForm>(print =>
+                EipHarness.OnDialog<PrintForm>(print =>
                 {
                     foreach (string box in new[] { "checkEdit_Topology", "checkEdit_MasterConfiguration", "checkEdit_SlaveConfiguration" })
                         EipHarness.Get<CheckEdit>(print, box).Checked = true;
                     EipHarness.Get<CheckEdit>(print, "checkEdit_InitCommands").Checked = false;
-                    OnDialog<PrintPreviewForm>(preview => pages = EipHarness.Get<FlowLayoutPanel>(preview, "panelPages").Controls.Count);
+                    EipHarness.OnDialog<PrintPreviewForm>(preview => pages = EipHarness.Get<FlowLayoutPanel>(preview, "panelPages").Controls.Count);
                     EipHarness.Get<SimpleButton>(print, "btnPrint").PerformClick();
                 });
                 EipHarness.Call(form, "Menu_PrintScreen_ItemClick", null, null);

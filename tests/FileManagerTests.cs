@@ -101,6 +101,7 @@ namespace Tests
             File.Copy(Data("esi", "esi-sample.xml"), Path.Combine(first, "esi-sample.xml"));
             foreach (string name in new[] { "esi-sample.xml", "two-devices.xml", "two-devices-dict.xml", "two-devices-diag.xml" })
                 File.Copy(Data("esi", name), Path.Combine(second, name));
+            File.Copy(Data("esi", "two-devices.xml"), Path.Combine(second, "two-devices-copy.xml"));
             ImportFolder("ECAT", root, first);
             Assert.Single(Cache(root).Devices);
 
@@ -112,6 +113,7 @@ namespace Tests
                 TreeList review = Get<TreeList>(form, "treeList_ImportView");
                 TreeListNode sample = review.Nodes.Single(n => (string)n.GetValue(0) == "esi-sample.xml");
                 Assert.Equal(Resource.Resx.MultiLanguage.GetString("FileManager", "ESIExist"), sample.GetValue(5));
+                Assert.Contains(review.Nodes, n => (string)n.GetValue(5) == Resource.Resx.MultiLanguage.GetString("FileManager", "Duplicate"));
                 Next(form);
             }
             ESICache cache = Cache(root);

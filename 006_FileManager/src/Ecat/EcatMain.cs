@@ -191,8 +191,10 @@ namespace FileManager.Ecat
             {
                 try
                 {
-                    // Devices with an error are marked as already handled, so the install skips them.
-                    HashSet<string> handled = new HashSet<string>(EcatList.Where(x => x.Esi != null && x.ErrorMessage != "")
+                    // Devices already in the cache are marked as handled, so the install skips them; a "Duplicate"
+                    // row is not marked, as its ini path is that of the valid row, which installs once.
+                    HashSet<string> handled = new HashSet<string>(EcatList
+                        .Where(x => x.Esi != null && x.ErrorMessage == MultiLanguage.GetString("FileManager", "ESIExist"))
                         .Select(x => EsiInstallOperator.ECAT_PROGRAM_DATA + x.Info.IniPath));
                     ConcurrentBag<Action> updateCacheTasks = new ConcurrentBag<Action>();
                     int count = 0;

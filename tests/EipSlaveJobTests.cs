@@ -120,6 +120,7 @@ namespace Tests
                 slave = Slave(form, 2, "tabPage_PdoMapping");
                 outputs.Focus();
                 outputs.FocusedNode = outputs.Nodes[0].Nodes[0];
+                EipHarness.Get<Button>(slave, "btnPdoMappingDelete").Focus();   // as the user's click on it
                 Click(slave, "btnPdoMappingDelete");
                 Assert.Empty(outputs.Nodes);
                 Assert.Equal("Remove", new Delta.IO.Ini(ini.IniPath).ReadString("RxPdo_0", "Symbol", ""));

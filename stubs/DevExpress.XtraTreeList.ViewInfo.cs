@@ -159,10 +159,9 @@ namespace DevExpress.XtraTreeList.Painter {
       var check = item as RepositoryItemCheckEdit;
       var button = item as RepositoryItemButtonEdit;
       if (check != null) {
-        bool withCaption = !string.IsNullOrEmpty(check.Caption);
-        var box = new Rectangle(withCaption ? r.X + 3 : r.X + (r.Width - 13) / 2, r.Y + (r.Height - 13) / 2, 13, 13);
+        Rectangle box = CellEditor.CheckBounds(check, r);
         ControlPaint.DrawCheckBox(g, box, ButtonState.Flat | (CellEditor.QueryCheckState(check, value) == CheckState.Checked ? ButtonState.Checked : 0));
-        if (withCaption) DrawText(g, check.Caption, font, Rectangle.FromLTRB(box.Right + 1, r.Top, r.Right, r.Bottom));
+        if (!string.IsNullOrEmpty(check.Caption)) DrawText(g, check.Caption, font, Rectangle.FromLTRB(box.Right + 1, r.Top, r.Right, r.Bottom));
       } else if (button != null && !(item is RepositoryItemComboBox)) {
         Rectangle b = CellEditor.ButtonBounds(r);
         if (button.TextEditStyle != TextEditStyles.HideTextEditor) DrawText(g, e.CellText, font, Rectangle.FromLTRB(r.Left, r.Top, b.Left, r.Bottom));
@@ -204,6 +203,10 @@ namespace DevExpress.XtraTreeList {
     }
     internal void Focus() { Edit.Controls[0].Focus(); }
     internal static Rectangle ButtonBounds(Rectangle r) { int w = Math.Min(r.Width, 22); return new Rectangle(r.Right - w, r.Top, w, r.Height); }
+    /// <summary>The check box of a check edit in the cell r: at the left before a caption, else in the middle.</summary>
+    internal static Rectangle CheckBounds(RepositoryItemCheckEdit item, Rectangle r) {
+      return new Rectangle(string.IsNullOrEmpty(item.Caption) ? r.X + (r.Width - 13) / 2 : r.X + 3, r.Y + (r.Height - 13) / 2, 13, 13);
+    }
     internal static object CheckValue(RepositoryItemCheckEdit item, bool on) { return on ? item.ValueChecked ?? true : item.ValueUnchecked ?? false; }
     /// <summary>The item's QueryCheckStateByValue decides when it handles the value; else the value is checked when it equals ValueChecked.</summary>
     internal static CheckState QueryCheckState(RepositoryItemCheckEdit item, object value) {

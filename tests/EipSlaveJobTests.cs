@@ -55,15 +55,16 @@ namespace Tests
             EipHarness.Get<Button>(form, button).PerformClick();
         }
 
-        /// <summary>A left click into a tree list cell, as the user gives it.</summary>
-        private static void ClickCell(TreeList tree, TreeListNode node, int column)
+        /// <summary>A left click into a tree list cell, as the user gives it: in its middle, or x pixels right of its content's left edge.</summary>
+        private static void ClickCell(TreeList tree, TreeListNode node, int column, int x = -1)
         {
             object viewInfo = EipHarness.Get<object>(tree, "ViewInfo");
             using (System.Drawing.Graphics g = tree.CreateGraphics())
                 EipHarness.Call(viewInfo, "Calc", g);
             var row = EipHarness.Get<System.Collections.IEnumerable>(viewInfo, "RowsInfo").Cast<RowInfo>().First(r => r.Node == node);
-            System.Drawing.Rectangle cell = row.Cells.First(c => EipHarness.Get<TreeListColumn>(c, "Column").AbsoluteIndex == column).Bounds;
-            EipHarness.Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0));
+            CellInfo info = row.Cells.First(c => EipHarness.Get<TreeListColumn>(c, "Column").AbsoluteIndex == column);
+            System.Drawing.Rectangle cell = x < 0 ? info.Bounds : info.EditorViewInfo.Bounds;
+            EipHarness.Call(tree, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, x < 0 ? cell.X + cell.Width / 2 : cell.X + x, cell.Y + cell.Height / 2, 0));
         }
 
         /// <summary>Types text into a tree list cell as a user does: a click on the row, a click into the cell, the text, then the editor closed.</summary>
@@ -139,12 +140,14 @@ namespace Tests
                 SlaveConfigForm slave = Slave(form, 1, "tabPage_PdoMapping");
                 var inputs = EipHarness.Get<TreeList>(slave, "cellMergeTreeList_Input");
                 string path = EipHarness.Get<string>(slave, "IniPath");
-                ClickCell(inputs, inputs.Nodes[0], 0);
+                ClickCell(inputs, inputs.Nodes[0], 0);   // on the PDO's row beside its check box: selects it only
+                Assert.Equal("Inputs", new Delta.IO.Ini(path).ReadString("TxPdo_0", "Sm", "-1"));
+                ClickCell(inputs, inputs.Nodes[0], 0, 9);
                 Assert.Equal("Inputs,-1", inputs.Nodes[0].GetValue(0));
                 Assert.Equal("", new Delta.IO.Ini(path).ReadString("TxPdo_0", "Sm", "-1"));
                 Assert.DoesNotContain("1001.6656.24576.1", TagForIsp.IoMappingDic.Keys);
 
-                ClickCell(inputs, inputs.Nodes[0], 0);
+                ClickCell(inputs, inputs.Nodes[0], 0, 9);
                 Assert.Equal("Inputs", new Delta.IO.Ini(path).ReadString("TxPdo_0", "Sm", "-1"));
                 Assert.Equal("Start_1", TagForIsp.IoMappingDic["1001.6656.24576.1"].Symbol);
             }

@@ -731,8 +731,6 @@ namespace ECATBuilder
 
             if (string.IsNullOrWhiteSpace(stationAddress))
             {
-                e.RepositoryItem.ReadOnly = true;
-
                 if (e.Column.FieldName == "Model Name")
                 {
                     e.RepositoryItem = null;

@@ -31,11 +31,11 @@ namespace Tests
             return port;
         }
 
-        /// <summary>The server on a copy of the topology file (a test may change it), the program pointed at its port.</summary>
-        private static PlcServer.Server StartServer(out string topology)
+        /// <summary>The server on a copy of the topology file (a test may change it) with the PLC in status, the program pointed at its port.</summary>
+        private static PlcServer.Server StartServer(out string topology, string status = "STOP")
         {
             topology = Path.Combine(Path.GetTempPath(), "topology-" + Guid.NewGuid().ToString("N") + ".xml");
-            File.Copy(EipHarness.Data("comm", "jobs-topology.xml"), topology);
+            File.WriteAllText(topology, File.ReadAllText(EipHarness.Data("comm", "jobs-topology.xml")).Replace("status=\"STOP\"", "status=\"" + status + "\""));
             MainForm.m_commgrPort = FreePort();
             var server = new PlcServer.Server(topology, MainForm.m_commgrPort);
             server.Start();
@@ -140,13 +140,23 @@ namespace Tests
         [Fact]
         public void DownloadThenUploadReturnsTheProject()
         {
-            PlcServer.Server server = StartServer(out _);
+            PlcServer.Server server = StartServer(out _, "RUN");
             MainForm form = Start();
             try
             {
                 InstallEniBuilder();
                 ScanAndJoin(form, ScannedRows, ScannedProject);
+                // The PLC runs: Download asks on its task thread in a plain message box, which must take input (not be
+                // disabled by the progress form's modal loop); it is answered Yes.
+                bool questionEnabled = false;
+                EipHarness.OnDialog<Form>(box =>
+                {
+                    questionEnabled = (bool)EipHarness.Call(typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI"), "IsEnabled", box.Handle);
+                    box.Invoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                    System.Threading.SpinWait.SpinUntil(() => !box.Visible, 5000);
+                }, box => box.GetType().Name == "MessageBoxForm");
                 Click(form, "Menu_Downloader");
+                Assert.True(questionEnabled);
                 Assert.True(Message("ECATUpDown", "DownENI") == messages.Last(), string.Join(" | ", messages));
 
                 form.NewProject();

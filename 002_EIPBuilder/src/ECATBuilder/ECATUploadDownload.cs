@@ -395,7 +395,8 @@ namespace ECATBuilder
                 SetText = form.SetTxet;
                 SetProgressClose = form.SetProgressClose;
                 cts = new CancellationTokenSource();
-                Task<bool> task = Task<bool>.Factory.StartNew(() => {
+                Task<bool> task = null;
+                form.Shown += (s, e) => task = Task<bool>.Factory.StartNew(() => {
                     return Download(cts.Token);
                 });
                 form.ShowDialog();

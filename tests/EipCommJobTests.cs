@@ -256,8 +256,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// With the server stopped, the menus show the program's message and open the communication settings; a slave's
-        /// parameter upload shows the error of its first request.
+        /// A malformed target address, and then the server stopped: the menus show the error and open the communication
+        /// settings; a slave's parameter upload shows the error of its first request.
         /// </summary>
         [Fact]
         public void JobsShowTheirErrorWithTheServerStopped()
@@ -267,6 +267,12 @@ namespace Tests
             try
             {
                 ScanAndJoin(form, ScannedRows, ScannedProject);
+                CommSetInfo.SetIpAddress("192.168.1");
+                messages.Clear();
+                EipHarness.OnDialog<Form>(dialog => { }, dialog => dialog is CommSetForm || dialog is ECATBuilder.ECATScanForm);
+                Click(form, "Menu_ScanNW");
+                Assert.Equal(new[] { "An invalid IP address was specified: 192.168.1" }, messages);
+                CommSetInfo.SetIpAddress("127.0.0.1");
                 server.Stop();
                 foreach (string item in new[] { "Menu_ScanNW", "Menu_Downloader", "Menu_Uploader", "Menu_Diagnose" })
                 {

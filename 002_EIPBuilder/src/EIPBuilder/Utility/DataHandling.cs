@@ -39,14 +39,14 @@ namespace EIPBuilder.Utility
         }
 
         /// <summary>
-        /// "192.168.1.1" gives 0xC0A80101; text that is not four numbers 0-255 gives 0.
+        /// "192.168.1.1" gives 0xC0A80101; text that is not four numbers 0-255 throws a FormatException.
         /// </summary>
         public static uint IpStrToUint(string ip)
         {
             string[] parts = (ip ?? string.Empty).Split('.');
             if (parts.Length != 4)
             {
-                return 0;
+                throw new FormatException("An invalid IP address was specified: " + ip);
             }
             uint value = 0;
             foreach (string part in parts)
@@ -54,7 +54,7 @@ namespace EIPBuilder.Utility
                 byte b;
                 if (!byte.TryParse(part, NumberStyles.None, CultureInfo.InvariantCulture, out b))
                 {
-                    return 0;
+                    throw new FormatException("An invalid IP address was specified: " + ip);
                 }
                 value = (value << 8) | b;
             }

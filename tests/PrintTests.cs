@@ -28,8 +28,15 @@ namespace Tests
                 foreach (TreeNode product in form.GetProdListForm().GetProductList().FlattenTree().Where(n => n.Tag is Dictionary<string, string>).Take(2).ToList())
                     form.AddStation(product);
                 int pages = 0;
+                string report = ProjectInfo.ProjectPath.Replace('\\', Path.DirectorySeparatorChar) + "/Report.pdf";
+                bool reportWithNothingChosen = true, waitFormLeft = true;
                 EipHarness.OnDialog<PrintForm>(print =>
                 {
+                    // Print with nothing chosen writes no report and closes the wait form, as a print does.
+                    EipHarness.OnDialog<PrintPreviewForm>(preview => { });
+                    EipHarness.Get<SimpleButton>(print, "btnPrint").PerformClick();
+                    reportWithNothingChosen = File.Exists(report);
+                    waitFormLeft = EipHarness.Get<DevExpress.XtraSplashScreen.SplashScreenManager>(print, "splashScreenManager").IsSplashFormVisible;
                     foreach (string box in new[] { "checkEdit_Topology", "checkEdit_MasterConfiguration", "checkEdit_SlaveConfiguration" })
                         EipHarness.Get<CheckEdit>(print, box).Checked = true;
                     EipHarness.Get<CheckEdit>(print, "checkEdit_InitCommands").Checked = false;
@@ -38,7 +45,8 @@ namespace Tests
                 });
                 EipHarness.Call(form, "Menu_PrintScreen_ItemClick", null, null);
 
-                string report = ProjectInfo.ProjectPath.Replace('\\', Path.DirectorySeparatorChar) + "/Report.pdf";
+                Assert.False(reportWithNothingChosen);
+                Assert.False(waitFormLeft);
                 Assert.Equal(3, pages);
                 Assert.Equal(new[] { "Report.pdf" }, Directory.GetFiles(Path.GetDirectoryName(report), "*.pdf").Select(Path.GetFileName));
                 Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(report), "~*.tmp"));

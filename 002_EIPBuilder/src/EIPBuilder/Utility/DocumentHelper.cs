@@ -199,7 +199,7 @@ namespace EIPBuilder.Utility
         }
 
         /// <summary>
-        /// Joins the pages of files, in the order of their names, into targetFile.
+        /// Joins the pages of files, in the order of their names, into targetFile; with no pages no file is written.
         /// </summary>
         public static void Merger(string[] files, string targetFile)
         {
@@ -215,7 +215,10 @@ namespace EIPBuilder.Utility
                         }
                     }
                 }
-                target.Save(targetFile);
+                if (target.PageCount > 0)
+                {
+                    target.Save(targetFile);
+                }
             }
         }
 

@@ -21,7 +21,7 @@ namespace EIPBuilder.EIP
         {
             this.Text = "Report.pdf";
             this.Size = new Size(860, 900);
-            this.StartPosition = FormStartPosition.CenterParent;
+            this.StartPosition = FormStartPosition.CenterScreen;
             this.panelPages.Dock = DockStyle.Fill;
             this.panelPages.AutoScroll = true;
             this.panelPages.FlowDirection = FlowDirection.TopDown;

@@ -1,6 +1,8 @@
 // Stand-in for DevExpress.XtraSplashScreen, which is not to be had here: the types and members the code calls, on System.Windows.Forms.
-// The wait form is an instance of the form type handed in, shown modeless and top-most on the calling thread.
+// The wait form is an instance of the form type handed in, shown modeless and top-most on the calling thread; as the real one takes
+// no keyboard focus, the control that had it gets it back when the wait form closes (unless the focus has moved on meanwhile).
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using System.ComponentModel;
 namespace DevExpress.XtraSplashScreen {
@@ -8,6 +10,7 @@ namespace DevExpress.XtraSplashScreen {
     static SplashScreenManager lastShown;
     readonly Type formType;
     Form form;
+    Control focused;
     public SplashScreenManager() { }
     public SplashScreenManager(Form parentForm, Type splashFormType, bool useFadeIn, bool useFadeOut) { formType = splashFormType; }
     public int ClosingDelay { get; set; }
@@ -19,14 +22,21 @@ namespace DevExpress.XtraSplashScreen {
       form.ShowInTaskbar = false;
       form.TopMost = true;
       form.StartPosition = FormStartPosition.CenterScreen;
+      focused = Application.OpenForms.Cast<Control>().Select(Leaf).FirstOrDefault(c => c.Focused);
       form.Show();
       form.Update();
       lastShown = this;
     }
     public void CloseWaitForm() {
       Form f = form;
+      Control c = focused;
       form = null;
-      if (f != null && !f.IsDisposed) OnFormThread(f, f.Close);
+      focused = null;
+      if (f != null && !f.IsDisposed) OnFormThread(f, () => {
+        bool tookFocus = f.ContainsFocus;
+        f.Close();
+        if (tookFocus && c != null && !c.IsDisposed && !c.InvokeRequired && c.CanFocus) c.Focus();
+      });
     }
     /// <summary>Passes the text to the wait form's SetDescription(string), where it has one.</summary>
     public void SetWaitFormDescription(string description) {
@@ -39,6 +49,7 @@ namespace DevExpress.XtraSplashScreen {
       if (lastShown != null && lastShown.IsSplashFormVisible) lastShown.CloseWaitForm();
       else if (throwExceptionIfAlreadyClosed) throw new InvalidOperationException("The splash form is already closed.");
     }
+    static Control Leaf(Control c) { while (c is ContainerControl cc && cc.ActiveControl != null) c = cc.ActiveControl; return c; }
     static void OnFormThread(Form f, Action action) { if (f.InvokeRequired) f.Invoke(action); else action(); }
     protected override void Dispose(bool disposing) { if (disposing) CloseWaitForm(); base.Dispose(disposing); }
   }

@@ -122,12 +122,12 @@ namespace Tests
             return EipHarness.Get<Diagram>(form.GetNWForm().GetNetworkDiagram(), "diagram1");
         }
 
-        /// <summary>Clicks the picture of a station in the network diagram.</summary>
-        private static void ClickStation(MainForm form, int stationId, int clicks, MouseButtons button = MouseButtons.Left)
+        /// <summary>Clicks the picture (or another part, e.g. its port "Port0") of a station in the network diagram.</summary>
+        private static void ClickStation(MainForm form, int stationId, int clicks, MouseButtons button = MouseButtons.Left, string part = "bnModule")
         {
             var station = (Group)form.GetNWForm().GetNetworkDiagram().GetStationMap()[stationId];
             var module = (Group)station.Nodes.FindNodeByName("cpuModule");
-            Click(NetworkControl(form), module.Nodes.FindNodeByName("bnModule"), clicks, button);
+            Click(NetworkControl(form), module.Nodes.FindNodeByName(part), clicks, button);
         }
 
         /// <summary>Clicks an item of a context menu that the last right click opened.</summary>
@@ -207,7 +207,7 @@ namespace Tests
                 EipHarness.Call(NetworkControl(form), "OnKeyUp", new KeyEventArgs(Keys.Delete));
                 Assert.Equal(new[] { IO, DRIVE }, Slaves());
 
-                ClickStation(form, SlaveId(IO), 1, MouseButtons.Right);
+                ClickStation(form, SlaveId(IO), 1, MouseButtons.Right, "Port0");
                 MenuItem(diagram, "contextMenuStrip1", "copyToolStripMenuItem");
                 ClickStation(form, SlaveId(DRIVE), 1, MouseButtons.Right);
                 MenuItem(diagram, "contextMenuStrip1", "PasteToolStripMenuItem");
@@ -280,8 +280,10 @@ namespace Tests
             try
             {
                 int io = SlaveId(IO);
+                Tree(form).Focus();
                 TreeClick(form, io.ToString());
                 Assert.Equal(io, SlaveTabNode(form));
+                Assert.True(Tree(form).Focused);
                 Assert.False(form.GetNWForm().GetIsShowMasterTab());
                 TreeClick(form, "Master");
                 Assert.True(form.GetNWForm().GetIsShowMasterTab());

@@ -481,6 +481,8 @@ namespace EIPBuilder.EIP
                         {
                             if (node_RL.Name.StartsWith("Port") && node_RL.ContainsPoint(temp) && (bool)node_RL.PropertyBag[PORT_USE] && e.Button == MouseButtons.Right)
                             {
+                                // The menu's Copy takes the project tree's node, so the tree follows the station first.
+                                this.UpdateFocusInfo();
                                 node_RL.LineStyle.LineWidth = 3f;
                                 node_RL.LineStyle.LineColor = Color.Black;
                                 this.selectPort = node_RL;

@@ -177,12 +177,21 @@ namespace EIPBuilder.Forms
 
         private void treeView_Product_ItemDrag(object sender, ItemDragEventArgs e)
         {
-            if (e.Item is TreeNode node && node.Tag is Dictionary<string, string>)
+            TreeNode node = e.Item as TreeNode;
+            // Mono's TreeView raises ItemDrag with the node under the pointer once it has moved (a
+            // neighbour, a group or none), and MouseMove below starts a drag too: under Mono the drag
+            // is the pressed product's, once a press.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                node = dragBox.IsEmpty ? null : treeView_Product.GetNodeAt(dragBox.X + dragBox.Width / 2, dragBox.Y + dragBox.Height / 2);
+                dragBox = Rectangle.Empty;
+            }
+            if (node != null && node.Tag is Dictionary<string, string>)
                 DoDragDrop(node, DragDropEffects.Copy);
         }
 
-        // Mono's TreeView raises no ItemDrag: there a move of the left button held on a product past
-        // the drag size starts its drag.
+        // Mono's TreeView raises ItemDrag only when the pointer has moved onto a node's text: there a
+        // move of the left button held on a product past the drag size starts its drag.
         private Rectangle dragBox = Rectangle.Empty;
 
         private void treeView_Product_MouseDown(object sender, MouseEventArgs e)
@@ -195,10 +204,7 @@ namespace EIPBuilder.Forms
         {
             if (e.Button != MouseButtons.Left || dragBox.IsEmpty || dragBox.Contains(e.Location) || Type.GetType("Mono.Runtime") == null)
                 return;
-            TreeNode node = treeView_Product.GetNodeAt(dragBox.X + dragBox.Width / 2, dragBox.Y + dragBox.Height / 2);
-            dragBox = Rectangle.Empty;
-            if (node != null)
-                treeView_Product_ItemDrag(sender, new ItemDragEventArgs(MouseButtons.Left, node));
+            treeView_Product_ItemDrag(sender, new ItemDragEventArgs(MouseButtons.Left));
         }
 
         private void treeView_Product_NodeMouseDoubleClick(object sender, TreeNodeMouseClickEventArgs e)

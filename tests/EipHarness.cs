@@ -17,8 +17,8 @@ namespace Tests
     /// <summary>
     /// Starts 002's MainForm in the test process the way Program does for its host's argument
     /// ("1033 0 0 10 Demo'&lt;folder&gt;"), on a new project folder, with the test ESI files (three devices, one
-    /// modular) installed in a new test ECAT data folder, and the program's shared state as a new process has it.
-    /// Message boxes are answered by Answer.
+    /// modular) installed in a new test ECAT data folder, and the program's shared state as a new process has it, on a
+    /// machine with the communication manager installed. Message boxes are answered by Answer.
     /// </summary>
     static class EipHarness
     {
@@ -51,6 +51,18 @@ namespace Tests
         }
 
         /// <summary>
+        /// The communication manager's driver list (one already there is kept) and App Paths key, as the PLC server
+        /// stand-in writes them at its start: without them every MainForm start warns that it cannot read the driver
+        /// list, so a test's second start depended on a server started before it, in this run or in an earlier one.
+        /// </summary>
+        private static void InstallCommunicationManager()
+        {
+            var server = new PlcServer.Server(Data("comm", "topology.xml"), 0);
+            server.Start();
+            server.Stop();
+        }
+
+        /// <summary>
         /// Disposes the forms an earlier test left open: their timers and closing handlers would run (on the
         /// static paths of later tests) in this test's message loop.
         /// </summary>
@@ -69,6 +81,7 @@ namespace Tests
             ECATBuilder.EcatUtility.UndoRedoMemontoClear();
             ECATBuilder.EcatUtility.CopyDeviceState = null;
             ECATBuilder.ModuleECAT.ClearCache();
+            InstallCommunicationManager();
             string ecatRoot = InstallEsiFiles();
             // Mono's file dialogs open on the desktop folder and stop on a message box where there is none.
             Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));

@@ -58,6 +58,7 @@ namespace Tests
                 Assert.Contains("Slave - SAMPLE-IO[1001]", io);
                 Assert.Contains("0x10305070 (271601776)", io);
                 Assert.Contains("0x20000 (131072)", io);
+                Assert.Contains("SAMPLE-IO[1001].Inputs. IN: 2 1", io);   // its gap entry (index 0), which has no row in TagForIsp.IoMappingDic
                 Assert.Contains("Slave - SAMPLE-DRV[1002]", drive);
                 Assert.Contains("Sample Vendor", drive);
                 Assert.Contains("0x200 (512)", drive);

@@ -428,9 +428,11 @@ namespace ECATBuilder
                         string strDirection = type == PdoType.TxPdo ? "IN" + ": " : "OUT" + ": ";
                         //绑定变量 symbol
                         string key = strNodeId.ToString() + '.' + pdoIndex.ToString() + '.' + m_entryIndex.ToString() + '.' + m_entrySubIndex.ToString();
-                        string strSymbol = TagForIsp.IoMappingDic[key].Symbol;
+                        // A gap entry (index 0) has no row in the I/O mapping table: its symbol and comment stay empty.
+                        TagForIsp.IoMappingDic.TryGetValue(key, out IOMappingInfo ioMappingInfo);
+                        string strSymbol = ioMappingInfo?.Symbol;
                         //comment
-                        string strComment = TagForIsp.IoMappingDic[key].Comment;
+                        string strComment = ioMappingInfo?.Comment;
 
                         strResult = strResult + strHardware + " ";
                         strResult = strResult + strDataType + " ";

@@ -8,21 +8,31 @@ namespace DevExpress.XtraTab {
   public class XtraTabControl : TabControl, ISupportInitialize {
     public XtraTabControl() { TabPages = new XtraTabPageCollection(this); }
     // The container's active control leaves the pages before one is removed: Mono's TabControl fails when the page holding it goes.
-    internal void LeavePages() {
+    // That moves the focus to the tab control, as Mono's TabControl does whenever its selected page changes; a focus that was outside
+    // the tab control (the container's active control in the pages is then stale) is returned, to be given back once the pages changed.
+    internal Control LeavePages() {
+      Control focused = ContainsFocus ? null : FocusedIn(TopLevelControl);
       var container = GetContainerControl() as ContainerControl;
       if (container != null && container.ActiveControl != null && container.ActiveControl != this && Contains(container.ActiveControl)) container.ActiveControl = this;
+      return focused;
+    }
+    static Control FocusedIn(Control control) {
+      if (control == null || control.Focused) return control;
+      foreach (Control child in control.Controls) if (child.ContainsFocus) return FocusedIn(child);
+      return null;
     }
     void ISupportInitialize.BeginInit() { } void ISupportInitialize.EndInit() { }
     public new XtraTabPageCollection TabPages { get; }
     public void BeginUpdate() { SuspendLayout(); } public void EndUpdate() { ResumeLayout(); }
     internal void ShowPages() {
-      LeavePages();
+      Control focused = LeavePages();
       int shown = 0;
       foreach (XtraTabPage page in TabPages) {
         if (!page.PageVisible) { base.TabPages.Remove(page); continue; }
         if (base.TabPages.IndexOf(page) != shown) { base.TabPages.Remove(page); base.TabPages.Insert(shown, page); }
         shown++;
       }
+      focused?.Focus();
     }
   }
   public class XtraTabPage : TabPage {
@@ -38,8 +48,9 @@ namespace DevExpress.XtraTab {
     public void Clear() {
       foreach (XtraTabPage page in pages) page.Owner = null;
       pages.Clear();
-      owner.LeavePages();
+      Control focused = owner.LeavePages();
       ((TabControl)owner).TabPages.Clear();
+      focused?.Focus();
     }
     public IEnumerator<XtraTabPage> GetEnumerator() { return pages.GetEnumerator(); }
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -103,11 +103,7 @@ namespace Tests
                 RectangleF b = node.BoundingRectangle;
                 PointF centre = new PointF(b.X + b.Width / 2, b.Y + b.Height / 2);
                 Node parent = node.Parent as Node;
-                PointF model = parent != null ? parent.ConvertToModelCoordinates(centre) : centre;
-                PointF o = control.Controller.ConvertToModelCoordinates(Point.Empty);
-                PointF u = control.Controller.ConvertToModelCoordinates(new Point(100, 0));
-                float scale = 100f / (u.X - o.X);
-                var at = new Point((int)((model.X - o.X) * scale), (int)((model.Y - o.Y) * scale));
+                Point at = ToClient(control, parent != null ? parent.ConvertToModelCoordinates(centre) : centre);
                 var e = new MouseEventArgs(button, i, at.X, at.Y, 0);
                 EipHarness.Call(control, "OnMouseDown", e);
                 if (i == 2)
@@ -115,6 +111,15 @@ namespace Tests
                 EipHarness.Call(control, "OnMouseUp", e);
                 EipHarness.Pump(30);
             }
+        }
+
+        /// <summary>The client point of a diagram control at a model point.</summary>
+        private static Point ToClient(Diagram control, PointF model)
+        {
+            PointF o = control.Controller.ConvertToModelCoordinates(Point.Empty);
+            PointF u = control.Controller.ConvertToModelCoordinates(new Point(100, 0));
+            float scale = 100f / (u.X - o.X);
+            return new Point((int)((model.X - o.X) * scale), (int)((model.Y - o.Y) * scale));
         }
 
         private static Diagram NetworkControl(MainForm form)
@@ -287,6 +292,8 @@ namespace Tests
                 Assert.False(form.GetNWForm().GetIsShowMasterTab());
                 TreeClick(form, "Master");
                 Assert.True(form.GetNWForm().GetIsShowMasterTab());
+                TreeClick(form, io.ToString());
+                Assert.True(Tree(form).Focused);
 
                 TreeClick(form, io.ToString(), MouseButtons.Right);
                 MenuItem(form.GetProjTreeForm(), "contextMenuStripEcat", "copyToolStripMenuItem");
@@ -309,6 +316,28 @@ namespace Tests
             finally { Close(form); }
         }
     
+        [Fact]
+        public void ADragFromAConnectionsLockedEndShowsNoBox()
+        {
+            MainForm form = StartWithThreeSlaves();
+            try
+            {
+                int io = SlaveId(IO);
+                Diagram control = NetworkControl(form);
+                var connection = control.Model.Nodes.OfType<Line>().First(l => l.Name.StartsWith("Connection") && (int)((Node)l).PropertyBag[NetworkDiagram.STATION_ID] == io);
+                PointF end = connection.HeadEndPoint.Location;
+                // Its ends are locked: a drag from one, released away from the bus, must not run the connection's move (or removal).
+                Click(control, connection, 1);
+                Point from = ToClient(control, end), to = ToClient(control, new PointF(end.X + 300, end.Y + 300));
+                EipHarness.Call(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+                EipHarness.Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+                EipHarness.Call(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+                EipHarness.Pump(30);
+                Assert.Empty(Messages);
+            }
+            finally { Close(form); }
+        }
+
         [Fact]
         public void UndoAndRedoADeletedSlave()
         {

@@ -175,6 +175,18 @@ namespace Tests
                 Assert.Subset(new HashSet<int>(form.GetNWForm().GetNetworkDiagram().GetStationMap().Keys), new HashSet<int> { io, drive, modular });
                 TreeNode master = Tree(form).Nodes[0].Nodes["Master"];
                 Assert.Equal(new[] { io, drive, modular }.Select(id => id.ToString()), master.Nodes.Cast<TreeNode>().Select(n => n.Name));
+
+                // The connections' ends are locked: a drag from one, released away from the bus, must not run the connection's move (or removal).
+                Diagram control = NetworkControl(form);
+                var connection = control.Model.Nodes.OfType<Line>().First(l => l.Name.StartsWith("Connection") && (int)((Node)l).PropertyBag[NetworkDiagram.STATION_ID] == io);
+                PointF end = connection.HeadEndPoint.Location;
+                Click(control, connection, 1);
+                Point from = ToClient(control, end), to = ToClient(control, new PointF(end.X + 300, end.Y + 300));
+                EipHarness.Call(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
+                EipHarness.Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
+                EipHarness.Call(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
+                EipHarness.Pump(30);
+                Assert.Empty(Messages);
             }
             finally { Close(form); }
         }
@@ -316,28 +328,6 @@ namespace Tests
             finally { Close(form); }
         }
     
-        [Fact]
-        public void ADragFromAConnectionsLockedEndShowsNoBox()
-        {
-            MainForm form = StartWithThreeSlaves();
-            try
-            {
-                int io = SlaveId(IO);
-                Diagram control = NetworkControl(form);
-                var connection = control.Model.Nodes.OfType<Line>().First(l => l.Name.StartsWith("Connection") && (int)((Node)l).PropertyBag[NetworkDiagram.STATION_ID] == io);
-                PointF end = connection.HeadEndPoint.Location;
-                // Its ends are locked: a drag from one, released away from the bus, must not run the connection's move (or removal).
-                Click(control, connection, 1);
-                Point from = ToClient(control, end), to = ToClient(control, new PointF(end.X + 300, end.Y + 300));
-                EipHarness.Call(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0));
-                EipHarness.Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, to.X, to.Y, 0));
-                EipHarness.Call(control, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, to.X, to.Y, 0));
-                EipHarness.Pump(30);
-                Assert.Empty(Messages);
-            }
-            finally { Close(form); }
-        }
-
         [Fact]
         public void UndoAndRedoADeletedSlave()
         {

@@ -138,13 +138,31 @@ namespace DevExpress.XtraEditors {
 
   public class ComboBoxEdit : ButtonEdit {
     readonly ComboBox combo;
+    bool deselecting;
     public ComboBoxEdit() : this(new RepositoryItemComboBox()) { }
     internal ComboBoxEdit(RepositoryItemComboBox properties) : base(properties, new ComboBox()) {
       combo = (ComboBox)Editor;
       properties.Items.MirrorTo(combo.Items);
-      combo.SelectedIndexChanged += (s, e) => { ChangeValue(ValueOfEditor()); SelectedIndexChanged?.Invoke(this, e); };
+      combo.SelectedIndexChanged += (s, e) => { if (deselecting) return; ChangeValue(ValueOfEditor()); SelectedIndexChanged?.Invoke(this, e); };
     }
     public new RepositoryItemComboBox Properties { get { return (RepositoryItemComboBox)base.Properties; } }
+    public override string Text { get { return base.Text; } set { Show(value); } }
+    protected override void ShowValue(object value) { Show(value == null ? "" : value.ToString()); }
+    /// <summary>
+    /// A text that matches no entry leaves no entry selected (Mono's ComboBox keeps the last one selected under it, so
+    /// picking that one again changed nothing); the empty text passed on the way is not raised, the index change is, after the text.
+    /// </summary>
+    void Show(string text) {
+      if (string.IsNullOrEmpty(text) || combo.SelectedIndex < 0 || combo.FindStringExact(text) >= 0) {
+        if (string.IsNullOrEmpty(text)) combo.SelectedIndex = -1;
+        combo.Text = text;
+        return;
+      }
+      deselecting = true; combo.SelectedIndex = -1; deselecting = false;
+      combo.Text = text;
+      SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
+    }
+    protected override void OnTextChanged(EventArgs e) { if (!deselecting) base.OnTextChanged(e); }
     public int SelectedIndex { get { return combo.SelectedIndex; } set { combo.SelectedIndex = value; } }
     public event EventHandler SelectedIndexChanged;
     protected override object ValueOfEditor() { return combo.SelectedIndex >= 0 ? combo.SelectedItem : combo.Text; }

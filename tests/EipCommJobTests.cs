@@ -147,16 +147,36 @@ namespace Tests
                 InstallEniBuilder();
                 ScanAndJoin(form, ScannedRows, ScannedProject);
                 // The PLC runs: Download asks on its task thread in a plain message box, which must take input (not be
-                // disabled by the progress form's modal loop); it is answered Yes.
+                // disabled by the progress form's modal loop). No ends it with an error, and Cancel clicked before the
+                // task closes the progress form leaves that close to a form without a window; Yes downloads.
                 bool questionEnabled = false;
-                EipHarness.OnDialog<Form>(box =>
+                DialogResult reply = DialogResult.No;
+                Action ask = () => EipHarness.OnDialog<Form>(box =>
                 {
                     questionEnabled = (bool)EipHarness.Call(typeof(Form).Assembly.GetType("System.Windows.Forms.XplatUI"), "IsEnabled", box.Handle);
-                    box.Invoke((Action)(() => box.DialogResult = DialogResult.Yes));
+                    box.Invoke((Action)(() => box.DialogResult = reply));
                     System.Threading.SpinWait.SpinUntil(() => !box.Visible, 5000);
                 }, box => box.GetType().Name == "MessageBoxForm");
+                var answer = XtraMessageBox.AnswerHook;
+                XtraMessageBox.AnswerHook = (text, caption, buttons) =>
+                {
+                    if (text.StartsWith(Message("ECATUpDown", "DownProjectErr")))
+                    {
+                        var progress = Application.OpenForms.OfType<ECATBuilder.ProgressBarForm>().Single();
+                        progress.Invoke((Action)(() => EipHarness.Get<SimpleButton>(progress, "simpleButton_Cancel").PerformClick()));
+                        System.Threading.SpinWait.SpinUntil(() => !progress.IsHandleCreated, 5000);
+                    }
+                    return answer(text, caption, buttons);
+                };
+                ask();
                 Click(form, "Menu_Downloader");
+                XtraMessageBox.AnswerHook = answer;
                 Assert.True(questionEnabled);
+                Assert.Equal(Message("ECATUpDown", "DownProjectErr") + ": ", messages.Last());
+
+                reply = DialogResult.Yes;
+                ask();
+                Click(form, "Menu_Downloader");
                 Assert.True(Message("ECATUpDown", "DownENI") == messages.Last(), string.Join(" | ", messages));
 
                 form.NewProject();
@@ -269,10 +289,15 @@ namespace Tests
                 ScanAndJoin(form, ScannedRows, ScannedProject);
                 CommSetInfo.SetIpAddress("192.168.1");
                 messages.Clear();
-                EipHarness.OnDialog<Form>(dialog => { }, dialog => dialog is CommSetForm || dialog is ECATBuilder.ECATScanForm);
+                // The settings form opens: picking the listed address replaces the malformed one.
+                EipHarness.OnDialog<Form>(dialog =>
+                {
+                    EipHarness.Get<ComboBoxEdit>(dialog, "comboBox_IPAddr").SelectedIndex = 0;
+                    EipHarness.Call(dialog, "button_OK_Click", null, EventArgs.Empty);
+                }, dialog => dialog is CommSetForm || dialog is ECATBuilder.ECATScanForm);
                 Click(form, "Menu_ScanNW");
                 Assert.Equal(new[] { "An invalid IP address was specified: 192.168.1" }, messages);
-                CommSetInfo.SetIpAddress("127.0.0.1");
+                Assert.Equal("127.0.0.1", CommSetInfo.GetIpAddress());
                 server.Stop();
                 foreach (string item in new[] { "Menu_ScanNW", "Menu_Downloader", "Menu_Uploader", "Menu_Diagnose" })
                 {

@@ -14,6 +14,9 @@ namespace ECATBuilder
         private readonly Func<int> getValue;
         private readonly Action<int> finish;
         private bool closedByWork;
+        private bool shown;
+        private Action beforeShown;
+        private readonly object shownLock = new object();
         private System.ComponentModel.IContainer components = null;
         private LabelControl labelControl_Text;
         private ProgressBar progressBar;
@@ -40,14 +43,34 @@ namespace ECATBuilder
             OnFormThread(() => { closedByWork = true; Close(); });
         }
 
+        /// <summary>
+        /// Runs the action on the form's thread. A call made before the form is shown (Upload starts its worker before
+        /// ShowDialog) waits for Shown; a call after the form was closed (Cancel) is dropped, its window being gone.
+        /// </summary>
         private void OnFormThread(Action action)
         {
-            if (IsDisposed)
+            lock (shownLock)
+            {
+                if (!shown)
+                {
+                    beforeShown += action;
+                    return;
+                }
+            }
+            if (IsDisposed || !IsHandleCreated)
                 return;
             if (InvokeRequired)
                 BeginInvoke(action);
             else
                 action();
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            lock (shownLock)
+                shown = true;
+            beforeShown?.Invoke();
         }
 
         private void timer_Tick(object sender, EventArgs e)

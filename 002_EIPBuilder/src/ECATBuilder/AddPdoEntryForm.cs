@@ -548,10 +548,12 @@ namespace ECATBuilder
             foreach (var section in entrySectionList)
             {
                 var indexslot = DeviceIni.ReadInteger(section, "Index", -1);
+                var subIndexSlot = DeviceIni.ReadInteger(section, "SubIndex", -1);
                 var symbolActionArg = DeviceIni.ReadString(section, "Symbol", "", 1000);
                 // A native entry previously marked Remove is switched back to Edit instead of
                 // adding a new section. When several match, the last one wins.
-                if (indexslot == (int)index && symbolActionArg.Contains("Remove"))
+                if (indexslot == (int)index && subIndexSlot.ToString() == this.tbSubIndex.Text.Trim()
+                    && symbolActionArg.Contains("Remove"))
                 {
                     isNative = DeviceIni.ReadString(section, "MyNativePdo", "", 1000) == "T";
                     symbol = section;

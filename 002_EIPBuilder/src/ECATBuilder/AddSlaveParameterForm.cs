@@ -48,6 +48,7 @@ namespace ECATBuilder
         protected TreeListNode m_StartNode = null;       //起始節點
         protected TreeListNode m_EndNode = null;         //終點節點
         protected TreeListNode m_CancelNode = null;      //取消節點
+        private readonly Dictionary<TreeListNode, string> m_RootDataTypes = new Dictionary<TreeListNode, string>();
 
         class ObjectSubItemInfo
         {
@@ -328,7 +329,8 @@ namespace ECATBuilder
                     sSubIndex = "0";
                     // Convert.ToUInt32 with base 16 accepts the "0x" prefix written into the Index
                     // column, so "0x6040" parses to 0x6040.
-                    checkedObjects.Add(new Tuple<uint, uint, string, string, string, int>(Convert.ToUInt32(sIndex, 16), Convert.ToUInt32(sSubIndex), node.GetValue(CURR_DATATYPE).ToString(), node.GetValue(CURR_NAME).ToString(), node.GetValue(CURR_FLAGS).ToString(), Convert.ToInt32(node.GetValue(CURR_SLOTINDEX).ToString())));
+                    string rootDataType = m_RootDataTypes.ContainsKey(node) ? m_RootDataTypes[node] : node.GetValue(CURR_DATATYPE).ToString();
+                    checkedObjects.Add(new Tuple<uint, uint, string, string, string, int>(Convert.ToUInt32(sIndex, 16), Convert.ToUInt32(sSubIndex), rootDataType, node.GetValue(CURR_NAME).ToString(), node.GetValue(CURR_FLAGS).ToString(), Convert.ToInt32(node.GetValue(CURR_SLOTINDEX).ToString())));
                 }
                 else
                 {
@@ -444,12 +446,14 @@ namespace ECATBuilder
             string dataType = EcatUtility.GetDataType(obj, profileInfo.DataTypes);
 
             bool isEnum = false;
+            string realDataType = dataType;
             if (EcatUtility.IsBaseDataType(dataType) == 0)
             {
                 isEnum = IsEnumDataType(dataType, profileInfo);
             }
             if (isEnum)
             {
+                realDataType = profileInfo.DataTypes.FirstOrDefault(x => x.Name == dataType).BaseType;
                 dataType = "ENUM";
             }
 
@@ -471,12 +475,13 @@ namespace ECATBuilder
                 flagsAccess = objectSubItem[0].SubItemInfo.FlagsAccess.ToString();
             }
 
-            // The index shown is index plus the slot offset, but the monitor-list lookup below
-            // uses the bare index; for example index 0x6000 with offset 0x10 is shown as "0x6010"
-            // and checked against 0x6000.
+            // The index shown and the monitor-list lookup below both use index plus the slot
+            // offset; for example index 0x6000 with offset 0x10 is shown as "0x6010" and checked
+            // against 0x6010.
             TreeListNode parentNode = treeList_Parameter.AppendNode(new object[] { "0x" + Convert.ToString((index + offset), 16).ToUpper(), name, flagsPdoMapping + "(" + flagsAccess + "," + flagsAccess + "," + flagsAccess + ")", dataType, defaultValue, "", drowColorCount, slotIndex }, null);
             parentNode.Tag = "root";
-            if (ModuleEcat.ExistObjectMonitorList(Convert.ToUInt32(index), 0))
+            m_RootDataTypes[parentNode] = realDataType;
+            if (ModuleEcat.ExistObjectMonitorList(Convert.ToUInt32(index + offset), 0))
             {
                 parentNode.Checked = true;
             }
@@ -487,8 +492,8 @@ namespace ECATBuilder
                 {
                     var subItemIndex = objectSubItem[j];
                     string flagsPdoMapping2 = EcatUtility.GetFlagPdoMappingString(subItemIndex.SubItemInfo.FlagsPdoMapping);
-                    var node2 = parentNode.Nodes.Add(new object[] { subItemIndex.SubItemInfo.SubIdx, subItemIndex.SubItemInfo.Name, flagsPdoMapping2 + "(" + subItemIndex.SubItemInfo.FlagsAccess + "," + subItemIndex.SubItemInfo.FlagsAccess + "," + subItemIndex.SubItemInfo.FlagsAccess + ")", subItemIndex.EnumInfoList.Any() ? "ENUM" : subItemIndex.SubItemInfo.Type, subItemIndex.DefaultValue, "0x" + Convert.ToString(index, 16).ToUpper(), "", slotIndex });
-                    if (ModuleEcat.ExistObjectMonitorList(Convert.ToUInt32(index), Convert.ToUInt32(subItemIndex.SubItemInfo.SubIdx)))
+                    var node2 = parentNode.Nodes.Add(new object[] { subItemIndex.SubItemInfo.SubIdx, subItemIndex.SubItemInfo.Name, flagsPdoMapping2 + "(" + subItemIndex.SubItemInfo.FlagsAccess + "," + subItemIndex.SubItemInfo.FlagsAccess + "," + subItemIndex.SubItemInfo.FlagsAccess + ")", subItemIndex.EnumInfoList.Any() ? "ENUM" : subItemIndex.SubItemInfo.Type, subItemIndex.DefaultValue, "0x" + Convert.ToString((index + offset), 16).ToUpper(), "", slotIndex });
+                    if (ModuleEcat.ExistObjectMonitorList(Convert.ToUInt32(index + offset), Convert.ToUInt32(subItemIndex.SubItemInfo.SubIdx)))
                     {
                         node2.Checked = true;
                     }

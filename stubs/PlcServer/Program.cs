@@ -15,6 +15,7 @@
 //     </Slave>                                                                               listed before it, port B
 //     <ErrorLog code="0x3D00"/>
 //   </Plc>
+//   An optional scan="error" on Plc ends every scan in the error status (2).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,7 @@ namespace PlcServer
         readonly int port;
         TcpListener listener;
         List<Slave> slaves = new List<Slave>();
+        bool scanError;
         ushort cpuStatus;
         ushort cpuVersion = 0x1000;
         List<ushort> errorLog = new List<ushort>();
@@ -437,7 +439,7 @@ namespace PlcServer
                     PutLE(scanArea, at + 20 + 4 * i, values[5 + i], 4);
                 at += 36;
             }
-            PutLE(scanArea, 2, 0, 2);
+            PutLE(scanArea, 2, scanError ? 2u : 0u, 2);
             Console.WriteLine("Scan: " + slaves.Count + " slaves");
         }
 
@@ -504,6 +506,7 @@ namespace PlcServer
                 list.Add(slave);
             }
             slaves = list;
+            scanError = (string)plc.Attribute("scan") == "error";
             if (first)
             {
                 cpuStatus = (ushort)((string)plc.Attribute("status") == "RUN" ? 1 : 0);

@@ -658,10 +658,15 @@ namespace ECATBuilder.Communication
                     return false;
 
                 ushort status = STATUS_SCAN;
-                // 等待的是重新啟動完成的狀態 3，不是掃描完成的 0；回報錯誤狀態時迴圈不會停止。
+                // 等待的是重新啟動完成的狀態 3，不是掃描完成的 0；回報錯誤狀態 2 時立即失敗。
                 do
                 {
                     if (!GetScanStatus(ref status,true))
+                    {
+                        LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
+                        return false;
+                    }
+                    if (status == STATUS_ERROR)
                     {
                         LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
                         return false;
@@ -716,10 +721,15 @@ namespace ECATBuilder.Communication
                 return false;
             }
             ushort status = STATUS_SCAN;
-            // 此處不檢查狀態 2（錯誤），若裝置停在錯誤狀態，迴圈就不會結束。
+            // 狀態 2（錯誤）時立即失敗，否則等不到完成狀態 0 就會一直輪詢。
             do
             {
                 if (!GetScanStatus(ref status,false))
+                {
+                    LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
+                    return false;
+                }
+                if (status == STATUS_ERROR)
                 {
                     LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
                     return false;

@@ -182,9 +182,9 @@ namespace ECATBuilder
                     else
                     {
                         // Re-read on each append so several new sections accumulate. An empty list
-                        // gives "" + "," + "A" = ",A".
+                        // gives just "A".
                         string s = ini.ReadString("Device", "InitCmdSections", "");
-                        s = s + "," + keyInitSec;
+                        s = string.IsNullOrEmpty(s) ? keyInitSec : s + "," + keyInitSec;
                         ini.WriteString("Device", "InitCmdSections", s);
                     }
                 }
@@ -206,8 +206,7 @@ namespace ECATBuilder
         private bool IsReplaceSameInitCmd(Ini ini, Dictionary<string, string[]> DeviceDic)
         {
             // A target section counts as matching when its Index:SubIndex key exists in the source
-            // dictionary. The source values are then read from DeviceIni under the target's own
-            // section name.
+            // dictionary. The source values are then taken from that dictionary entry.
             string[] secttion = ini.ReadString("Device", "InitCmdSections", "").Split(',');
             foreach (string sec in secttion)
             {
@@ -225,7 +224,7 @@ namespace ECATBuilder
                         if (strSym.Contains("Edit") || strSym.Contains("Remove"))
                         {
                             string strData = ini.ReadString(sec, "Data");
-                            string Data = DeviceIni.ReadString(sec, "Data");
+                            string Data = DeviceDic[strIndex + ':' + strSubIndex][6];
                             if (strData != Data)
                             {
                                 return true;
@@ -235,13 +234,13 @@ namespace ECATBuilder
                     else
                     {
                         string strData = ini.ReadString(sec, "Data");
-                        string Data = DeviceIni.ReadString(sec, "Data");
+                        string Data = DeviceDic[strIndex + ':' + strSubIndex][6];
                         string strCCS = ini.ReadString(sec, "Ccs");
-                        string CCS = DeviceIni.ReadString(sec, "Ccs");
+                        string CCS = DeviceDic[strIndex + ':' + strSubIndex][8];
                         string strCopAcc = ini.ReadString(sec, "CompleteAccess");
-                        string CopAcc = DeviceIni.ReadString(sec, "CompleteAccess");
+                        string CopAcc = DeviceDic[strIndex + ':' + strSubIndex][10];
                         string strTrans = ini.ReadString(sec, "Transition");
-                        string Trans = DeviceIni.ReadString(sec, "Transition");
+                        string Trans = DeviceDic[strIndex + ':' + strSubIndex][2];
 
                         if ((strData != Data) || (strCCS != CCS) || (strCopAcc != CopAcc) || (strTrans != Trans))
                         {
@@ -259,8 +258,8 @@ namespace ECATBuilder
         private Dictionary<string, string[]> CheckDeviceIniCmd()
         {
             Dictionary<string, string[]> dic = new Dictionary<string, string[]>();
-            // An empty list splits into one empty name, so the loop still runs once.
-            string[] secttion = DeviceIni.ReadString("Device", "InitCmdSections", "").Split(',');
+            // Empty names are dropped, so an empty list gives no sections.
+            string[] secttion = DeviceIni.ReadString("Device", "InitCmdSections", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string sec in secttion)
             {
                 // Slot order here is what CopyInitCmd reads back: 0 section, 1 Symbol, 2

@@ -26,6 +26,11 @@ namespace ECATBuilder
                 ifs = Assembly.GetExecutingAssembly().GetManifestResourceStream("EIPBuilder.Language." + rexName + "_ENG." + "resources");
             }
 
+            if (ifs == null)
+            {
+                return name;
+            }
+
             ResourceReader rr = new ResourceReader(ifs);
             System.Collections.IDictionaryEnumerator e = rr.GetEnumerator();
 

@@ -352,7 +352,15 @@ namespace ECATBuilder
                 // A fresh source is created per run, and PrograssBarFinish cancels this one.
                 cts = new CancellationTokenSource();
                 Task<bool> task = Task<bool>.Factory.StartNew(() => {
-                    return ProjectInfoUpload(cts.Token);
+                    try
+                    {
+                        return ProjectInfoUpload(cts.Token);
+                    }
+                    catch (Exception)
+                    {
+                        SetProgressClose?.Invoke();
+                        return false;
+                    }
                     });
                 form.ShowDialog();
                 if (task.Result == true)
@@ -397,7 +405,15 @@ namespace ECATBuilder
                 cts = new CancellationTokenSource();
                 Task<bool> task = null;
                 form.Shown += (s, e) => task = Task<bool>.Factory.StartNew(() => {
-                    return Download(cts.Token);
+                    try
+                    {
+                        return Download(cts.Token);
+                    }
+                    catch (Exception)
+                    {
+                        SetProgressClose?.Invoke();
+                        return false;
+                    }
                 });
                 form.ShowDialog();
                 if (task.Result == true)

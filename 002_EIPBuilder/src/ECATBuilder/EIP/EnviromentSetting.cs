@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Delta.General.IO;
 
@@ -34,6 +35,7 @@ namespace ECATBuilder.EIP
                     {
                         _instance = new EnviromentSetting();
                     }
+                    AppDomain.CurrentDomain.ProcessExit += SaveOnExit;
                 }
                 return _instance;
             }
@@ -45,6 +47,18 @@ namespace ECATBuilder.EIP
         public ProjectSetting ProjectSetting { get; } = new ProjectSetting();
 
         private EnviromentSetting() { }
+
+        private static void SaveOnExit(object sender, EventArgs e)
+        {
+            try
+            {
+                string data = JsonExtension.SerializeObject(_instance);
+                File.WriteAllText(ENVIRONMENT_FILE, data);
+            }
+            catch
+            {
+            }
+        }
 
         /// <summary>
         /// Writes the current settings back as JSON when finalized. Any failure is swallowed and

@@ -23,7 +23,7 @@ namespace ECATBuilder.EIP
         #region Initial
         /// <summary>
         /// Only OK writes the option back; Cancel leaves the stored value as it was. The file is
-        /// written only when EnviromentSetting is finalized.
+        /// written when the program exits.
         /// </summary>
         private void button_OK_Click(object sender, EventArgs e)
         {

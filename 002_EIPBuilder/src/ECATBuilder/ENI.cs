@@ -48,8 +48,8 @@ namespace ECATBuilder
                 using (Process process = Process.Start(processInfo))
                 {
                     // Stderr is read to the end before waiting so the child cannot block on a full
-                    // pipe; stdout is redirected but never read, so heavy stdout output could
-                    // still stall the child.
+                    // pipe; stdout is drained asynchronously and discarded for the same reason.
+                    process.BeginOutputReadLine();
                     String strError = process.StandardError.ReadToEnd();
                     process.WaitForExit();
 

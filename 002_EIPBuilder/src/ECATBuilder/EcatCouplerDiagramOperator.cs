@@ -78,9 +78,9 @@ namespace ECATBuilder
                 var imageNode = GetImageNode(slaveDevice);
                 if (imageNode == null)
                 {
-                    // The first slave that is not an EtherCAT module stops the loop, so it and
-                    // every slave sorted after it are left out.
-                    return;
+                    // A slave that is not an EtherCAT module is left out; the slaves sorted
+                    // after it are still added.
+                    continue;
                 }
                 ImageNodeList.Add(imageNode);
             }

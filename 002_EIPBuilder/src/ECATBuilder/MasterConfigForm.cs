@@ -287,6 +287,10 @@ namespace ECATBuilder
                 {
                     XtraMessageBox.Show(Resource.Resx.Common.FILE_OPEN_EXCEPTION);
                 }
+                catch (Exception ex)
+                {
+                    XtraMessageBox.Show(ex.Message, "ECAT Builder", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
         }
 
@@ -760,6 +764,7 @@ namespace ECATBuilder
                                     "ECAT Builder",
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
+                CreateParameterTreeList();
                 return;
             }
             splashScreenManager.CloseWaitForm();
@@ -803,6 +808,7 @@ namespace ECATBuilder
                                     "ECAT Builder",
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
+                CreateParameterTreeList();
                 return;
             }
 
@@ -1007,25 +1013,24 @@ namespace ECATBuilder
                 if (!resultStatus.Exists(s => s.Item1 == 1) && total < ((int)changeTotalLengthParaCount * 3000))
                 {
                     Log.Write(Level.Info, "timeout");
-                    XtraMessageBox.Show(Resource.Resx.MultiLanguage.GetString("Common", "ERROR"), "ECAT Builder", MessageBoxButtons.OK);
-                    // These branches show a message but still return true, so callers treat them
-                    // as completed and do not run their own failure handling.
-                    return true;
+                    errorMsg = Resource.Resx.MultiLanguage.GetString("Common", "ERROR");
+                    // These branches return false with the message in errorMsg, so callers run
+                    // their own failure handling and show it.
+                    return false;
                 }
                 if (total > ((int)changeTotalLengthParaCount * 3000))
                 {
                     Log.Write(Level.Info, "timeout");
-                    XtraMessageBox.Show(Resource.Resx.MultiLanguage.GetString("Common", "TIMEOUT"), "ECAT Builder", MessageBoxButtons.OK);
-                    return true;
+                    errorMsg = Resource.Resx.MultiLanguage.GetString("Common", "TIMEOUT");
+                    return false;
                 }
                 else
                 {
                     Log.Write(Level.Info, "no timeout, receive again!");
-                    string errorRecall = string.Empty;
                     sw.Restart();
-                    // The retry passes a separate error string, so an error text from the re-read
-                    // never reaches the caller's errorMsg.
-                    return ReceiveData(ref errorRecall);
+                    // The retry passes the caller's error string, so an error text from the re-read
+                    // reaches the caller's errorMsg.
+                    return ReceiveData(ref errorMsg);
                 }
 
             }

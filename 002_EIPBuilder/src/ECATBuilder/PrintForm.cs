@@ -512,8 +512,8 @@ namespace ECATBuilder
                         enumDestInfoList =
                                     moduleECAT.Esi.Devices
                                     .FirstOrDefault(x => x.RevisionNo == moduleECAT.Device.RevisionNo && x.ProductCode == moduleECAT.Device.ProductCode)
-                                    .Profile.DataTypes.FirstOrDefault(x => x.Name == dataType).enumInfo.Select(x => x.Value)
-                                    .ToList();
+                                    ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo.Select(x => x.Value)
+                                    .ToList() ?? new List<string>();
                     }
                     else
                     {
@@ -524,8 +524,8 @@ namespace ECATBuilder
                         {
                             enumDestInfoList =
                                         moduleECAT.GetModuleType(slotInfo)
-                                        .Profile.DataTypes.FirstOrDefault(x => x.Name == dataType).enumInfo.Select(x => x.Value)
-                                        .ToList();
+                                        ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo.Select(x => x.Value)
+                                        .ToList() ?? new List<string>();
                         }
                     }
                 }

@@ -294,6 +294,12 @@ namespace ECATBuilder
                 return;
             }
             this.splashScreenManager.CloseWaitForm();
+            if (!lastStatusOk)
+            {
+                Log.Write(Level.INFO, "write status not confirmed");
+                SetValueIntoParameter(e.Node, lIndex, subIndex, "-");
+                return;
+            }
             // The model stores the typed text only after the device confirmed the write.
             this.ModuleEcat.InsertValue(lIndex, subIndex, inputValue);
         }
@@ -379,6 +385,7 @@ namespace ECATBuilder
             Log.Write(Level.INFO, "ReceiveData");
 
             errorMsg = string.Empty;
+            lastStatusOk = false;
 
             // realData has no head
             byte[] realData = null; 
@@ -442,6 +449,7 @@ namespace ECATBuilder
             else
             {
                 Log.Write(Level.INFO, "all status = 0");
+                lastStatusOk = true;
                 XtraMessageBox.Show(MultiLanguage.GetString("Common", "SUCCESS"),
                     "ECAT Builder", MessageBoxButtons.OK);
             }
@@ -650,6 +658,8 @@ namespace ECATBuilder
 
 
         private Stopwatch sw = new Stopwatch();
+        // Set by ReceiveData: true only when every status record of the last reply was 0.
+        private bool lastStatusOk = false;
         private void btnParaDownloadAll_Click(object sender, EventArgs e)
         {
             Log.Write(Level.INFO, "btnParaDownloadAll_Click");

@@ -288,8 +288,8 @@ namespace ECATBuilder
                         {
                             enumList = (ModuleEcat.Esi.Devices.Where(x => x.RevisionNo == ModuleEcat.Device.RevisionNo &&
                                                                           x.ProductCode == ModuleEcat.Device.ProductCode)
-                               .FirstOrDefault().Profile.DataTypes.Where(x => x.Name == type)
-                               .FirstOrDefault().enumInfo.Select(x => x.Value)).ToList();
+                               .FirstOrDefault()?.Profile.DataTypes.Where(x => x.Name == type)
+                               .FirstOrDefault()?.enumInfo.Select(x => x.Value))?.ToList() ?? new List<string>();
                         }
                         else
                         {
@@ -297,8 +297,8 @@ namespace ECATBuilder
                             // a plain number.
                             var slotInfo = ModuleEcat.Slots.SlotList.Where(x => x.SlotIndex == slotIndex).FirstOrDefault();
                             if (slotInfo != null && !slotInfo.Empty)
-                                enumList = (ModuleEcat.GetModuleType(slotInfo).Profile.DataTypes.Where(x => x.Name == type)
-                                   .FirstOrDefault().enumInfo.Select(x => x.Value)).ToList();
+                                enumList = (ModuleEcat.GetModuleType(slotInfo)?.Profile.DataTypes.Where(x => x.Name == type)
+                                   .FirstOrDefault()?.enumInfo.Select(x => x.Value))?.ToList() ?? new List<string>();
                         }
                     }
 
@@ -636,7 +636,10 @@ namespace ECATBuilder
                                             "." + subIndex.ToString();
                                             //這行是暫時改， 先不讓對應的point關鍵字出現null
                                             if (!TagForIsp.IoMappingDic.ContainsKey(key))
-                                                return;
+                                            {
+                                                allInOutBits += bits;
+                                                continue;
+                                            }
                                             string symbol = TagForIsp.IoMappingDic[key].Symbol;
                                             string comment = TagForIsp.IoMappingDic[key].Comment;
 

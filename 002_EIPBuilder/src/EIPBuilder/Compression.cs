@@ -141,6 +141,11 @@ namespace EIPBuilder.Utility
                     p.StandardError.ReadToEnd();
 
                     p.WaitForExit();
+
+                    if (p.ExitCode != (int)SevenZipResult.NoError && p.ExitCode != (int)SevenZipResult.Warning)
+                    {
+                        return false;
+                    }
                 }
             }
             catch (Exception ex)

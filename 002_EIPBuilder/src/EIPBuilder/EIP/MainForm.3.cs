@@ -66,13 +66,16 @@ namespace EIPBuilder.EIP
                     }
                 }
 
-                this.dockManager.EndUpdate();
             } 
             catch(Exception ex)
             {
                 // A missing or unreadable layout file is reported in a message box. The current
                 // layout is kept.
                 DevExpress.XtraEditors.XtraMessageBox.Show(ex.ToString());
+            }
+            finally
+            {
+                this.dockManager.EndUpdate();
             }
             
         }

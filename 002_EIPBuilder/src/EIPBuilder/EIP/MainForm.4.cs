@@ -383,7 +383,7 @@ namespace EIPBuilder.EIP
                         else if (result == DialogResult.No)
                         {
                             string fileName = ProjectInfo.ProjectPath + @"\" + ProjectInfo.ProjectName + "." + saveFileDialog.DefaultExt;
-                            if (!Directory.Exists(ProjectInfo.ProjectPath) && !File.Exists(fileName))
+                            if (Directory.Exists(ProjectInfo.ProjectPath) && !File.Exists(fileName))
                                 Directory.Delete(ProjectInfo.ProjectPath, true);
                         }
                         else

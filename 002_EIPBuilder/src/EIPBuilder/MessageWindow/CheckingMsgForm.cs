@@ -253,6 +253,32 @@ namespace EIPBuilder.MessageWindow
             }
         }
 
+        private void barCheckItem_Warning_CheckedChanged(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
+        {
+            this.WarningBtnState = this.barCheckItem_Warning.Checked;
+
+            foreach (TreeListNode nodeItem in this.treeList.Nodes)
+            {
+                if (nodeItem.GetDisplayText(6) == ((int)CheckingMessage.MessageType.Warning).ToString())
+                {
+                    nodeItem.Visible = this.barCheckItem_Warning.Checked;
+                }
+            }
+        }
+
+        private void barCheckItem_Information_CheckedChanged(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
+        {
+            this.InformationBtnState = this.barCheckItem_Information.Checked;
+
+            foreach (TreeListNode nodeItem in this.treeList.Nodes)
+            {
+                if (nodeItem.GetDisplayText(6) == ((int)CheckingMessage.MessageType.Information).ToString())
+                {
+                    nodeItem.Visible = this.barCheckItem_Information.Checked;
+                }
+            }
+        }
+
         private void clearnAllMessagesToolStripMenuItem_Click(object sender, EventArgs e)
         {
             this.ClearAllMessages();
@@ -552,6 +578,7 @@ namespace EIPBuilder.MessageWindow
             this.barCheckItem_Warning.ImageIndex = 1;
             this.barCheckItem_Warning.Name = "barCheckItem_Warning";
             this.barCheckItem_Warning.PaintStyle = DevExpress.XtraBars.BarItemPaintStyle.CaptionInMenu;
+            this.barCheckItem_Warning.CheckedChanged += new DevExpress.XtraBars.ItemClickEventHandler(this.barCheckItem_Warning_CheckedChanged);
             // 
             // barCheckItem_Information
             // 
@@ -561,6 +588,7 @@ namespace EIPBuilder.MessageWindow
             this.barCheckItem_Information.ImageIndex = 2;
             this.barCheckItem_Information.Name = "barCheckItem_Information";
             this.barCheckItem_Information.PaintStyle = DevExpress.XtraBars.BarItemPaintStyle.CaptionInMenu;
+            this.barCheckItem_Information.CheckedChanged += new DevExpress.XtraBars.ItemClickEventHandler(this.barCheckItem_Information_CheckedChanged);
             // 
             // barDockControlTop
             // 

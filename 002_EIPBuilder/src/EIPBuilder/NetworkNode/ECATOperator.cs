@@ -172,7 +172,10 @@ namespace EIPBuilder.NetworkNode
                 bool ret = this.SetModuleBaseInfo(tempId, true, ModuleInfo.CPU_MOUDLE_ID, parameters);
                 if (ret == false)
                 {
-                    // Returning -1 here leaves the new node in Nodes, even though the add failed.
+                    // The half-built node, its ini copy and its id are released before returning -1.
+                    this.Nodes.Remove(Node);
+                    this._autoNodeId--;
+                    System.IO.File.Delete(copyIniPath);
                     return -1;
                 }
                 #endregion
@@ -307,6 +310,10 @@ namespace EIPBuilder.NetworkNode
             bool ret = this.SetModuleBaseInfo(tempId, true, ModuleInfo.CPU_MOUDLE_ID, parameters);
             if (ret == false)
             {
+                // The half-built node, its ini copy and its id are released before returning -1.
+                this.Nodes.Remove(Node);
+                this._autoNodeId--;
+                System.IO.File.Delete(ProjectInfo.ProjectPath + @"\~" + Node.CpuModule.CreateTime + ".ini");
                 return -1;
             }
             #endregion

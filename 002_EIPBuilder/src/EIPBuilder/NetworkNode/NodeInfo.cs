@@ -231,7 +231,7 @@ namespace EIPBuilder.NetworkNode
                 // starts at 0.
                 autoModuleId = moduleList.Max(x => x.Id) + 1;
 
-                if (RightModuleList.Exists(y => y.Id == autoModuleId))
+                if (moduleList.Exists(y => y.Id == autoModuleId))
                 { return false; }
             }
             else

@@ -758,8 +758,13 @@ namespace EIPBuilder
             // connection for it.
             var haveConnections = Operator.GetAllConnectionFromNode(nodeId).Count > 1;
 
-            var connectedNode = projTreeView.Nodes[0].Nodes[NODE_KEY_NODE].Nodes[NODE_KEY_CONNECTED];
-            var notConnectedNode = projTreeView.Nodes[0].Nodes[NODE_KEY_NODE].Nodes[NODE_KEY_NOTCONNECTED];
+            var nodeGroup = projTreeView.Nodes[0].Nodes[NODE_KEY_NODE];
+            if (nodeGroup == null)
+            {
+                return;
+            }
+            var connectedNode = nodeGroup.Nodes[NODE_KEY_CONNECTED];
+            var notConnectedNode = nodeGroup.Nodes[NODE_KEY_NOTCONNECTED];
             if (connectedNode.Nodes.ContainsKey(key) && !haveConnections)
             {
                 connectedNode.Nodes.RemoveByKey(key);

@@ -15,8 +15,8 @@ namespace EIPBuilder
     }
 
     /// <summary>
-    /// Group of steps recorded as one undo entry; members are undone and redone in the order they
-    /// were added.
+    /// Group of steps recorded as one undo entry; members are redone in the order they were added
+    /// and undone in reverse order.
     /// </summary>
     internal class UndoRedoDataSet : UndoRedoData
     {
@@ -26,9 +26,9 @@ namespace EIPBuilder
         public List<UndoRedoData> m_UndoList = new List<UndoRedoData>();
         public override void UndoAction()
         {
-            foreach (var data in m_UndoList)
+            for (int i = m_UndoList.Count - 1; i >= 0; i--)
             {
-                data.UndoAction();
+                m_UndoList[i].UndoAction();
             }
         }
 

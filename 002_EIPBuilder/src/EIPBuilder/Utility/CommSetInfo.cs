@@ -192,18 +192,17 @@ namespace EIPBuilder.Utility
                 // Strips the drive part, for example C:\Prog\ becomes \Prog\; the result is
                 // appended to the VirtualStore root.
                 var idx = path.IndexOf(@"\");
-                path = path.Substring(idx);
+                var subPath = path.Substring(idx);
 
                 newpath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 newpath += @"\VirtualStore";
-                if (File.IsExist_File(newpath + path + @"DriverInfo.dri"))
+                if (File.IsExist_File(newpath + subPath + @"DriverInfo.dri"))
                 {
-                    path = newpath + path;
+                    path = newpath + subPath;
                     return;
                 }
-                // No copy found leaves an empty path, so the load reads DriverInfo.dri relative to
-                // the working directory.
-                path = string.Empty;
+                // No copy found keeps the install folder path, so the load reads DriverInfo.dri
+                // from there.
             }
         }
 

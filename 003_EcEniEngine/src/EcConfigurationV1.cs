@@ -152,9 +152,9 @@ namespace EcEniEngine
                     case "Device":
                         {
                             // CreateDevice consumes the reader up to the matching Device end tag;
-                            // a null result is still added to Devices.
+                            // a null result is not added to Devices.
                             EcEniDevice device = CreateDevice(serInfo, xmlReader, this);
-                            Devices.Add(device);
+                            if (device != null) Devices.Add(device);
                         }
                         break;
                 }
@@ -267,7 +267,7 @@ namespace EcEniEngine
                     EcEniSlave slave = LoadConfiguration(serInfo, device, node, config);
 
                     // we might have skipped a slave - ignore the return value.
-                    if (!EcEniEngineDefaults.ProcessSlavesWithValidEsiInfo && slave == null) continue;
+                    if (slave == null) continue;
 
                     slaveList.Add(slave); 
                 }

@@ -513,11 +513,11 @@ namespace EcEniEngine
 						var esccAddr = initCommand.Data[0] | (initCommand.Data[1] << 8) | (initCommand.Data[2] << 16) | (initCommand.Data[3] << 24);
 						var esccLen = initCommand.Data[4] | (initCommand.Data[5] << 8);
 
-						// An overlap counts even when the ranges only touch at an end, because
-						// both comparisons are inclusive.
+						// An overlap counts only when the ranges share at least one byte, because
+						// both comparisons are exclusive.
 						if (esccLen != 0 &&
-							cmd.Addr <= (esccAddr + esccLen) &&
-							(cmd.Addr + cmd.DataLength) >= esccAddr)
+							cmd.Addr < (esccAddr + esccLen) &&
+							(cmd.Addr + cmd.DataLength) > esccAddr)
 						{
 							if (initCommand.Data[12] == 0)
 							{
@@ -1709,6 +1709,7 @@ namespace EcEniEngine
 					// bit.
 					if (!(traceVariable.BitSize < 8))
 					{
+						bitLength += ByteAlignUp(bitOffset) - bitOffset;
 						bitOffset = ByteAlignUp(bitOffset);
 					}
 					dependencyTraceVariable.BitOffset = bitOffset;

@@ -1156,7 +1156,7 @@ namespace EcEniEngine
                         {
                             // Fixed commands already produced by the dependencies are skipped, so
                             // they do not appear twice.
-                            if (initCmd.Fixed && slave.SlaveConfig.Dependency.Mailbox.CoE.CoEInitCommands.Any(c => (c.Information.Index == initCmd.Index) && (c.Information.SubIndex == initCmd.SubIndex))) { continue; } // Ignore fixed CoE init commands
+                            if (initCmd.Fixed && slave.SlaveConfig.Dependency.Mailbox.CoE.CoEInitCommands.Any(c => (c.Index == initCmd.Index) && (c.SubIndex == initCmd.SubIndex))) { continue; } // Ignore fixed CoE init commands
                             slaveInformation.Mailbox.CoE.CoEInitCommands.Add(initCmd);
                         }
                     }
@@ -1484,8 +1484,8 @@ namespace EcEniEngine
         {
             if (Logger.InternalError.Assert(settings != null, "EcEniDevice.SettingsUpdate: settings is null!")) { return false; }
 
-            ConfigDevice.Settings.CycleTimeUs = SettingsData.CycleTimeUs;
-            ConfigDevice.Settings.InitCmdsRetries = SettingsData.InitCmdsRetries;
+            ConfigDevice.Settings.CycleTimeUs = settings.CycleTimeUs;
+            ConfigDevice.Settings.InitCmdsRetries = settings.InitCmdsRetries;
             // Any mode other than master shift or external sync is stored as bus shift.
             if (settings.DcMode == SettingsDcMode.EDcModeMasterShift)
             {
@@ -1814,8 +1814,8 @@ namespace EcEniEngine
             // total. A head not on the bus gives an empty list.
             int startIdx = allSlaves.IndexOf(group.HeadSlave);
             if (startIdx == -1) return slaves;
-            // A member count that reaches past the end of the bus makes the list index throw.
-            for (int idx = startIdx; idx < startIdx + group.GroupMemberCnt; idx++)
+            // A member count that reaches past the end of the bus stops at the last slave.
+            for (int idx = startIdx; idx < startIdx + group.GroupMemberCnt && idx < allSlaves.Count; idx++)
             {
                 slaves.Add(allSlaves[idx]);
             }
@@ -2190,7 +2190,7 @@ namespace EcEniEngine
             // sub-slaves.
             if (!slave.IsEsiInfoValid) { return false; }
             List<EcInfoSubDevice> subDevices = slave.SlaveConfig.Information.SubDevices;
-            if (subDevices.Count == 0) { return false; }
+            if (subDevices == null || subDevices.Count == 0) { return false; }
 
             List<EcEniSlave> slaves = new List<EcEniSlave>();
             slaves.Add(slave);

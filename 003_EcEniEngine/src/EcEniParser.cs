@@ -122,8 +122,8 @@ namespace EcEniEngine
                         };
                         reader = XmlReader.Create(new MemoryStream(eniBytes), settings);
                         // Slave and Cyclic elements are recognised by name at any depth. SlaveList
-                        // and CopyInfos are only appended to, so a retry against another schema
-                        // set adds to any entries collected before the failure.
+                        // and CopyInfos are appended to here and are emptied before a retry
+                        // against another schema set.
                         reader.MoveToContent();
                         while (reader.Read())
                         {
@@ -170,6 +170,8 @@ namespace EcEniEngine
                         // ends parsing with the error that the handler hands back.
                         if (schemaSet != schemaSets[schemaSets.Length - 1] && ex is XmlSchemaValidationException)
                         {
+                            SlaveList.Clear();
+                            CopyInfos.Clear();
                             continue;
                         }
                         schemaValidationHandler.Get(out line, out pos, out ex);
@@ -304,8 +306,8 @@ namespace EcEniEngine
                     uint dstRangeEnd = Math.Min(link.EniCopyInfo.DstBitOffs + link.EniCopyInfo.BitSize, link.Dst.Send.BitStart + link.Dst.Send.BitLength);
 
                     // A new copy instruction restarts the running cursors at the start of its
-                    // clipped ranges. Within one copy, each later piece continues where the
-                    // previous one ended.
+                    // clipped ranges. Each piece then moves them to the start of the part of the
+                    // copy that both slaves of its pair cover.
                     if(lastMatchedCopyInfo != link.EniCopyInfo)
                     {
                         expectedSrcOffs = srcRangeStart;
@@ -316,7 +318,11 @@ namespace EcEniEngine
                     // slave covering 96..111 and a destination slave covering 200..207. The source
                     // range is 100..112 (12 bits) and the destination range is 200..208 (8 bits),
                     // so 8 bits are taken.
-                    uint bitSize = Math.Min(dstRangeEnd - dstRangeStart, srcRangeEnd - srcRangeStart);
+                    uint pieceStart = Math.Max(srcRangeStart - link.EniCopyInfo.SrcBitOffs, dstRangeStart - link.EniCopyInfo.DstBitOffs);
+                    uint pieceEnd = Math.Min(srcRangeEnd - link.EniCopyInfo.SrcBitOffs, dstRangeEnd - link.EniCopyInfo.DstBitOffs);
+                    expectedSrcOffs = link.EniCopyInfo.SrcBitOffs + pieceStart;
+                    expectedDstOffs = link.EniCopyInfo.DstBitOffs + pieceStart;
+                    uint bitSize = pieceEnd > pieceStart ? pieceEnd - pieceStart : 0;
 
                     // No overlap after clipping; the cursors and the last matched copy are left
                     // unchanged.

@@ -971,18 +971,22 @@ namespace EcEniEngine
             // disable Show error for Load/Save Esi Configuration
             var prevError = Device.AppInstance.HideErrors;
             Device.AppInstance.HideErrors = true;
+            try
+            {
+                // The copy is made by serialising this slave and loading it back. Anything the
+                // configuration save does not write is not carried over, except the XML slave data,
+                // which is copied separately.
+                var data = ToBytes();
+                var slave = FromBytes(Device, data);
+                if (EcEniEngineDefaults.EnableXmlSlaveSupport)
+                    slave.XmlSlaveData.Copy(XmlSlaveData);
 
-            // The copy is made by serialising this slave and loading it back. Anything the
-            // configuration save does not write is not carried over, except the XML slave data,
-            // which is copied separately.
-            var data = ToBytes();
-            var slave = FromBytes(Device, data);
-            if (EcEniEngineDefaults.EnableXmlSlaveSupport)
-                slave.XmlSlaveData.Copy(XmlSlaveData);
-
-            Device.AppInstance.HideErrors = prevError;
-
-            return slave;
+                return slave;
+            }
+            finally
+            {
+                Device.AppInstance.HideErrors = prevError;
+            }
         }
 
         internal byte[] ToBytes()

@@ -819,8 +819,8 @@ namespace EcEniEngine
                 var mdpCoeInitCmds = Slave.SlaveConfig.Settings.CoEInitCommands;
                 if (mdpCoeInitCmds == null)
                     return false;
-                // This reads c.Information with no null check, unlike AddInitCmd.
-                var infoCmds = Slave.SlaveConfig.Dependency.Mailbox.CoE.CoEInitCommands.FirstOrDefault( c => c.Information.Index == initCmd.Index && c.Information.SubIndex == initCmd.SubIndex );
+                // Entries without Information are skipped, as in AddInitCmd.
+                var infoCmds = Slave.SlaveConfig.Dependency.Mailbox.CoE.CoEInitCommands.FirstOrDefault( c => c.Information != null && c.Information.Index == initCmd.Index && c.Information.SubIndex == initCmd.SubIndex );
                 if (infoCmds == null)
                     return false;
                 if (mdpCoeInitCmds.Contains(infoCmds.Information))
@@ -1092,7 +1092,7 @@ namespace EcEniEngine
                 }
                 // Must match the complex type test in FillInDatatypes so the name "DT<index>"
                 // refers to a type that was created there.
-                if (o.Entries.Count > 1 || o.Entries[0].Name.StartsWith("SubIndex"))
+                if (o.Entries.Count > 1 || o.Entries[0].Name.StartsWith("SubIndex") || o.Entries[0].CoeOdEnumDescription != null)
                 {
                     infoObject.Info.DefaultData = null;
                     // Starts at 8 for the subindex-0 byte and then sums the sub entries, the same
@@ -1131,7 +1131,7 @@ namespace EcEniEngine
                     // To recycle old data types, check if there is one with the exact same values in all subitems.
                     foreach (var dt in od.Objects.Values)
                     {                                  
-                       if( dt.Info != null && 
+                       if( dt != infoObject && dt.Info != null && 
                        ( dt.BitSize == infoObject.BitSize                    &&
                          dt.Info.SubItems.Count == infoObject.Info.SubItems.Count  && 
                          infoObject.TypeName[0] == dt.TypeName[0]            && 
@@ -1318,7 +1318,7 @@ namespace EcEniEngine
                             countSubx++;
                             var enm = new EcInfoOdDataTypeEnum(od)
                             {
-                                BaseTypeName = EcEniCoeOdDataTypeHelper.GetName(o.Entries[0].Value.Type, (int)sub.BitSize / 8),
+                                BaseTypeName = EcEniCoeOdDataTypeHelper.GetName(sub.Value.Type, (int)sub.BitSize / 8),
                                 BitSize = sub.BitSize,
                                 Name = complexSubItem.TypeName,
                             };

@@ -188,6 +188,7 @@ namespace EcEniEngine
             dst.FactorCycleTimeSync1  = src.FactorCycleTimeSync1;
             dst.CycleTimeSync1  = src.CycleTimeSync1;
 
+            dst.FactorShiftTimeSync1  = src.FactorShiftTimeSync1;
             dst.ShiftTimeSync1  = src.ShiftTimeSync1;
 
             // A null source SM list leaves dst's list untouched. Otherwise dst gets a new list

@@ -512,7 +512,7 @@ namespace EcEniEngine
             {
                 // The name is copied only if no assigned slot already carries it. The destination
                 // is assigned by the time this runs, so its own current name is counted as well.
-                if (!Slots.Where(slot => slot.IsModuleAssigned).Any(slot => (GetCustomModuleNameOfSlot(slot).Equals(customName))))
+                if (!Slots.Where(slot => slot.IsModuleAssigned).Any(slot => (customName.Equals(GetCustomModuleNameOfSlot(slot)))))
                 {                        
                     SetCustomModuleName(dst, customName);                        
                 }                    

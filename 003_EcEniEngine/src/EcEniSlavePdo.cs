@@ -420,15 +420,17 @@ namespace EcEniEngine
             var newPdos = pdoList.Where(p => p.EcPdo == null).ToList();
             var updatePdos = pdoList.Where(p => p.EcPdo != null).ToList();
             ReadOnlyCollection<Pdo> pdos = isOutput ? OutputPdos : InputPdos;
+            var deletedPdos = new List<Pdo>();
             foreach (var ePdo in pdos)
             {
                 // An existing PDO is kept only if a non-new PDO with its index is in pdoList. The
-                // match also requires both sides to have IsOutput set, so every other existing PDO
-                // in this list is deleted.
-                if (!newPdos.Any(p => p.Index == ePdo.Index && p.IsOutput && ePdo.IsOutput) && pdoList.Any(p => p.Index == ePdo.Index && p.IsOutput && ePdo.IsOutput)) continue;
+                // match also requires both sides to have the same IsOutput value, so every other
+                // existing PDO in this list is deleted.
+                if (!newPdos.Any(p => p.Index == ePdo.Index && p.IsOutput == ePdo.IsOutput) && pdoList.Any(p => p.Index == ePdo.Index && p.IsOutput == ePdo.IsOutput)) continue;
 
                 // Delete PDO
                 if (!Delete(ePdo)) return false;
+                deletedPdos.Add(ePdo);
             }
 
             // Dependencies are checked after each phase (delete, add, update), so the next phase
@@ -439,7 +441,7 @@ namespace EcEniEngine
             foreach (var pdo in newPdos)
             {
                 // No action required?
-                if (Pdos.Any(p => p.Index == pdo.Index && p.IsOutput && pdo.IsOutput)) return false;
+                if (Pdos.Any(p => p.Index == pdo.Index && p.IsOutput && pdo.IsOutput && !deletedPdos.Contains(p))) return false;
 
                 // Get excluded pdos
                 List<uint> excluded = null;

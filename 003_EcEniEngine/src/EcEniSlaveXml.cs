@@ -531,7 +531,7 @@ namespace EcEniEngine
                                             Array.Resize(ref newData, 1);
                                             break;
                                         case "UINT16":
-                                            newData = BitConverter.GetBytes(Convert.ToInt16(xx));
+                                            newData = BitConverter.GetBytes(Convert.ToUInt16(xx));
                                             break;
                                         case "UINT32":
                                             newData = BitConverter.GetBytes(Convert.ToInt32(xx));

@@ -251,8 +251,8 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
                 byte   minCycleTime        = 0x00;
                 byte   masterControl       = 0x00;
                 ushort compatibleId        = 0x03;
-                byte   processDataInLength = 0x00;
-                byte   processDataOutLength= 0x00;
+                ushort processDataInLength = 0x00;
+                ushort processDataOutLength= 0x00;
                 // These values persist across record items. A RecordItem without its own Name or
                 // type element reuses the values of the previous item.
                 string datatypeName        = string.Empty;
@@ -335,8 +335,8 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
 
                         if (reader.LocalName.Equals("ProcessDataIn"))
                         {
-                            // The bit length must fit in a byte. A missing attribute gives 0.
-                            processDataInLength = Convert.ToByte(reader.GetAttribute("bitLength"));
+                            // The bit length must fit in 16 bits. A missing attribute gives 0.
+                            processDataInLength = Convert.ToUInt16(reader.GetAttribute("bitLength"));
 
                             // ProcessDataIn can have direct value or reference
                             // Direct value:
@@ -551,7 +551,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
                         // range.
                         if (reader.LocalName.Equals("ProcessDataOut"))
                         {
-                            processDataOutLength = Convert.ToByte(reader.GetAttribute("bitLength"));
+                            processDataOutLength = Convert.ToUInt16(reader.GetAttribute("bitLength"));
 
                             // Direct value:
                             XmlReader simpleDataTypeOut = reader.ReadSubtree();
@@ -841,7 +841,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
                 // data storage is supported) is passed in the masterControl position, so it ends
                 // up in the MasterControl field of the init command data. The local masterControl
                 // (SIO flag) has already gone into the two length bytes.
-                EditInitCommand(deviceId, vendorId, ioLinkRevision, 0x01, compatibleId, minCycleTime, processDataInLength, processDataOutLength, portNr);
+                EditInitCommand(deviceId, vendorId, ioLinkRevision, 0x01, compatibleId, minCycleTime, (byte)processDataInLength, (byte)processDataOutLength, portNr);
             }
 
             /// <summary>
@@ -1141,7 +1141,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
             /// the length in bytes minus one: 32 bits gives 0x80 | 0x40 + 3 = 0xC3. Zero stays
             /// zero, so a port without process data sets neither flag.
             /// </summary>
-            private byte CalculateProcessDataLength(byte length, byte sio)
+            private byte CalculateProcessDataLength(ushort length, byte sio)
             {
                 if (length != 0x00 && length <= 16)
                 {
@@ -1158,7 +1158,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
                     length += length_data;
                 }
 
-                return length;
+                return (byte)length;
             }
 
             /// <summary>

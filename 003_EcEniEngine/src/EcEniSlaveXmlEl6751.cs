@@ -1016,7 +1016,7 @@ namespace EcEniEngine
                         {
                             // The terminal node has at most two children and is skipped. A module
                             // has four, so both the TxPDO and RxPDO lists are searched.
-                            if (filter.FilterChildrenCollection.Count < 2) continue;
+                            if (filter.FilterChildrenCollection.Count < 4) continue;
                             if (filter.FilterChildrenCollection[1].FilterChildrenCollection == null) continue;
 
                             // The TxPDO list is searched first. Because TxPDO and RxPDO Ids do not
@@ -1800,11 +1800,11 @@ namespace EcEniEngine
                         continue; //Removed
                     }
 
-                    // The interface takes slot 0 of the input side only, so the first module's
-                    // inputs start at 0x1A01/0x6010. Its outputs still start at 0x1600/0x7000, the
-                    // PDO the interface already filled.
+                    // The interface takes slot 0 on both sides, so the first module's inputs
+                    // start at 0x1A01/0x6010 and its outputs at 0x1601/0x7010.
                     GenerateCanInterfacePdos(module);
                     moduleCountTx++;
+                    moduleCountRx++;
                     continue;//Filter away ecat interface from here...
                 }
 

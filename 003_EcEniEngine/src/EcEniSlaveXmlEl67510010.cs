@@ -317,7 +317,7 @@ namespace EcEniEngine
                         // gives 384 + 5 + 256 = 645.
                         if (slaveValue.SubEntries[5].ValueAsString.Equals("0"))
                         {
-                            filterPdosSettings.FilterSettings[0].SubEntries[0].Value = 384 + (byte)filterRoot.FilterChildrenCollection[0].FilterSettings[1].SubEntries[0].Value + (uint)(filterRoot.FilterChildrenCollection[1].FilterChildrenCollection.Count * 256);
+                            filterPdosSettings.FilterSettings[0].SubEntries[0].Value = 384u + (byte)filterRoot.FilterChildrenCollection[0].FilterSettings[1].SubEntries[0].Value + (uint)(filterRoot.FilterChildrenCollection[1].FilterChildrenCollection.Count * 256);
                             filterPdosSettings.FilterSettings[0].SubEntries[0].ValueAsString = filterPdosSettings.FilterSettings[0].SubEntries[0].Value.ToString();
                         }
 
@@ -392,7 +392,7 @@ namespace EcEniEngine
                         // the RxPDOs already listed.
                         if (slaveValue.SubEntries[5].ValueAsString.Equals("0"))
                         {
-                            filterPdosSettings.FilterSettings[0].SubEntries[0].Value = 512 + (byte)filterRoot.FilterChildrenCollection[0].FilterSettings[1].SubEntries[0].Value + (uint)(filterRoot.FilterChildrenCollection[2].FilterChildrenCollection.Count * 256);
+                            filterPdosSettings.FilterSettings[0].SubEntries[0].Value = 512u + (byte)filterRoot.FilterChildrenCollection[0].FilterSettings[1].SubEntries[0].Value + (uint)(filterRoot.FilterChildrenCollection[2].FilterChildrenCollection.Count * 256);
                             filterPdosSettings.FilterSettings[0].SubEntries[0].ValueAsString = filterPdosSettings.FilterSettings[0].SubEntries[0].Value.ToString();
                         }
 

@@ -69,6 +69,14 @@ namespace EcEniEngine
                 config.LoadConfiguration(decompressedStream);
             }
 
+            // A cache that could not be read leaves no device; undo the error setting and report no slaves.
+            if (config.Device == null)
+            {
+                if (restoreHideErrors)
+                    eniFile.HideErrors = false;
+                return new List<EcEniSlave>();
+            }
+
             // copy modules cache from current app instance
             config.AppInstance.CopyModulesCache(eniFile);
 

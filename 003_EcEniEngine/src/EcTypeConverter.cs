@@ -1145,7 +1145,7 @@ namespace EcEniEngine
                         break;
                     }
 
-                    if (value < 0 || value > 0xFF)
+                    if (value < 0 || value > 0xFF || byteCount >= rawBytes.Length)
                     {
                         noNumber = true;
                         break;
@@ -1235,7 +1235,7 @@ namespace EcEniEngine
                         break;
                     }
 
-                    if (value < 0 || value > 0xFF)
+                    if (value < 0 || value > 0xFF || byteCount >= rawBytes.Length)
                     {
                         noNumber = true;
                         break;

@@ -368,9 +368,9 @@ namespace EcEniEngine
             var psm = su.SlaveConfig.Information.SyncManagers[(int)pdo.Information.Sm];
             UINT pdoSmAddr = psm.StartAddress;
 
-            // Output data is written to the slave with LWR. Input data is read from it with LRD.
+            // Output data is written to the slave with FPWR. Input data is read from it with FPRD.
             // Only one slave answers, so Cnt is 1.
-            cmd.Cmd     = su.Type == EcPdoType.EOutput ? EcCommandType.ELwr : EcCommandType.ELrd;
+            cmd.Cmd     = su.Type == EcPdoType.EOutput ? EcCommandType.EFpwr : EcCommandType.EFprd;
             cmd.Comment = "PD, " + EcCommandTypeHelper.GetName(cmd.Cmd) + ";";
             
             cmd.Adp         = su.SlaveConfig.Settings.PhysAddr;

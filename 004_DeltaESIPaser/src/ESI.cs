@@ -372,11 +372,11 @@ namespace Delta.ESIPaser
                     return type;
                 type = dicObject.Type;
 
-                // Assumes the Profile declares a DataType whose Name equals the object Type.
+                // Looks up the DataType whose Name equals the object Type.
                 var dicDataType = device.Profile.DataTypes.Find(y => y.Name == type);
 
                 // Simple types have no sub-items, so the object type itself is the answer.
-                if (dicDataType.SubItems.Count == 0)
+                if (dicDataType == null || dicDataType.SubItems.Count == 0)
                     return type;
                 // If no sub-item has this SubIdx, the object type is kept.
                 var subItem = dicDataType.SubItems.Find(z => z.SubIdx == subIdx);
@@ -1793,10 +1793,10 @@ namespace Delta.ESIPaser
                     var overide = curPdoNode.GetAttribute("OverwrittenByModule", "");
                     if (!string.IsNullOrEmpty(overide))
                         pdo.OverwrittenByModule = Utility.ParseBoolean(overide);
-                    // On a PDO marked OverwrittenByModule the method returns at once, so no later
-                    // PDO of the same kind is read.
+                    // A PDO marked OverwrittenByModule is skipped, because a module supplies it
+                    // instead.
                     if (pdo.OverwrittenByModule == 1)
-                        return true;
+                        continue;
 
                     XPathNavigator node = curPdoNode.SelectSingleNode("Index");
                     if (node == null)

@@ -63,7 +63,7 @@ namespace Delta.ESIPaser
                 var sb = string.Empty;
                 // The bits are inverted across the padded width and then one is added. Example: -1
                 // gives "00000001", which inverts to "11111110", plus one is 0xFF.
-                foreach (var c in Convert.ToString(iNumber, 2).PadLeft(8, '0').ToArray())
+                foreach (var c in Convert.ToString(iNumber, 2).PadLeft(iNumber > 0x80 ? 16 : 8, '0').ToArray())
                 {
                     if (Convert.ToInt32(c) == 48)
                     {
@@ -93,8 +93,9 @@ namespace Delta.ESIPaser
             {
                 iNumber = -iNumber;
                 var sb = string.Empty;
-                // The padding is 16 bits, so -1 gives "FFFF", not a full 64-bit pattern.
-                foreach (var c in Convert.ToString(iNumber, 2).PadLeft(16, '0').ToArray())
+                // The padding is 16 bits for magnitudes up to 0x8000, so -1 gives "FFFF", not a full
+                // 64-bit pattern; larger magnitudes are padded to 64 bits.
+                foreach (var c in Convert.ToString(iNumber, 2).PadLeft(iNumber > 0x8000L ? 64 : 16, '0').ToArray())
                 {
                     if (Convert.ToInt64(c) == 48L)
                     {

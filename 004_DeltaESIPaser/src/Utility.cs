@@ -144,7 +144,7 @@ namespace Delta.ESIPaser
                     return BitConverter.ToInt16(inputData, 0);
                 }
 
-                return -1;
+                return (short)-1;
             }
             else if (dataType.Equals("INT24") || dataType.Equals("DINT"))
             {
@@ -159,7 +159,7 @@ namespace Delta.ESIPaser
                     return BitConverter.ToInt64(inputData, 0);
                 }
 
-                return -1;
+                return (long)-1;
             }
 
             return data;
@@ -621,7 +621,14 @@ namespace Delta.ESIPaser
             if (str[0] == '#')
             {
                 str = str.Replace("#", "");
-                str = "0" + str;
+                // ESI hex is "#x...": a number type parses "0x...", a STRING takes the bare digits.
+                if (dataType.Contains("STRING"))
+                    str = str.TrimStart('x');
+                if (!dataType.Contains("STRING") || (str.Length % 2) != 0)
+                {
+                    str = "0" + str;
+                }
+
                 str = HexStringtoDecString(str, dataType);
                 return str;
             }

@@ -35,8 +35,9 @@ namespace FileManager
             Boolean bServeStart = Utility.ReadCommands();
             if (!bServeStart)
             {
-                // Close is requested here, but the constructor still runs to the end.
-                Close();
+                // Close is requested once the form loads, so the form is not disposed while it is
+                // still being built.
+                Load += (s, ev) => Close();
             }
             // The UI culture is set before InitializeComponent, so the resources applied there
             // load in the chosen language.
@@ -246,6 +247,7 @@ namespace FileManager
             //imgchang Jump
             else if (e.Page == wizardPage_Changeimg)
             {
+                treeList_ImportView.Nodes.Clear();
                 ((IImgChange)FileOperator).LoadFileList();
                 ((IImgChange)FileOperator).CreatImgChangeTreeList();
             }
@@ -288,7 +290,10 @@ namespace FileManager
                     {
                         // The search includes all subfolders and matches the extension given by
                         // the operator, which has no leading dot.
-                        filepaths = Directory.GetFiles(textBox_directory.Text, "*." + ((IInstall)FileOperator).GetExtensionName(), SearchOption.AllDirectories);
+                        if (Directory.Exists(textBox_directory.Text))
+                        {
+                            filepaths = Directory.GetFiles(textBox_directory.Text, "*." + ((IInstall)FileOperator).GetExtensionName(), SearchOption.AllDirectories);
+                        }
                         ((IInstall)FileOperator).SetFilePaths(filepaths);
                     }
                 }
@@ -393,7 +398,10 @@ namespace FileManager
                     Image img;
                     using (FileStream file = new FileStream(openFileDialog.FileName, FileMode.Open, FileAccess.Read))
                     {
-                        img = Image.FromStream(file);
+                        MemoryStream ms = new MemoryStream();
+                        file.CopyTo(ms);
+                        ms.Position = 0;
+                        img = Image.FromStream(ms);
                     }
                     // The stored image goes to whichever tree the focused node came from.
                     if (treelist == treeList_ImportView)

@@ -137,6 +137,28 @@ namespace Tests
             }
         }
 
+        /// <summary>A network scan that the PLC ends in its error status fails instead of polling on.</summary>
+        [Fact]
+        public void ScanThePlcEndsInErrorFails()
+        {
+            PlcServer.Server server = StartServer(out string topology);
+            MainForm form = Start();
+            try
+            {
+                File.WriteAllText(topology, File.ReadAllText(topology).Replace("<Plc ", "<Plc scan=\"error\" "));
+                object comm = Activator.CreateInstance(typeof(ECATBuilder.Communication.ScanInfo).Assembly.GetType("ECATBuilder.Communication.ECATCommunication"), true);
+                var scan = System.Threading.Tasks.Task.Run(() => EipHarness.Call(comm, "ScanECATNetwork", new List<ECATBuilder.Communication.ScanInfo>()));
+                Assert.True(scan.Wait(5000));
+                Assert.False((bool)scan.Result);
+                Assert.Equal(Message("ECATCom", "StatusScan"), EipHarness.Call(comm, "GetLastError"));
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
         [Fact]
         public void DownloadThenUploadReturnsTheProject()
         {
@@ -267,6 +289,60 @@ namespace Tests
                 EipHarness.Call(tab, "bt_ParaUpload_Click", null, EventArgs.Empty);
                 Assert.Equal("12", slave.GetObjectMonitorList().Single().Value);
                 Assert.Equal(new[] { Message("Common", "SUCCESS") }, messages.Where(m => !m.EndsWith("?")).Distinct());
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
+        /// <summary>A value written in the slave's parameter tab that the slave rejects (the PLC has no slave of its station address) is not kept.</summary>
+        [Fact]
+        public void SlaveParameterWriteRejectedBySlaveIsNotKept()
+        {
+            PlcServer.Server server = StartServer(out _);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                ECATBuilder.SlaveConfigForm tab = ParameterTab(form, out ECATBuilder.ModuleECAT slave);
+                slave.StationAddress = 9;
+                var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(tab, "treeList_Parameter");
+                tree.Nodes[0].SetValue(4, "12");
+                EipHarness.Call(tab, "treeList_Parameter_CellValueChanged", tree, new DevExpress.XtraTreeList.CellValueChangedEventArgs(tree.Columns[4], tree.Nodes[0], "12"));
+                Assert.Equal("-", slave.GetObjectMonitorList().Single().Value);
+                Assert.Equal(new[] { Message("Common", "ERROR") }, messages.Where(m => !m.EndsWith("?")));
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
+        /// <summary>The same in the master's parameter tab, whose upload then shows the rejected read as "?".</summary>
+        [Fact]
+        public void MasterParameterWriteRejectedBySlaveIsNotKept()
+        {
+            PlcServer.Server server = StartServer(out _);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                ParameterTab(form, out ECATBuilder.ModuleECAT slave);
+                slave.StationAddress = 9;
+                form.GetNWForm().ShowBottomTab_Ecat(0, true, EIPBuilder.NetworkNode.ModuleInfo.CPU_MOUDLE_ID);
+                ECATBuilder.MasterConfigForm master = form.GetNWForm().EcatMasterForm;
+                EipHarness.Get<TabControl>(master, "tabControl").SelectedTab = EipHarness.Get<TabPage>(master, "tabPage_Para");
+                EipHarness.Call(master, "CreateParameterTreeList");
+                var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(master, "treeList_Parameter");
+                tree.Nodes[0].SetValue(5, "12");
+                EipHarness.Call(master, "treeList_Parameter_CellValueChanged", tree, new DevExpress.XtraTreeList.CellValueChangedEventArgs(tree.Columns[5], tree.Nodes[0], "12"));
+                Assert.Equal("-", slave.GetObjectMonitorList().Single().Value);
+                EipHarness.Call(master, "btnParaUpload_Click", null, EventArgs.Empty);
+                Assert.Equal("?", tree.Nodes[0].GetValue(5));
+                Assert.Equal(new[] { Message("Common", "ERROR"), Message("Common", "ERROR") }, messages.Where(m => !m.EndsWith("?")));
             }
             finally
             {

@@ -95,6 +95,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AddingASlaveWhenNoStationAddressIsLeftAddsNothing()
+        {
+            int first = op.AddSlaveNode(deviceIni, 0);
+            Assert.True(op.SetModuleBaseInfo(first, true, ModuleInfo.CPU_MOUDLE_ID, (uint)UInt16.MaxValue));
+
+            Assert.Equal(-1, op.AddNode(deviceIni, null));
+            Assert.Equal(-1, op.AddSlaveNode(deviceIni, first));
+            Assert.Equal(new[] { 0, first }, EcatUtility.GetAllSortNodeId());
+            Assert.Equal(first + 1, op.AddNode());
+        }
+
+        [Fact]
         public void PdoEntryAddedToTheIniGetsASymbolThatIsSavedInTheTagFile()
         {
             int slave = op.AddSlaveNode(deviceIni, 0);

@@ -391,6 +391,25 @@ namespace Tests
             finally { form.Close(); }
         }
 
+        /// <summary>An IO mapping export to a file whose name is too long for a worksheet name shows the error.</summary>
+        [Fact]
+        public void Master_IoMappingExportToALongFileName_ShowsTheError()
+        {
+            MainForm form = Project();
+            try
+            {
+                form.GetNWForm().ShowBottomTab_Ecat(0, true, ModuleInfo.CPU_MOUDLE_ID);
+                MasterConfigForm master = form.GetNWForm().EcatMasterForm;
+                EipHarness.Get<TabControl>(master, "tabControl").SelectedTab = EipHarness.Get<TabPage>(master, "tabPage_IOMapping");
+                var messages = new System.Collections.Generic.List<string>();
+                DevExpress.XtraEditors.XtraMessageBox.AnswerHook = (text, caption, buttons) => { messages.Add(text); return EipHarness.Answer; };
+                EipHarness.AnswerFileDialog(System.IO.Path.Combine(ProjectInfo.ProjectPath, new string('x', 40) + ".xlsx"));
+                Click(master, "btnExport");
+                Assert.Single(messages);
+            }
+            finally { form.Close(); }
+        }
+
         [Fact]
         public void General_StationAddressAndStartupChecks_UndoAndRedo()
         {

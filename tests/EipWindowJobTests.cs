@@ -185,6 +185,32 @@ namespace Tests
             }
         }
 
+        /// <summary>The checking window's warning filter shows the first warnings, hides them, and keeps later ones hidden.</summary>
+        [Fact]
+        public void CheckingWindowWarningFilter()
+        {
+            var form = EipHarness.Start();
+            try
+            {
+                var checkingForm = EipHarness.Get<CheckingMsgForm>(form, "m_checkingMsgForm");
+                var tree = EipHarness.Get<DevExpress.XtraTreeList.TreeList>(checkingForm, "treeList");
+                checkingForm.AddMessages(new List<CheckingMessage>
+                {
+                    new CheckingMessage { MsgType = CheckingMessage.MessageType.Warning, Description = "duplicate" },
+                    new CheckingMessage { MsgType = CheckingMessage.MessageType.Error, Description = "missing" },
+                });
+                Func<IEnumerable<string>> shown = () => tree.Nodes.Cast<DevExpress.XtraTreeList.Nodes.TreeListNode>().Where(n => n.Visible).Select(n => n.GetDisplayText(2));
+                Assert.Equal(new[] { "missing", "duplicate" }, shown());
+                EipHarness.Get<BarCheckItem>(checkingForm, "barCheckItem_Warning").Checked = false;
+                checkingForm.AddMessages(new List<CheckingMessage> { new CheckingMessage { MsgType = CheckingMessage.MessageType.Warning, Description = "unused" } });
+                Assert.Equal(new[] { "missing" }, shown());
+            }
+            finally
+            {
+                form.Close();
+            }
+        }
+
         private class Owner : ICheckingMsg_Observer
         {
             public CheckingMessage Clicked;

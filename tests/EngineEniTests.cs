@@ -93,6 +93,73 @@ namespace Tests
             Assert.Equal(new[] { "Test Drive.Control.Setpoint@8" }, Variables(image.Element("Outputs")));
         }
 
+        [Fact]
+        public void TraceDataCoversThePaddingBeforeByteSizedVariables()
+        {
+            var app = new EcEniEngineApp();
+            var esi = EcEsiManager.Create(app);
+            Assert.True(esi.LoadCache());
+            var device = app.CreateDevice();
+            AddSlave(device, esi, 0x3001, 1001);
+            foreach (var bits in new uint[] { 1, 8, 1, 8 })
+                device.Settings.TraceVariables.Add(new EcConfigDeviceTraceVariable { Name = "T" + device.Settings.TraceVariables.Count, BitSize = bits });
+
+            device.UpdateDependencies();
+            var stream = new MemoryStream();
+            Assert.True(device.WriteEni(stream));
+            var config = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+
+            // 1 bit, 7 bits padding, 8 bits, 1 bit, 7 bits padding, 8 bits: the last variable ends at byte 4
+            var trace = config.Element("Cyclic").Element("Frame").Elements("Cmd").Single(c => (string)c.Element("Comment") == "PD; NOP; Trace Data");
+            Assert.Equal("4", trace.Element("DataLength").Value);
+        }
+
+        [Fact]
+        public void EniOfADriveWithPdoAssignmentImportsBackWithTheSameCoeInitCmds()
+        {
+            using (var file = new EcEniFile())
+            {
+                Assert.True(file.EsiManager.LoadCache());
+                Assert.True(file.Device.AddSlave(file.Device.CreateSlave(0x2A1, 0x2001, 1)));
+                var eni = Path.Combine(_dir, "eni.xml");
+                var eni2 = Path.Combine(_dir, "eni2.xml");
+                Assert.True(file.Device.GenerateEni(eni));
+                using (var imported = new EcEniFile())
+                {
+                    // the generated PDO assignment commands (fixed) are not taken over a second time
+                    Assert.True(imported.Device.ImportEni(eni));
+                    Assert.True(imported.Device.GenerateEni(eni2));
+                }
+                Assert.Equal(CoeInitCmds(eni), CoeInitCmds(eni2));
+            }
+        }
+
+        private static string[] CoeInitCmds(string eni)
+        {
+            return XDocument.Load(eni).Descendants("CoE").Single().Descendants("InitCmd")
+                .Select(c => c.Element("Index").Value + ":" + c.Element("SubIndex").Value + " " + c.Element("Data").Value).ToArray();
+        }
+
+        [Fact]
+        public void SlaveWithoutFmmuIsReadByStationAddress()
+        {
+            var app = new EcEniEngineApp();
+            var esi = EcEsiManager.Create(app);
+            Assert.True(esi.LoadCache());
+            var device = app.CreateDevice();
+            AddSlave(device, esi, 0x3001, 1002).Information.Fmmus.Clear();
+
+            device.UpdateDependencies();
+            var stream = new MemoryStream();
+            Assert.True(device.WriteEni(stream));
+            var config = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+
+            // Without an FMMU the input SM (0x1000) is read by FPRD (4) at the station address.
+            var pd = config.Element("Cyclic").Element("Frame").Elements("Cmd").Where(c => (string)c.Element("Adp") == "1002")
+                .Select(c => string.Join(" ", new[] { "Cmd", "Adp", "Ado", "DataLength" }.Select(n => c.Element(n).Value)));
+            Assert.Equal(new[] { "4 1002 4096 1" }, pd);
+        }
+
         private static string[] InitCmds(XElement slave)
         {
             return slave.Element("InitCmds").Elements("InitCmd")

@@ -53,6 +53,22 @@ namespace Tests
             Assert.True(module.RxPdos.Single().DependOnSlot);
         }
 
+        /// <summary>The sample ESI with one piece of its text replaced, written to a new folder.</summary>
+        private static string SampleWith(string oldText, string newText)
+        {
+            var path = Path.Combine(NewTempFolder(), "esi-sample.xml");
+            File.WriteAllText(path, File.ReadAllText(Data("esi-sample.xml")).Replace(oldText, newText));
+            return path;
+        }
+
+        [Fact]
+        public void ParsesThePdosAfterOneOverwrittenByModule()
+        {
+            var esi = new ESI(SampleWith("<RxPdo Fixed", "<RxPdo OverwrittenByModule=\"1\"><Index>#x1601</Index><Name>Module</Name></RxPdo><RxPdo Fixed"));
+            Assert.True(esi.ParseResult);
+            Assert.Equal(0x1600u, esi.Devices[0].RxPdos.Single().Index);
+        }
+
         [Fact]
         public void WritesDeviceIniAndReadsItBack()
         {
@@ -72,6 +88,15 @@ namespace Tests
             ini.WriteString("RxPdo_0", "Symbol", "Out1");
             ini.SaveToFile();
             Assert.Equal("Out1", new Ini(path).ReadString("RxPdo_0", "Symbol"));
+        }
+
+        [Fact]
+        public void WritesTheInitCmdTypeOfAnObjectWhoseTypeIsNotADataType()
+        {
+            var esi = new ESI(SampleWith("<DataType><Name>UINT</Name><BitSize>16</BitSize></DataType>", ""));
+            var path = Path.Combine(NewTempFolder(), "device.ini");
+            Assert.True(esi.WriteIni(path, esi.Devices[0]));
+            Assert.Equal("UINT", new Ini(path).ReadString("InitCmd_24672_0", "Type"));
         }
 
         [Fact]

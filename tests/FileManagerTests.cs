@@ -183,8 +183,8 @@ namespace Tests
                     Next(form);
                     Next(form);
                     WizardControl wizard = Get<WizardControl>(form, "wizardControl");
-                    // Without the builder's argument the wizard's form closed itself in its constructor (the test
-                    // process has none), so it has no window of its own to send from.
+                    // Without the builder's argument the wizard's form closes itself once loaded (the test process
+                    // has none), so it is never shown and has no window of its own to send from.
                     Get<FileManager.Base>(form, "FileOperator").GetHandle = () => builder.Handle;
                     form.GetType().GetMethod("wizardControl_FinishClick", BindingFlags.Instance | BindingFlags.NonPublic)
                         .Invoke(form, new object[] { wizard, new System.ComponentModel.CancelEventArgs() });

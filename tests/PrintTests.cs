@@ -69,6 +69,23 @@ namespace Tests
             finally { form.Close(); }
         }
 
+        /// <summary>An init command whose data type the device's profile does not list is printed with its value.</summary>
+        [Fact]
+        public void InitCommandOfATypeNotInTheProfile_IsPrinted()
+        {
+            MainForm form = EipHarness.Start();
+            try
+            {
+                form.AddStation(form.GetProdListForm().GetProductList().FlattenTree().First(n => n.Text == "SAMPLE-DRV"));
+                EIPBuilder.NetworkNode.NodeInfo node = ProjectInfo.GetOperator().GetAllNodeId().Select(id => ProjectInfo.GetOperator().GetNode(id)).First(n => !n.IsMaster);
+                var ini = new Delta.IO.Ini(ProjectInfo.ProjectPath + "\\~" + node.CpuModule.CreateTime + ".ini", (System.Text.Encoding)null, true);
+                ini.WriteString(ini.ReadString("Device", "InitCmdSections", "").Split(',')[0], "Type", "UDINT");
+                using (PrintForm print = new PrintForm(form.GetNWForm(), form))
+                    Assert.Contains("CoE 0x6060:000 ", (string)EipHarness.Call(print, "GetSlaveInitCmd", node.CpuModule.ModuleBase, ini));
+            }
+            finally { form.Close(); }
+        }
+
         private static string Templet(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ReportTemplet", name);

@@ -31,7 +31,7 @@ namespace Tests
             return list.FlattenTree().First(n => n.Text == name && n.Tag != null);
         }
 
-        /// <summary>Issue 9: New, Save and Close on the program started on a new project.</summary>
+        /// <summary>New, Save and Close on the program started on a new project.</summary>
         [Fact]
         public void NewSaveAndCloseWorkOnTheStartedProject()
         {

@@ -739,8 +739,8 @@ namespace ECATBuilder
                 int tempNodeId = -1;
                 int tempModuleId = -1;
                 EcatUtility.GetNodeIdModuleIdFromModuleECAT(nextModule, out tempNodeId, out tempModuleId);
-                var tmp2 = ecatOperator.GetNode(tempNodeId);
-                ret = "Slave_" + nextModule.StationAddress.ToString() + " " + "[" + tmp2.NodeName + "] " + "(" + nextModule.StationAddress.ToString() + ")";
+                var nextNode = ecatOperator.GetNode(tempNodeId);
+                ret = "Slave_" + nextModule.StationAddress.ToString() + " " + "[" + nextNode.NodeName + "] " + "(" + nextModule.StationAddress.ToString() + ")";
             }
             else
             {

@@ -516,10 +516,10 @@ namespace EcEniEngine
                                 // entry list, matching how SubEntryToKey numbers them.
                                 if (entry.SubEntries.Count > subIndex)
                                 {
-                                    string xx = GetValueAsString((XmlData.DictionarySubEntry)entry.SubEntries[(int)subIndex].EcSubEntry);
+                                    string value = GetValueAsString((XmlData.DictionarySubEntry)entry.SubEntries[(int)subIndex].EcSubEntry);
                                     // An empty stored or default value contributes no bytes to the
                                     // command.
-                                    if (xx.Length == 0) continue;
+                                    if (value.Length == 0) continue;
                                     switch (entry.SubEntries[(int)subIndex].Type)
                                     {
                                         case "UINT8":
@@ -527,18 +527,18 @@ namespace EcEniEngine
                                             // short, and resizing to 1 keeps the low byte. For
                                             // example, 200 gives {0xC8, 0x00}, which becomes
                                             // {0xC8}.
-                                            newData = BitConverter.GetBytes((short)Convert.ToByte(xx));
+                                            newData = BitConverter.GetBytes((short)Convert.ToByte(value));
                                             Array.Resize(ref newData, 1);
                                             break;
                                         case "UINT16":
-                                            newData = BitConverter.GetBytes(Convert.ToUInt16(xx));
+                                            newData = BitConverter.GetBytes(Convert.ToUInt16(value));
                                             break;
                                         case "UINT32":
-                                            newData = BitConverter.GetBytes(Convert.ToInt32(xx));
+                                            newData = BitConverter.GetBytes(Convert.ToInt32(value));
                                             break;
                                         default:
                                             if (entry.SubEntries[(int)subIndex].Type.StartsWith("OCTET_STRING"))
-                                                newData = EcTypeConverter.ConvertStringToByteArray(xx);
+                                                newData = EcTypeConverter.ConvertStringToByteArray(value);
                                             if (entry.SubEntries[(int)subIndex].EnumValues != null && entry.SubEntries[(int)subIndex].EnumValues.Count > 0)
                                             {
                                                 // The parsed Value is used as a position in the
@@ -645,8 +645,8 @@ namespace EcEniEngine
                 if (entry.SubEntries.Count > subIndex)
                 {
                     var dicSubEntry = (XmlData.DictionarySubEntry)entry.SubEntries[(int)subIndex].EcSubEntry;
-                    string xx = SubEntryToKey(dicSubEntry);
-                    return Values.ContainsKey(xx);
+                    string key = SubEntryToKey(dicSubEntry);
+                    return Values.ContainsKey(key);
                 }
             }
             return false;
@@ -679,45 +679,45 @@ namespace EcEniEngine
             // Compares by concatenating index, subindex, comment and data of each command in
             // order. The same commands in a different order compare unequal, and differences in
             // transition or CompleteAccess are ignored.
-            string xx1 = initCmds1.Aggregate("", (current, initCmd) => current + InitCmdToHash(initCmd));
-            string xx2 = initCmds2.Aggregate("", (current, initCmd) => current + InitCmdToHash(initCmd));
-            return xx1.Equals(xx2);
+            string hash1 = initCmds1.Aggregate("", (current, initCmd) => current + InitCmdToHash(initCmd));
+            string hash2 = initCmds2.Aggregate("", (current, initCmd) => current + InitCmdToHash(initCmd));
+            return hash1.Equals(hash2);
         }
 
         private static string InitCmdToHash(EcInfoCoEInitCommand initCmd)
         {
-            string xx = "";
+            string hash = "";
             // Index and subindex are appended as decimal numbers, so 0x8000 contributes "32768".
-            xx += initCmd.Index;
-            xx += initCmd.SubIndex;
-            xx += initCmd.Comment;
-            xx += EcTypeConverter.ConvertByteArrayToString(initCmd.Data);
-            return xx;
+            hash += initCmd.Index;
+            hash += initCmd.SubIndex;
+            hash += initCmd.Comment;
+            hash += EcTypeConverter.ConvertByteArrayToString(initCmd.Data);
+            return hash;
         }
 
         internal static bool PdosEquals(List<EcInfoPdo> pdos1, List<EcInfoPdo> pdos2)
         {
             // Order-sensitive comparison of PDO index, the Mandatory/Virtual flags and each
             // entry's index, subindex and bit length. Names and comments are not compared.
-            string xx1 = pdos1.Aggregate("", (current, pdo) => current + PdoToHash(pdo));
-            string xx2 = pdos2.Aggregate("", (current, pdo) => current + PdoToHash(pdo));
-            return xx1.Equals(xx2);
+            string hash1 = pdos1.Aggregate("", (current, pdo) => current + PdoToHash(pdo));
+            string hash2 = pdos2.Aggregate("", (current, pdo) => current + PdoToHash(pdo));
+            return hash1.Equals(hash2);
         }
 
         private static string PdoToHash(EcInfoPdo pdo)
         {
-            string xx = "";
-            xx += pdo.Index;
+            string hash = "";
+            hash += pdo.Index;
             // A missing flag is written as "(null)" so that it differs from an explicit False.
-            xx += pdo.Mandatory.HasValue ? pdo.Mandatory.Value.ToString() : "(null)";
-            xx += pdo.Virtual.HasValue ? pdo.Virtual.Value.ToString() : "(null)";
+            hash += pdo.Mandatory.HasValue ? pdo.Mandatory.Value.ToString() : "(null)";
+            hash += pdo.Virtual.HasValue ? pdo.Virtual.Value.ToString() : "(null)";
             foreach (var pdoEntry in pdo.PdoEntries)
             {
-                xx += pdoEntry.Index;
-                xx += pdoEntry.Subindex;
-                xx += pdoEntry.BitLen;
+                hash += pdoEntry.Index;
+                hash += pdoEntry.Subindex;
+                hash += pdoEntry.BitLen;
             }
-            return xx;
+            return hash;
         }
 
         internal void GeneratePdos(EcEniSlaveXml.XmlData.Item item)

@@ -876,7 +876,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
 
             public void EditInitCommand(uint deviceId, uint vendorId, byte ioLinkRevision, byte frameCapability, ushort masterControl, byte minCycleTime, byte processDataInLength, byte processDataOutLength, int portNr)
             {
-                var todo = new IoLinkConfigBuilder();
+                var ioLinkConfigBuilder = new IoLinkConfigBuilder();
 
                 var port = new IoLinkConfigBuilder.Port
                 {
@@ -900,7 +900,7 @@ internal class EcEniSlaveXmlEl6224 : EcEniSlaveXml.XmlSlave
 
                 if (initCmd != null)
                 {
-                    initCmd.Data = todo.GetData(port);
+                    initCmd.Data = ioLinkConfigBuilder.GetData(port);
 
                     _slave.CoeData.EditInitCmd(initCmd);
                 }

@@ -97,10 +97,10 @@ namespace ECATBuilder
             existAddPdeEntry = new List<string>();
             foreach (var section in entrySections)
             {
-                var symbolActionArg = DeviceIni.ReadString(section, "Symbol", "", 1000);
+                var symbolAction = DeviceIni.ReadString(section, "Symbol", "", 1000);
                 // Entries marked Remove are left out, so their objects can be picked and added
                 // again.
-                if (symbolActionArg != "Remove")
+                if (symbolAction != "Remove")
                 {
                     // The index is stored in decimal. PrintEntryInfo converts the hex text in the
                     // tree to decimal before comparing.
@@ -547,13 +547,13 @@ namespace ECATBuilder
             string symbol = String.Empty;
             foreach (var section in entrySectionList)
             {
-                var indexslot = DeviceIni.ReadInteger(section, "Index", -1);
-                var subIndexSlot = DeviceIni.ReadInteger(section, "SubIndex", -1);
-                var symbolActionArg = DeviceIni.ReadString(section, "Symbol", "", 1000);
+                var entryIndex = DeviceIni.ReadInteger(section, "Index", -1);
+                var entrySubIndex = DeviceIni.ReadInteger(section, "SubIndex", -1);
+                var symbolAction = DeviceIni.ReadString(section, "Symbol", "", 1000);
                 // A native entry previously marked Remove is switched back to Edit instead of
                 // adding a new section. When several match, the last one wins.
-                if (indexslot == (int)index && subIndexSlot.ToString() == this.tbSubIndex.Text.Trim()
-                    && symbolActionArg.Contains("Remove"))
+                if (entryIndex == (int)index && entrySubIndex.ToString() == this.tbSubIndex.Text.Trim()
+                    && symbolAction.Contains("Remove"))
                 {
                     isNative = DeviceIni.ReadString(section, "MyNativePdo", "", 1000) == "T";
                     symbol = section;

@@ -461,7 +461,7 @@ namespace EIPBuilder.EIP
         /// recursively, except names containing "EdsName". There the child from B replaces the one
         /// in A and is moved to the end of A.
         /// </summary>
-        private void ReclusiveMerge(ref System.Xml.Linq.XElement nodeA, System.Xml.Linq.XElement nodeB)
+        private void RecursiveMerge(ref System.Xml.Linq.XElement nodeA, System.Xml.Linq.XElement nodeB)
         {
             if (nodeB == null)
             {
@@ -484,7 +484,7 @@ namespace EIPBuilder.EIP
                     }
                     else
                     {
-                        ReclusiveMerge(ref nodeAName, nodeBEle);
+                        RecursiveMerge(ref nodeAName, nodeBEle);
                     }
 
                 }

@@ -424,7 +424,6 @@ namespace ECATBuilder
 
         private void cultureManager1_UICultureChanged(System.Globalization.CultureInfo newCulture)
         {
-            var aa = Infralution.Localization.CultureManager.ApplicationUICulture;
         }
 
         #region ICheckingMessage Implement

@@ -291,10 +291,6 @@ namespace EcEniEngine
             // lowest source offset upward.
             List<EcEniParserSlave> slavesWithLinks = slavesRecvSorted.Where(slave => slave.SlaveToSlaveCopyLinks.Count > 0).ToList();
 
-            uint expectedDstOffs = 0;
-            uint expectedSrcOffs = 0;
-            EcEniParserSlave.CopyInfo lastMatchedCopyInfo = null;
-
             foreach(EcEniParserSlave slave in slavesWithLinks)
             {
                 foreach(EcEniParserSlave.SlaveLink link in slave.SlaveToSlaveCopyLinks)
@@ -305,44 +301,31 @@ namespace EcEniEngine
                     uint dstRangeStart = Math.Max(link.EniCopyInfo.DstBitOffs, link.Dst.Send.BitStart);
                     uint dstRangeEnd = Math.Min(link.EniCopyInfo.DstBitOffs + link.EniCopyInfo.BitSize, link.Dst.Send.BitStart + link.Dst.Send.BitLength);
 
-                    // A new copy instruction restarts the running cursors at the start of its
-                    // clipped ranges. Each piece then moves them to the start of the part of the
-                    // copy that both slaves of its pair cover.
-                    if(lastMatchedCopyInfo != link.EniCopyInfo)
-                    {
-                        expectedSrcOffs = srcRangeStart;
-                        expectedDstOffs = dstRangeStart; 
-                    }
-
+                    // Each piece starts at the start of the part of the copy that both slaves of
+                    // its pair cover.
                     // Example: a copy of 16 bits from source 100 to destination 200, with a source
                     // slave covering 96..111 and a destination slave covering 200..207. The source
                     // range is 100..112 (12 bits) and the destination range is 200..208 (8 bits),
                     // so 8 bits are taken.
                     uint pieceStart = Math.Max(srcRangeStart - link.EniCopyInfo.SrcBitOffs, dstRangeStart - link.EniCopyInfo.DstBitOffs);
                     uint pieceEnd = Math.Min(srcRangeEnd - link.EniCopyInfo.SrcBitOffs, dstRangeEnd - link.EniCopyInfo.DstBitOffs);
-                    expectedSrcOffs = link.EniCopyInfo.SrcBitOffs + pieceStart;
-                    expectedDstOffs = link.EniCopyInfo.DstBitOffs + pieceStart;
+                    uint pieceSrcOffs = link.EniCopyInfo.SrcBitOffs + pieceStart;
+                    uint pieceDstOffs = link.EniCopyInfo.DstBitOffs + pieceStart;
                     uint bitSize = pieceEnd > pieceStart ? pieceEnd - pieceStart : 0;
 
-                    // No overlap after clipping; the cursors and the last matched copy are left
-                    // unchanged.
+                    // No overlap after clipping gives no piece.
                     if(bitSize == 0)
                         continue;
 
                     // Offsets become relative to each slave's own process image. In the example
                     // this gives src 100-96=4 and dst 200-200=0. The subtraction is unsigned and
-                    // assumes each cursor is at or past the slave's BitStart.
+                    // assumes each piece starts at or past the slave's BitStart.
                     link.RelocatedCopyInfo = new EcEniParserSlave.CopyInfo()
                     {
                         BitSize = bitSize,
-                        SrcBitOffs = expectedSrcOffs - link.Src.Recv.BitStart,
-                        DstBitOffs = expectedDstOffs - link.Dst.Send.BitStart
+                        SrcBitOffs = pieceSrcOffs - link.Src.Recv.BitStart,
+                        DstBitOffs = pieceDstOffs - link.Dst.Send.BitStart
                     };
-
-                    expectedSrcOffs += link.RelocatedCopyInfo.BitSize;
-                    expectedDstOffs += link.RelocatedCopyInfo.BitSize;
-
-                    lastMatchedCopyInfo = link.EniCopyInfo;
                 }
             }
 

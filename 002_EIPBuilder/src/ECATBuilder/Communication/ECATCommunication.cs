@@ -661,12 +661,7 @@ namespace ECATBuilder.Communication
                 // 等待的是重新啟動完成的狀態 3，不是掃描完成的 0；回報錯誤狀態 2 時立即失敗。
                 do
                 {
-                    if (!GetScanStatus(ref status,true))
-                    {
-                        LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
-                        return false;
-                    }
-                    if (status == STATUS_ERROR)
+                    if (!GetScanStatus(ref status,true) || status == STATUS_ERROR)
                     {
                         LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
                         return false;
@@ -724,12 +719,7 @@ namespace ECATBuilder.Communication
             // 狀態 2（錯誤）時立即失敗，否則等不到完成狀態 0 就會一直輪詢。
             do
             {
-                if (!GetScanStatus(ref status,false))
-                {
-                    LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
-                    return false;
-                }
-                if (status == STATUS_ERROR)
+                if (!GetScanStatus(ref status,false) || status == STATUS_ERROR)
                 {
                     LastErrorMsg = Resource.Resx.MultiLanguage.GetString("ECATCom", "StatusScan");
                     return false;

@@ -48,23 +48,16 @@ namespace ECATBuilder.EIP
 
         private EnviromentSetting() { }
 
-        private static void SaveOnExit(object sender, EventArgs e)
+        ~EnviromentSetting()
         {
-            try
-            {
-                string data = JsonExtension.SerializeObject(_instance);
-                File.WriteAllText(ENVIRONMENT_FILE, data);
-            }
-            catch
-            {
-            }
+            SaveOnExit(this, EventArgs.Empty);
         }
 
         /// <summary>
-        /// Writes the current settings back as JSON when finalized. Any failure is swallowed and
-        /// leaves the file unchanged.
+        /// Writes the current settings back as JSON at exit, and when finalized. Any failure is
+        /// swallowed and leaves the file unchanged.
         /// </summary>
-        ~EnviromentSetting()
+        private static void SaveOnExit(object sender, EventArgs e)
         {
             try
             {

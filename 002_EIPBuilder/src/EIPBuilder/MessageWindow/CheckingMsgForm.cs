@@ -241,40 +241,30 @@ namespace EIPBuilder.MessageWindow
             // The state is stored so that UpdateCount can put the user's choice back after later
             // additions.
             this.ErrorBtnState = this.barCheckItem_Error.Checked;
-
-            // Goes by column 6, the Type column, so it depends on that column staying last in the
-            // values passed to AppendNode.
-            foreach (TreeListNode nodeItem in this.treeList.Nodes)
-            {
-                if (nodeItem.GetDisplayText(6) == ((int)CheckingMessage.MessageType.Error).ToString())
-                {
-                    nodeItem.Visible = this.barCheckItem_Error.Checked;
-                }
-            }
+            ShowMessagesOfType(CheckingMessage.MessageType.Error, this.barCheckItem_Error.Checked);
         }
 
         private void barCheckItem_Warning_CheckedChanged(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
             this.WarningBtnState = this.barCheckItem_Warning.Checked;
-
-            foreach (TreeListNode nodeItem in this.treeList.Nodes)
-            {
-                if (nodeItem.GetDisplayText(6) == ((int)CheckingMessage.MessageType.Warning).ToString())
-                {
-                    nodeItem.Visible = this.barCheckItem_Warning.Checked;
-                }
-            }
+            ShowMessagesOfType(CheckingMessage.MessageType.Warning, this.barCheckItem_Warning.Checked);
         }
 
         private void barCheckItem_Information_CheckedChanged(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
             this.InformationBtnState = this.barCheckItem_Information.Checked;
+            ShowMessagesOfType(CheckingMessage.MessageType.Information, this.barCheckItem_Information.Checked);
+        }
 
+        private void ShowMessagesOfType(CheckingMessage.MessageType type, bool visible)
+        {
+            // Goes by column 6, the Type column, so it depends on that column staying last in the
+            // values passed to AppendNode.
             foreach (TreeListNode nodeItem in this.treeList.Nodes)
             {
-                if (nodeItem.GetDisplayText(6) == ((int)CheckingMessage.MessageType.Information).ToString())
+                if (nodeItem.GetDisplayText(6) == ((int)type).ToString())
                 {
-                    nodeItem.Visible = this.barCheckItem_Information.Checked;
+                    nodeItem.Visible = visible;
                 }
             }
         }

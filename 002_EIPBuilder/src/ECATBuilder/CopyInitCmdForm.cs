@@ -214,7 +214,7 @@ namespace ECATBuilder
                 string strIndex = ini.ReadString(sec, "Index");
                 string strSubIndex = ini.ReadString(sec, "SubIndex");
                 string strNatInitCmd = ini.ReadString(sec, "MyNativeInitCmd");
-                if (DeviceDic.ContainsKey(strIndex + ':' + strSubIndex))
+                if (DeviceDic.TryGetValue(strIndex + ':' + strSubIndex, out string[] source))
                 {
                     // Native commands count as changed only when the symbol mentions Edit or
                     // Remove and the Data differs. Other commands also compare Ccs, CompleteAccess
@@ -224,7 +224,7 @@ namespace ECATBuilder
                         if (strSym.Contains("Edit") || strSym.Contains("Remove"))
                         {
                             string strData = ini.ReadString(sec, "Data");
-                            string Data = DeviceDic[strIndex + ':' + strSubIndex][6];
+                            string Data = source[6];
                             if (strData != Data)
                             {
                                 return true;
@@ -234,13 +234,13 @@ namespace ECATBuilder
                     else
                     {
                         string strData = ini.ReadString(sec, "Data");
-                        string Data = DeviceDic[strIndex + ':' + strSubIndex][6];
+                        string Data = source[6];
                         string strCCS = ini.ReadString(sec, "Ccs");
-                        string CCS = DeviceDic[strIndex + ':' + strSubIndex][8];
+                        string CCS = source[8];
                         string strCopAcc = ini.ReadString(sec, "CompleteAccess");
-                        string CopAcc = DeviceDic[strIndex + ':' + strSubIndex][10];
+                        string CopAcc = source[10];
                         string strTrans = ini.ReadString(sec, "Transition");
-                        string Trans = DeviceDic[strIndex + ':' + strSubIndex][2];
+                        string Trans = source[2];
 
                         if ((strData != Data) || (strCCS != CCS) || (strCopAcc != CopAcc) || (strTrans != Trans))
                         {

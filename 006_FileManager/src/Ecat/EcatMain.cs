@@ -200,14 +200,7 @@ namespace FileManager.Ecat
                     int count = 0;
                     foreach (ESI esi in EcatList.Where(x => x.Esi != null && x.ErrorMessage == "").Select(x => x.Esi).Distinct())
                     {
-                        // This runs on a worker thread, so the bar steps on the thread that owns its window.
-                        EsiInstallOperator.InstallEsi(esi, Cache, handled, updateCacheTasks, ref count, n =>
-                        {
-                            if (GetInstallingProgressBar().InvokeRequired)
-                                GetInstallingProgressBar().Invoke(new Action(() => GetInstallingProgressBar().PerformStep()));
-                            else
-                                GetInstallingProgressBar().PerformStep();
-                        });
+                        EsiInstallOperator.InstallEsi(esi, Cache, handled, updateCacheTasks, ref count, n => OnInstallingBarThread(() => GetInstallingProgressBar().PerformStep()));
                     }
                     foreach (Action task in updateCacheTasks)
                     {

@@ -159,19 +159,11 @@ namespace FileManager.Eip
                         xmlDoc.AppendChild(rootNode);
                     }
                     // The progress bar steps once per item, including skipped error items, so
-                    // Maximum matches EipList.Count. This runs on a worker thread, so the bar is
-                    // changed on the thread that owns its window, once it has one.
-                    Action<Action> onBarThread = act =>
-                    {
-                        if (GetInstallingProgressBar().InvokeRequired)
-                            GetInstallingProgressBar().Invoke(act);
-                        else
-                            act();
-                    };
-                    onBarThread(() => GetInstallingProgressBar().Properties.Maximum = EipList.Count);
+                    // Maximum matches EipList.Count.
+                    OnInstallingBarThread(() => GetInstallingProgressBar().Properties.Maximum = EipList.Count);
                     foreach (EipInfo eipItem in EipList)
                     {
-                        onBarThread(() =>
+                        OnInstallingBarThread(() =>
                         {
                             GetInstallingProgressBar().PerformStep();
                             GetInstallingProgressBar().Update();

@@ -47,6 +47,15 @@ namespace Tests
             return slave;
         }
 
+        /// <summary>The Config element of the ENI the device writes, its dependencies updated first.</summary>
+        private static XElement EniConfig(EcConfigDevice device)
+        {
+            device.UpdateDependencies();
+            var stream = new MemoryStream();
+            Assert.True(device.WriteEni(stream));
+            return XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+        }
+
         [Fact]
         public void DeviceOfTwoSlavesWritesTheEni()
         {
@@ -59,10 +68,7 @@ namespace Tests
             AddSlave(device, esi, 0x2001, 1001);
             AddSlave(device, esi, 0x3001, 1002);
 
-            device.UpdateDependencies();
-            var stream = new MemoryStream();
-            Assert.True(device.WriteEni(stream));
-            var config = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+            var config = EniConfig(device);
 
             Assert.Equal("Test Master", (string)config.Element("Master").Element("Info").Element("Name"));
             var slaves = config.Elements("Slave").ToList();
@@ -104,10 +110,7 @@ namespace Tests
             foreach (var bits in new uint[] { 1, 8, 1, 8 })
                 device.Settings.TraceVariables.Add(new EcConfigDeviceTraceVariable { Name = "T" + device.Settings.TraceVariables.Count, BitSize = bits });
 
-            device.UpdateDependencies();
-            var stream = new MemoryStream();
-            Assert.True(device.WriteEni(stream));
-            var config = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+            var config = EniConfig(device);
 
             // 1 bit, 7 bits padding, 8 bits, 1 bit, 7 bits padding, 8 bits: the last variable ends at byte 4
             var trace = config.Element("Cyclic").Element("Frame").Elements("Cmd").Single(c => (string)c.Element("Comment") == "PD; NOP; Trace Data");
@@ -149,10 +152,7 @@ namespace Tests
             var device = app.CreateDevice();
             AddSlave(device, esi, 0x3001, 1002).Information.Fmmus.Clear();
 
-            device.UpdateDependencies();
-            var stream = new MemoryStream();
-            Assert.True(device.WriteEni(stream));
-            var config = XDocument.Parse(System.Text.Encoding.UTF8.GetString(stream.ToArray())).Root.Element("Config");
+            var config = EniConfig(device);
 
             // Without an FMMU the input SM (0x1000) is read by FPRD (4) at the station address.
             var pd = config.Element("Cyclic").Element("Frame").Elements("Cmd").Where(c => (string)c.Element("Adp") == "1002")

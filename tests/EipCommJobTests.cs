@@ -184,8 +184,13 @@ namespace Tests
                 {
                     if (text.StartsWith(Message("ECATUpDown", "DownProjectErr")))
                     {
-                        var progress = Application.OpenForms.OfType<ECATBuilder.ProgressBarForm>().Single();
-                        progress.Invoke((Action)(() => EipHarness.Get<SimpleButton>(progress, "simpleButton_Cancel").PerformClick()));
+                        // The form list is read on the form's thread, which alone changes it while the task waits here.
+                        ECATBuilder.ProgressBarForm progress = null;
+                        form.Invoke((Action)(() =>
+                        {
+                            progress = Application.OpenForms.OfType<ECATBuilder.ProgressBarForm>().Single();
+                            EipHarness.Get<SimpleButton>(progress, "simpleButton_Cancel").PerformClick();
+                        }));
                         System.Threading.SpinWait.SpinUntil(() => !progress.IsHandleCreated, 5000);
                     }
                     return answer(text, caption, buttons);

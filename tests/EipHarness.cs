@@ -110,7 +110,11 @@ namespace Tests
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f)));
+                T dialog;
+                // A form opened or closed meanwhile on another thread (a task's message box) changes the list under
+                // the enumeration: look again at the next tick.
+                try { dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && (which == null || which(f))); }
+                catch (InvalidOperationException) { return; }
                 if (dialog == null) return;
                 timer.Stop();
                 timer.Dispose();

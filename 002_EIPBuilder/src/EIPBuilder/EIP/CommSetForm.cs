@@ -67,6 +67,7 @@ namespace EIPBuilder.EIP
             CommSetInfo.GetDriverId(comboBox_Driver.Text, ref iDriverId);
             CommSetInfo.DriverType driverType;
             CommSetInfo.GetDriverType(iDriverId, out driverType);
+            CommSetInfo.SetDriverType(driverType);
 
             CommSetInfo.SetDriverName(comboBox_Driver.Text);
             // int.Parse throws if the text is not numeric. The station list is a fixed 256-item,
@@ -179,9 +180,6 @@ namespace EIPBuilder.EIP
             CommSetInfo.GetDriverId(comboBox_Driver.Text, ref iDriverId);
             CommSetInfo.DriverType driverType;
             CommSetInfo.GetDriverType(iDriverId, out driverType);
-            // The driver type is stored as soon as the selection changes, even if the dialog is
-            // later cancelled.
-            CommSetInfo.SetDriverType(driverType);
 
             if (driverType == CommSetInfo.DriverType.ETHERNET_PORT)
             {

@@ -340,16 +340,16 @@ namespace EIPBuilder.EIP
 
         /// <summary>
         /// Creates the coupler tab hidden when none exists, so the diagram can be reached without
-        /// showing it. The early returns come after BeginUpdate and do not reach EndUpdate.
+        /// showing it. The early returns come before BeginUpdate, which EndUpdate then always matches.
         /// </summary>
         public EcatCouplerDiagram GetEcatCouplerDiagram(int nodeId)
         {
-            tabbedView1.BeginUpdate();
             ModuleInfo cpuModuleInfo = (ProjectInfo.GetOperator() as ECATOperator).GetModuleInfo(nodeId, ModuleInfo.CPU_MOUDLE_ID, true);
             if (cpuModuleInfo == null)
                 return null;
             if (!(cpuModuleInfo.ModuleBase is ModuleECAT cpu))
                 return null;
+            tabbedView1.BeginUpdate();
 
             EcatCouplerForm openCoupler = null;
             if (!this.CouplerTabDictionary.ContainsKey(cpu))

@@ -82,6 +82,11 @@ namespace Tests
                 ini.WriteString(ini.ReadString("Device", "InitCmdSections", "").Split(',')[0], "Type", "UDINT");
                 using (PrintForm print = new PrintForm(form.GetNWForm(), form))
                     Assert.Contains("CoE 0x6060:000 ", (string)EipHarness.Call(print, "GetSlaveInitCmd", node.CpuModule.ModuleBase, ini));
+                // An enum type with gapped values (Enum 0 "Off", Enum 2 "On"): value 2 prints "On".
+                ini.WriteString(ini.ReadString("Device", "InitCmdSections", "").Split(',')[0], "Type", "DT_GAP");
+                ini.WriteString(ini.ReadString("Device", "InitCmdSections", "").Split(',')[0], "Data", "02");
+                using (PrintForm print = new PrintForm(form.GetNWForm(), form))
+                    Assert.Contains("CoE 0x6060:000 On ", (string)EipHarness.Call(print, "GetSlaveInitCmd", node.CpuModule.ModuleBase, ini));
             }
             finally { form.Close(); }
         }

@@ -501,7 +501,7 @@ namespace ECATBuilder
                 string strValue = DeviceIni.ReadString(initCmdSection[i], "Data", "", 1000);
                 string dataType = DeviceIni.ReadString(initCmdSection[i], "Type", "", 1000);
                 int slotIndex = DeviceIni.ReadInteger(initCmdSection[i], "Slot", -1);
-                List<string> enumDestInfoList = new List<string>();
+                Dictionary<string, string> enumDestInfoList = new Dictionary<string, string>();
                 if (!string.IsNullOrWhiteSpace(dataType))
                 {
                     // Slot -1 means the command belongs to the device itself. The enum list is
@@ -512,8 +512,8 @@ namespace ECATBuilder
                         enumDestInfoList =
                                     moduleECAT.Esi.Devices
                                     .FirstOrDefault(x => x.RevisionNo == moduleECAT.Device.RevisionNo && x.ProductCode == moduleECAT.Device.ProductCode)
-                                    ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo.Select(x => x.Value)
-                                    .ToList() ?? new List<string>();
+                                    ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo
+                                    ?? new Dictionary<string, string>();
                     }
                     else
                     {
@@ -524,8 +524,8 @@ namespace ECATBuilder
                         {
                             enumDestInfoList =
                                         moduleECAT.GetModuleType(slotInfo)
-                                        ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo.Select(x => x.Value)
-                                        .ToList() ?? new List<string>();
+                                        ?.Profile.DataTypes.FirstOrDefault(x => x.Name == dataType)?.enumInfo
+                                        ?? new Dictionary<string, string>();
                         }
                     }
                 }
@@ -538,9 +538,9 @@ namespace ECATBuilder
                 {
                     strValue = string.Empty;
                 }
-                // For enum types the numeric value selects the display text by position. Leading
-                // zeros are stripped first, e.g. "002" becomes "2", which selects the third entry;
-                // "000" becomes "0".
+                // For enum types the numeric value selects the display text by its Enum number;
+                // a number not in the enum is printed as is. Leading zeros are stripped first,
+                // e.g. "002" becomes "2"; "000" becomes "0".
                 if (enumDestInfoList.Any())//為不為0
                 {
                     strValue = strValue.TrimStart('0');//移除0
@@ -549,9 +549,9 @@ namespace ECATBuilder
                         strValue = "0";
                     }
                     int number;
-                    // If parsing fails, number stays 0 and the first enum entry is used.
+                    // If parsing fails, number stays 0 and the text of Enum 0 is used.
                     int.TryParse(strValue, out number);
-                    strValue = enumDestInfoList[number];
+                    strValue = enumDestInfoList.TryGetValue(number.ToString(), out string text) ? text : strValue;
                 }
                 string strComment = DeviceIni.ReadString(initCmdSection[i], "Comment", "", 1000);
                 strInitCmdTemp = strInitCmdTemp + transition + " ";

@@ -229,6 +229,11 @@ namespace Tests
                 Click(slave, "btnInitCmdDelete");
                 Assert.Equal("0x6060:000=1", rows());
                 Assert.Equal("InitCmd_24672_0", new Delta.IO.Ini(path).ReadString("Device", "InitCmdSections", ""));
+                // An enum type with gapped values (Enum 0 "Off", Enum 2 "On"): value 2 shows "On".
+                EipHarness.Get<Delta.IO.Ini>(slave, "DeviceIni").WriteString("InitCmd_24672_0", "Type", "DT_GAP");
+                EipHarness.Get<Delta.IO.Ini>(slave, "DeviceIni").WriteString("InitCmd_24672_0", "Data", "02");
+                EipHarness.Call(slave, "CreateInitCmdTreeList");
+                Assert.Equal("0x6060:000=On", rows());
 
                 EipHarness.Call(form, "Menu_Undo_ItemClick", null, null);
                 Assert.Equal("InitCmd_24672_0,InitCmd_24640_0", new Delta.IO.Ini(path).ReadString("Device", "InitCmdSections", ""));

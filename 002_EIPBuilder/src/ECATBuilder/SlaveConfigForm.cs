@@ -279,7 +279,7 @@ namespace ECATBuilder
                     // ties it to a plugged module, whose own description supplies the data types.
                     int slotIndex = DeviceIni.ReadInteger(initCmdSectionsArray[i], "Slot", -1);
 
-                    var enumList = new List<string>();
+                    var enumList = new Dictionary<string, string>();
                     if (!string.IsNullOrWhiteSpace(type))
                     {
                         // For the device itself, the description entry is picked by matching both
@@ -289,7 +289,7 @@ namespace ECATBuilder
                             enumList = (ModuleEcat.Esi.Devices.Where(x => x.RevisionNo == ModuleEcat.Device.RevisionNo &&
                                                                           x.ProductCode == ModuleEcat.Device.ProductCode)
                                .FirstOrDefault()?.Profile.DataTypes.Where(x => x.Name == type)
-                               .FirstOrDefault()?.enumInfo.Select(x => x.Value))?.ToList() ?? new List<string>();
+                               .FirstOrDefault()?.enumInfo) ?? new Dictionary<string, string>();
                         }
                         else
                         {
@@ -298,7 +298,7 @@ namespace ECATBuilder
                             var slotInfo = ModuleEcat.Slots.SlotList.Where(x => x.SlotIndex == slotIndex).FirstOrDefault();
                             if (slotInfo != null && !slotInfo.Empty)
                                 enumList = (ModuleEcat.GetModuleType(slotInfo)?.Profile.DataTypes.Where(x => x.Name == type)
-                                   .FirstOrDefault()?.enumInfo.Select(x => x.Value))?.ToList() ?? new List<string>();
+                                   .FirstOrDefault()?.enumInfo) ?? new Dictionary<string, string>();
                         }
                     }
 
@@ -313,19 +313,19 @@ namespace ECATBuilder
                         dataTemp = string.Empty;
                     }
 
-                    // For enum types the number is shown as the enum's text, using the number as a
-                    // position in the enum list.
+                    // For enum types the number is shown as the text of its Enum number; a number
+                    // not in the enum is shown as is.
                     if (enumList.Any())
                     {
                         // Leading zeros are stripped before parsing. For example, "0005" becomes
-                        // "5" and shows enumList[5]. "000" becomes empty, so it is reset to "0"
-                        // and maps to the first entry.
+                        // "5" and shows the text of Enum 5. "000" becomes empty, so it is reset to
+                        // "0" and maps to Enum 0.
                         dataTemp = dataTemp.TrimStart('0');
                         if (dataTemp == string.Empty)
                             dataTemp = "0";
                         int temp;
                         int.TryParse(dataTemp, out temp);
-                        dataTemp = enumList[temp];
+                        dataTemp = enumList.TryGetValue(temp.ToString(), out string text) ? text : dataTemp;
                     }
 
                     var comment = DeviceIni.ReadString(initCmdSectionsArray[i], "Comment", "");

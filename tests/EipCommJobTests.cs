@@ -231,8 +231,12 @@ namespace Tests
                     .Cast<DevExpress.XtraTreeList.Nodes.TreeListNode>().Select(n => n.GetValue(0) + " " + n.GetValue(3)).ToArray();
                 string[] configured = null, actual = null, changed = null;
                 bool same = false, sameAfterChange = true;
+                // The mismatch warning: none when the form opens on a matching network, one after Refresh on the changed one.
+                Func<int> mismatches = () => messages.Count(m => m == Message("ECATMsg", "TopologyMismatch"));
+                int mismatchesAtOpen = -1, mismatchesAfterChange = -1;
                 EipHarness.OnDialog<ECATBuilder.ECATDiagnoseForm>(dialog =>
                 {
+                    mismatchesAtOpen = mismatches();
                     configured = rows(dialog, "treeList_SW");
                     actual = rows(dialog, "treeList_HW");
                     same = (bool)EipHarness.Call(dialog, "CheckTopology");
@@ -243,6 +247,7 @@ namespace Tests
                     EipHarness.Call(dialog, "btnRefresh_Click", null, EventArgs.Empty);
                     changed = rows(dialog, "treeList_HW");
                     sameAfterChange = (bool)EipHarness.Call(dialog, "CheckTopology");
+                    mismatchesAfterChange = mismatches();
                 });
                 Click(form, "Menu_Diagnose");
                 string[] expected = { "SAMPLE-COUPLER 0x300(768)", "SAMPLE-DRV 0x200(512)", "SAMPLE-IO 0x10305070(271601776)" };
@@ -251,6 +256,8 @@ namespace Tests
                 Assert.True(same);
                 Assert.Equal(new[] { expected[0], expected[1], expected[1] }, changed);
                 Assert.False(sameAfterChange);
+                Assert.Equal(0, mismatchesAtOpen);
+                Assert.Equal(1, mismatchesAfterChange);
             }
             finally
             {

@@ -33,10 +33,13 @@ namespace ECATBuilder
             this.ECATComm = new ECATCommunication();
 
             // The order matters: both lists must be filled before CheckTopology, which pairs rows
-            // by index.
+            // by index. A mismatch is shown as a warning.
             UpdateFromSW();
             UpdateFromHW();
-            CheckTopology();
+            if (CheckTopology() == false)
+            {
+                XtraMessageBox.Show(Resource.Resx.MultiLanguage.GetString("ECATMsg", "TopologyMismatch"), "ECAT Builder", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         private void btnOK_Click(object sender, EventArgs e)
@@ -50,7 +53,10 @@ namespace ECATBuilder
         private void btnRefresh_Click(object sender, EventArgs e)
         {
             UpdateFromHW();
-            CheckTopology();
+            if (CheckTopology() == false)
+            {
+                XtraMessageBox.Show(Resource.Resx.MultiLanguage.GetString("ECATMsg", "TopologyMismatch"), "ECAT Builder", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
         }
 
         /// <summary>

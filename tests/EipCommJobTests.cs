@@ -137,6 +137,26 @@ namespace Tests
             }
         }
 
+        /// <summary>An extended scan that finds a module with no installed description file refuses the join and keeps the project.</summary>
+        [Fact]
+        public void JoinRefusesAModuleWithoutDescriptionFile()
+        {
+            PlcServer.Server server = StartServer(out string topology);
+            MainForm form = Start();
+            try
+            {
+                ScanAndJoin(form, ScannedRows, ScannedProject);
+                File.WriteAllText(topology, File.ReadAllText(topology).Replace("ident=\"0x4001\"", "ident=\"0x4999\""));
+                ScanAndJoin(form, new[] { "1 SAMPLE-COUPLER / - SlotIndex:0 ModuleIdent:18841", ScannedRows[1], ScannedRows[2] }, ScannedProject);
+                Assert.StartsWith(Message("ECATScan", "NoESIFile") + ": ", messages.Last());
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
         /// <summary>A network scan that the PLC ends in its error status fails instead of polling on.</summary>
         [Fact]
         public void ScanThePlcEndsInErrorFails()

@@ -408,7 +408,7 @@ namespace ECATBuilder
 
                 // Refuses to join if any slave or module row lacks a description file. A slave row
                 // is checked for IsExist only. A module row also needs its Module data object.
-                foreach (TreeListNode nodeData in treeList_Scan.Nodes)
+                foreach (TreeListNode nodeData in treeList_Scan.GetNodeList())
                 {
                     if (nodeData.GetValue(SCAN_COL_MY_DATA) as ECATBuilder.Communication.ScanInfo != null)
                     {

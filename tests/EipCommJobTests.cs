@@ -157,6 +157,33 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The join stops at the first slave that fails to join: the drive on the IO slave's port C (data/comm/branch-topology.xml)
+        /// fails, so the drive on the first slave's port C is not tried, and the join reports the failure once.
+        /// </summary>
+        [Fact]
+        public void JoinStopsAtTheFirstSlaveThatFailsToJoin()
+        {
+            PlcServer.Server server = StartServer(out string topology);
+            MainForm form = Start();
+            try
+            {
+                File.Copy(EipHarness.Data("comm", "branch-topology.xml"), topology, true);
+                EipHarness.OnDialog<ECATBuilder.ECATScanForm>(dialog =>
+                {
+                    EipHarness.Call(dialog, "bt_Scan_Click", null, EventArgs.Empty);
+                    EipHarness.Call(dialog, "bt_Join_Click", null, EventArgs.Empty);
+                });
+                Click(form, "Menu_ScanNW");
+                Assert.Equal(2, messages.Count(m => m == Message("ECATScan", "ErrorOccur") + "!"));
+            }
+            finally
+            {
+                server.Stop();
+                Close(form);
+            }
+        }
+
         /// <summary>A network scan that the PLC ends in its error status fails instead of polling on.</summary>
         [Fact]
         public void ScanThePlcEndsInErrorFails()

@@ -1105,6 +1105,11 @@ namespace ECATBuilder
                 }
 
                 isSuccess = ScanInfoIntoEcatNetwork(leftScanInfo);
+
+                if (!isSuccess)
+                {
+                    return false;
+                }
             }
 
             if (frontScanInfo != null)
@@ -1117,6 +1122,11 @@ namespace ECATBuilder
                 }
 
                 isSuccess = ScanInfoIntoEcatNetwork(frontScanInfo);
+
+                if (!isSuccess)
+                {
+                    return false;
+                }
             }
 
             if (rightScanInfo != null)

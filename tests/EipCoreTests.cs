@@ -164,6 +164,34 @@ namespace Tests
             Assert.True(slot.Empty);
         }
 
+        /// <summary>
+        /// A coupler module of the given physics on the node's right side, linked to prevPort of the
+        /// node's module prevModuleId.
+        /// </summary>
+        private ModuleInfo AddCouplerModule(int nodeId, string physics, int prevModuleId, Port prevPort)
+        {
+            ModuleInfo info = op.AddThenGetModule(nodeId, true, 0);
+            var module = (ModuleECAT)info.ModuleBase;
+            module.SetDeviceInfo(new DeviceInfo() { Physics = physics });
+            module.PreviousInfo = new EcatPreviousNodeInfo() { NodeId = nodeId, ModuleId = prevModuleId, IsRightModule = true, Port = prevPort };
+            return info;
+        }
+
+        [Fact]
+        public void InsertingACouplerModuleBeforeAModuleLinksItToTheUpstreamModuleAndFeedsTheModule()
+        {
+            int slave = op.AddSlaveNode(deviceIni, 0);
+            ModuleInfo first = AddCouplerModule(slave, "EE", ModuleInfo.CPU_MOUDLE_ID, Port.B);
+            // The end module has no E-Bus output; the inserted one must match the first module.
+            ModuleInfo endInfo = AddCouplerModule(slave, "E", first.Id, Port.B);
+            var end = (ModuleECAT)endInfo.ModuleBase;
+            var coupler = new EcatCouplerOperator(op);
+
+            int inserted = coupler.InsertModule("EE", slave, endInfo.Id, Port.DEFAULT);
+            Assert.NotEqual(EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL, inserted);
+            Assert.Equal(inserted, end.PreviousInfo.ModuleId);
+        }
+
         [Fact]
         public void UndoAfterDeletingASlaveBringsItBack()
         {

@@ -220,7 +220,7 @@ namespace ECATBuilder
             }
             else
             {
-                frontModuleInfo = node.GetModuleFromModuleId(isRight, currentModuleId);
+                frontModuleInfo = node.GetModuleFromModuleId(isRight, currectPreviousInfo.ModuleId);
             }
             if (frontModuleInfo == null) { return EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL; }
             var frontModuleEcat = frontModuleInfo.ModuleBase as ModuleECAT;

@@ -190,6 +190,10 @@ namespace Tests
             int inserted = coupler.InsertModule("EE", slave, endInfo.Id, Port.DEFAULT);
             Assert.NotEqual(EcatCouplerOperator.ERROR_CODE_MODULE_INSERT_FAIL, inserted);
             Assert.Equal(inserted, end.PreviousInfo.ModuleId);
+
+            Assert.True(coupler.InsertModuleFailThenRemove("EE", slave, endInfo.Id));
+            Assert.Equal(op.GetNode(slave).RightModuleList.Last().Id, end.PreviousInfo.ModuleId);
+            Assert.Equal(Port.B, end.PreviousInfo.Port);
         }
 
         [Fact]

@@ -319,7 +319,8 @@ namespace ECATBuilder
                     {
                         NodeId = currentNodeId,
                         ModuleId = addedModules.Id,
-                        IsRightModule = isRight
+                        IsRightModule = isRight,
+                        Port = EcatUtility.GetSlaveOutputPortListByPhysics(PortType.EBUS, physics)[0]
                     };
                     currentModuleEcat.PreviousInfo = currentModulePrveInfo;
                     return true;

@@ -197,6 +197,28 @@ namespace Tests
         }
 
         [Fact]
+        public void DeletingASlaveListsTheSlaveOnItsModuleWhenItsOwnPortsAreTaken()
+        {
+            int junction = op.AddSlaveNode(deviceIni, 0);
+            Module(junction).SetDeviceInfo(new DeviceInfo() { Physics = "YYYY" });
+            int removed = op.AddSlaveNode(deviceIni, junction);
+            int onPort = op.AddSlaveNode(deviceIni, removed);
+            ModuleInfo coupler = AddCouplerModule(removed, "EY", ModuleInfo.CPU_MOUDLE_ID, Port.DEFAULT);
+            int onModule = op.AddSlaveNode(deviceIni, removed, coupler.Id);
+            // As MainForm names the stations.
+            foreach (int id in new[] { junction, removed, onPort, onModule })
+            {
+                op.GetCpuModule(id).Name = Module(id).StationAddress.ToString();
+            }
+
+            // The junction has ports for both followers, but the removed slave's only port is
+            // taken by onPort, so onModule (on its module) cannot stay.
+            string listed = new EcatCouplerOperator(op).GetAllConnectedSlaveWhenRemoveNode(removed, true, false, false);
+            Assert.Contains("Slave_" + Module(onModule).StationAddress, listed);
+            Assert.DoesNotContain("Slave_" + Module(onPort).StationAddress, listed);
+        }
+
+        [Fact]
         public void UndoAfterDeletingASlaveBringsItBack()
         {
             int first = op.AddSlaveNode(deviceIni, 0);

@@ -987,8 +987,11 @@ namespace ECATBuilder
             var unconnectingPorts = GetUnavailableSlaveOutputPortList(prevPreviousInfo.NodeId, -1, PortType.MII, prevPreviousInfo.IsRightModule);
             foreach (var tmpPort in unconnectingPorts)
             {
-                GetModuleInfoFromOutputPort(prevPreviousInfo.NodeId, -1, tmpPort);
-                availablePorts.Add(tmpPort);
+                var tempModule = GetModuleInfoFromOutputPort(prevPreviousInfo.NodeId, -1, tmpPort);
+                if (tempModule != null && tempModule.Name == ecatOperator.GetCpuModule(nodeId).Name)
+                {
+                    availablePorts.Add(tmpPort);
+                }
             }
             return availablePorts.Any();
         }

@@ -96,6 +96,32 @@ namespace Tests
         }
 
         [Fact]
+        public void RelinkToAnOccupiedPortPutsTheOccupantInTheSlotTheSlaveLeft()
+        {
+            var device = _file.Device;
+            var coupler = Create(Coupler);
+            var t1 = Create(Terminal);
+            var t2 = Create(Terminal);
+            var coupler2 = Create(Coupler);
+            var t3 = Create(Terminal);
+            Assert.True(device.AddSlave(coupler));
+            Assert.True(device.AddSlave(coupler, null, t1));
+            Assert.True(device.AddSlave(t1, null, t2));
+            Assert.True(device.AddSlave(coupler, null, coupler2));
+            Assert.Equal("1<M 4<1 2<1 3<2", Topology(device));
+            // t2 (on t1's port B) lists the second coupler's port C while it is free; then t3 takes it
+            Assert.Contains(t2.ParentLinks, l => l.Slave == coupler2 && l.PortName == EcEniSlave.SlavePort.PortName.EPortC);
+            Assert.True(device.AddSlave(coupler2, null, t3));
+
+            t2.OpChangeParentLink(coupler2.Address, EcEniSlave.SlavePort.PortName.EPortC);
+            Assert.Equal("1<M 4<1 3<4 2<1 5<2", Topology(device));
+            Assert.Same(t3, t1.Ports.Single(p => p.Name == EcEniSlave.SlavePort.PortName.EPortB).ConnectedSlave);
+            AssertValid(device);
+            Assert.True(device.RemoveSlave(t3));
+            Assert.Equal("1<M 4<1 3<4 2<1", Topology(device));
+        }
+
+        [Fact]
         public void CoeInitCommandAddedThroughTheFacadeReachesTheEni()
         {
             var device = _file.Device;

@@ -1245,8 +1245,8 @@ namespace EcEniEngine
 
                 var ecPortIdx = (int)EcEniPortHelper.ToIdx(SlavePort.ToEcEniPort(portName));
                 var childNode = link.Slave.PhysicalSlaveNode.Children[ecPortIdx];
-                // When the target port is already occupied, that occupant moves into this slave's
-                // old parent slot, at the same port index, before this slave is relinked.
+                // When the target port is already occupied, that occupant moves into the slot this
+                // slave holds in its old parent, before this slave is relinked.
                 if (childNode != null)
                 {
                     var parent = Parent;
@@ -1257,7 +1257,8 @@ namespace EcEniEngine
                             if (parent.PhysicalSlaveNode.Children[i] != null &&
                                 parent.PhysicalSlaveNode.Children[i].Value == this)
                             {
-                                parent.PhysicalSlaveNode.Children[ecPortIdx] = link.Slave.PhysicalSlaveNode.Children[ecPortIdx];
+                                parent.PhysicalSlaveNode.Children[i] = link.Slave.PhysicalSlaveNode.Children[ecPortIdx];
+                                childNode.Parent = parent.PhysicalSlaveNode;
                                 break;
                             }
                         }

@@ -227,10 +227,9 @@ namespace EcEniEngine
         {
             // generate init commands
             var initCommands = new List<EcInfoCoEInitCommand>();
-            // Init commands are generated into a separate list for comparison as well as onto the
-            // slave; existing ones are replaced only when they differ from the generated set.
+            // Init commands are generated into a separate list for comparison; the slave's
+            // commands are replaced only when they differ from the generated set.
             _slave.GenerateInitCommands(_slave.XmlDataItem, initCommands);
-            _slave.GenerateInitCommands(_slave.XmlDataItem);
             if (!EcEniSlaveXml.InitCmdsEquals(_slave.Slave.SlaveConfig.Information.Mailbox.CoE.CoEInitCommands, initCommands))
             {
                 _slave.RemoveInitCommands(_slave.XmlDataItem);

@@ -29,6 +29,20 @@ namespace Tests
         }
 
         [Fact]
+        public void DepthCopyOfAnOdObjectDoesNotShareItsInfoOrFlags()
+        {
+            var obj = new EcInfoOdObject(null) { Info = new EcInfoOdObjectInfo { DefaultValue = 1 } };
+            var copy = obj.DepthCopy();
+            copy.Info.DefaultValue = 2;
+            copy.Flags.Access.AccessFlags = EcInfoOdAccessFlags.ERw;
+            copy.Info.SubItems.Add(new EcInfoOdSubItem(copy.Info));
+
+            Assert.Equal(1UL, obj.Info.DefaultValue);
+            Assert.Equal(EcInfoOdAccessFlags.ERo, obj.Flags.Access.AccessFlags);
+            Assert.Empty(obj.Info.SubItems);
+        }
+
+        [Fact]
         public void AssertReturnsTrueWhenTheAssertionFails()
         {
             Assert.True(InternalError.Assert(1 > 2, "fails"));

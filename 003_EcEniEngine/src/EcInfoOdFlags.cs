@@ -25,6 +25,14 @@ namespace EcEniEngine
       PdoMapping = EcInfoOdPdoMapping.ENone;
     }
 
+    internal EcInfoOdFlags Copy()
+    {
+      var copy = (EcInfoOdFlags)MemberwiseClone();
+      if (Access != null)
+        copy.Access = new EcInfoOdAccess { AccessFlags = Access.AccessFlags, ReadRestrictions = Access.ReadRestrictions, WriteRestrictions = Access.WriteRestrictions };
+      return copy;
+    }
+
 
     public void DeserializeXml(EcSerializationInfo serInfo, XPathNavigator flagsNode)
     {

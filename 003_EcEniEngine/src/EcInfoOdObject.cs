@@ -102,12 +102,15 @@ namespace EcEniEngine
         }
 
         /// <summary>
-        /// MemberwiseClone is shallow: Info, Flags, Properties and Parent are shared with the copy,
-        /// not duplicated.
+        /// The copy gets its own Info, Flags and Properties; Parent is shared with the original.
         /// </summary>
         public EcInfoOdObject DepthCopy()
         {
-            return (EcInfoOdObject)this.MemberwiseClone();
+            var copy = (EcInfoOdObject)this.MemberwiseClone();
+            copy.Info = Info != null ? Info.Copy() : null;
+            copy.Flags = Flags != null ? Flags.Copy() : null;
+            copy.Properties = Properties.Select(p => p.Copy()).ToList();
+            return copy;
         }
 
         public void DeserializeXml(EcSerializationInfo serInfo, XPathNavigator objNode)

@@ -62,6 +62,13 @@ namespace EcEniEngine
       SubItems = new List<EcInfoOdSubItem>();
     }
 
+    internal EcInfoOdObjectInfo Copy()
+    {
+      var copy = (EcInfoOdObjectInfo)MemberwiseClone();
+      copy.SubItems = SubItems.Select(s => new EcInfoOdSubItem(copy) { Name = s.Name, Info = s.Info != null ? s.Info.Copy() : null }).ToList();
+      return copy;
+    }
+
     /// <summary>
     /// parse a hexadecimal string for Int64 and UInt64
     /// </summary>

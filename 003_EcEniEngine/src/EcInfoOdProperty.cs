@@ -20,6 +20,11 @@ namespace EcEniEngine
       return Name;
     }
 
+    internal EcInfoOdProperty Copy()
+    {
+      return (EcInfoOdProperty)MemberwiseClone();
+    }
+
     /// <summary>
     /// A null iterator means there are no properties and nothing is added.
     /// </summary>

@@ -70,6 +70,13 @@ namespace Tests
         }
 
         [Fact]
+        public void ReverseByteKeepsASingleByte()
+        {
+            Assert.Equal("03 02 01", "01 02  03".ReverseByte());
+            Assert.Equal("0A", "0A".ReverseByte());
+        }
+
+        [Fact]
         public void WritesDeviceIniAndReadsItBack()
         {
             var esi = new ESI(Data("esi-sample.xml"));

@@ -148,10 +148,10 @@ namespace Delta.ESIPaser
             }
 
             string reverseStr = "";
-            // Only space-separated tokens are reversed. A string with no space gives an empty
-            // result, not the original input.
+            // Space-separated tokens are reversed; a single token with no space comes back
+            // unchanged.
             string[] strTmp = s.Split(' ');
-            if (strTmp.Length > 1)
+            if (strTmp.Length > 0)
             {
                 for (int i = strTmp.Length - 1; i >= 0; i--)
                 {

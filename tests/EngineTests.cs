@@ -43,6 +43,14 @@ namespace Tests
         }
 
         [Fact]
+        public void CoeValueOutOfRangeForItsTypeGivesNull()
+        {
+            var entry = new EcEniCoeOdEntry { Value = new EcEniCoeOdValue { Type = EcEniCoeOdDataType.EByte } };
+            Assert.Equal(new byte[] { 200 }, EcTypeConverter.CreateNewCoeOdValue(entry, "200").RawValue);
+            Assert.Null(EcTypeConverter.CreateNewCoeOdValue(entry, "300"));
+        }
+
+        [Fact]
         public void AssertReturnsTrueWhenTheAssertionFails()
         {
             Assert.True(InternalError.Assert(1 > 2, "fails"));

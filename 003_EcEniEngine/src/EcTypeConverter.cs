@@ -779,8 +779,8 @@ namespace EcEniEngine
                 if (coeOdEntry.Value.Type == EcEniCoeOdDataType.EByte)
                 {
                     // Convert.ToByte and the other Convert calls throw FormatException on text
-                    // that is not a number. CreateNewCoeOdValue turns that into null. Out-of-range
-                    // numbers make Convert throw OverflowException instead.
+                    // that is not a number and OverflowException on out-of-range numbers.
+                    // CreateNewCoeOdValue turns both into null.
                     success = result.SetUint(Convert.ToByte(valueToWrite), 1);
                 }
                 if (coeOdEntry.Value.Type == EcEniCoeOdDataType.EWord)
@@ -1454,7 +1454,7 @@ namespace EcEniEngine
                 {
                     return UpdateNumberValue(coeOdEntry, valueToWrite);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     return null;
                 }

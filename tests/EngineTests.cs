@@ -48,6 +48,7 @@ namespace Tests
             var entry = new EcEniCoeOdEntry { Value = new EcEniCoeOdValue { Type = EcEniCoeOdDataType.EByte } };
             Assert.Equal(new byte[] { 200 }, EcTypeConverter.CreateNewCoeOdValue(entry, "200").RawValue);
             Assert.Null(EcTypeConverter.CreateNewCoeOdValue(entry, "300"));
+            Assert.Null(EcTypeConverter.CreateNewSoeOdValue(new EcEniSoeOdObject { Value = new EcEniSoeOdValue { Type = EcEniSoeOdDataType.EByte } }, "300"));
         }
 
         [Fact]

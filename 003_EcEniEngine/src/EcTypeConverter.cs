@@ -1509,7 +1509,7 @@ namespace EcEniEngine
                 {
                     return UpdateNumberValue(soeOdEntry, valueToWrite);
                 }
-                catch (FormatException)
+                catch (Exception ex) when (ex is FormatException || ex is OverflowException)
                 {
                     return null;
                 }

@@ -177,7 +177,6 @@ namespace EcEniEngine  {
             var initCmds = new List<EcInfoCoEInitCommand>();
             _slave.GenerateInitCommands(_slave.XmlDataItem, initCmds);
 
-            _slave.GenerateInitCommands(_slave.XmlDataItem);
             if (!EcEniSlaveXml.InitCmdsEquals(_slave.Slave.SlaveConfig.Information.Mailbox.CoE.CoEInitCommands, initCmds)) {
                 // Init commands have changed
                 _slave.RemoveInitCommands(_slave.XmlDataItem);
